@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AutoRemovePrefab : MonoBehaviour
+{
+	public float time = 1f;
+}

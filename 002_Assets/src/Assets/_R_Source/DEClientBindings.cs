@@ -1,0 +1,10 @@
+public static class DEClientBindings
+{
+    public static void Init()
+    {
+    }
+
+    public static void AddDebugMenuOptions()
+    {
+    }
+}

@@ -1,0 +1,10 @@
+public class PopupWindow_GroupView
+{
+    public PopupWindow_GroupView()
+    {
+    }
+
+    public static void Display(int i)
+    {
+    }
+}

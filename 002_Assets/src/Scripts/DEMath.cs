@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public static class DEMath
+{
+	public static Vector2 MakeLength(Vector2 v, float length)
+	{
+		float sqrMag = v.sqrMagnitude;
+		
+		if (sqrMag > 0.000001f) {
+			float oneOverMag = 1.0f / Mathf.Sqrt(sqrMag);
+			
+			float x = v.x * oneOverMag * length;
+			float y = v.y * oneOverMag * length;
+			return new Vector2(x, y);
+		} else {
+			DEDebug.LogError("DEMath.MakeLength(Vector2, float) - Failed with params v=" + v + " and length=" + length);
+		}
+		return Vector2.zero;
+	}
+}

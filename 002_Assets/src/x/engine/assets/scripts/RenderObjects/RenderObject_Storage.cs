@@ -1,0 +1,80 @@
+using UnityEngine;
+
+/*
+ * Silver
+ */
+public class RenderObject_Storage_Fill_Silver : RenderObject_Storage_Fill
+{
+	private Priralin.UIControl_Sprite fill;
+	private bool hasSprites;
+
+	public RenderObject_Storage_Fill_Silver(DEObject obj) : base(obj, DECurrencyType.Currency0)
+	{
+	}
+
+	protected override void CreateSprites()
+	{
+		if (fill != null || deObject.level == 0)
+		{
+			return;
+		}
+
+		RenderObject_Sprite_Structure bg = parent.GetFirstChild<RenderObject_Sprite_Structure>();
+		if (bg == null)
+		{
+			DEDebug.LogError("Coudln't locate sprite render object");
+			return;
+		}
+
+		Priralin.UIControl_DrawCall drawCall = bg.GetDrawCall();
+		if (drawCall == null)
+		{
+			return;
+		}
+
+		Priralin.UITextureAtlas atlas = drawCall.atlas;
+		if (atlas == null)
+		{
+			DEDebug.LogWarning("Couldn't locate texture atlas");
+			return;
+		}
+
+		Priralin.UIControl_Container container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("storage_fill_template");
+		drawCall.Add(container, true, 0);
+
+		float percentageFull = this.PercentageFull();
+
+		if (percentageFull > 0)
+		{
+			fill = CreateFillSprite("silver_storage_L1_fill_", bg, atlas);
+			if (fill != null)
+			{
+				container.Add(fill, true);
+			}
+		}
+
+		hasSprites = true;
+	}
+
+	protected override void DestroySprites()
+	{
+		if (fill != null)
+		{
+			fill.RemoveFromTree();
+			fill = null;
+		}
+
+		hasSprites = false;
+	}
+
+	protected override bool HasSprites()
+	{
+		return hasSprites;
+	}
+
+	public override void ApplyTintColor(Color tintColor)
+	{
+		ApplyTintColorToControl(this.fill, tintColor);
+		base.ApplyTintColor(tintColor);
+	}
+}
