@@ -1,6 +1,5 @@
 using UnityEngine;
 using Priralin;
-using MovementEffects;
 
 /// <summary>
 /// Render object for a simple projectile.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Priralin;
-using MovementEffects;
 
 /// <summary>
 /// Render object that handles a sprite animation.  Includes handling of a spot shadow that is rendered at the

@@ -174,6 +174,11 @@ public abstract class SpreadsheetHelper {
         return defaultValue;
     }
 
+    // null when the row isn't there
+    public string GetString(string row) {
+        return GetString(row, null, false);
+    }
+
     public string GetString(string row, string defaultValue) {
         return GetString(row, defaultValue, true);
     }

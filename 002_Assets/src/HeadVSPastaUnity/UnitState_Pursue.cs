@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Priralin.DataStructs;
 using UnityEngine;
 
 public class UnitState_Pursue : UnitState

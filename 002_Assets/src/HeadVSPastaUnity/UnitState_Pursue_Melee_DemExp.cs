@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Priralin.DataStructs;
 using UnityEngine;
 
 public class UnitState_Pursue_Melee_DemExp : UnitState_Pursue_Melee

@@ -17,4 +17,19 @@ public static class DEMath
 		}
 		return Vector2.zero;
 	}
+	
+	// parses "x,y" (also "(x, y)")
+	public static bool TryParse(string s, out Vector2 v)
+	{
+		v = Vector2.zero;
+		string[] parts = s.Trim().Trim('(', ')').Split(',');
+		float x, y;
+		if (parts.Length != 2 ||
+			!float.TryParse(parts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x) ||
+			!float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y)) {
+			return false;
+		}
+		v = new Vector2(x, y);
+		return true;
+	}
 }

@@ -196,7 +196,7 @@ public class RenderObject_Sprite_Structure : RenderObject
 		{
 			isDestroyed = true;
 			AudioManager.Play("game_structure_destroyed", deObject);
-			RenderObjectManager.CreatePrefabEffect(deObject.spreadsheet.structureDestroyedEffect, deObject.position2D);
+			RenderObjectManager.CreatePrefabEffect(deObject.spreadsheet.structureDestroyedEffect, deObject.position2D, 1f);
 			if (deObject.spreadsheet.shakeCameraEffect)
 			{
 				RenderObjectManager.CameraShakeEffect();

@@ -6,7 +6,7 @@ public class RenderObject_StructureFloor : RenderObject
 	protected Priralin.UIControl[] sprites;
 	protected Priralin.UISprite[] uiSprites;
 	private UIControl_DrawCall drawCall;
-	private string spriteBaseName;
+	protected string spriteBaseName;
 
 	protected RenderObject_StructureFloor(DEObject_Structure o, string spriteBaseName) : base(o) 
 	{ 

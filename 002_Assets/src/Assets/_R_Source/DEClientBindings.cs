@@ -6,5 +6,7 @@ public static class DEClientBindings
 
     public static void AddDebugMenuOptions()
     {
+        DebugMenu.AddMenuOption(AudioManager.DebugMenuAudioEnabled, "Audio");
+        DebugMenu.AddMenuOption(AudioManager.DebugMenuAudioDebugging, "Audio");
     }
 }

@@ -132,9 +132,9 @@ public class UIGroup_FullScreenWindow_Train : UIGroup_FullScreenWindow
 			infoButton.info.offset = "-80%,-80%";
 			infoButton.info.align = "top left";
 			button.FindControl<UIControl_DrawCall>(recursive: true).Add(infoButton, true, 0);
-			infoButton.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+			infoButton.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 			{
-				PopupWindows.DisplayInfoPopUp(unit, noDescription: true);
+				PopupWindows.DisplayInfoPopUp(unit, displayLevelInfo: true);
 			}));
 		}
 		return button;
@@ -161,7 +161,7 @@ public class UIGroup_FullScreenWindow_Train : UIGroup_FullScreenWindow
 		message.SetString("id", "train");
 		message.SetInt("objectId", trainingCamp.id);
 		message.SetString("objectTypeId", objectTypeId);
-		GameScreen_Town_Home.sendMessageFunc.Invoke(message, arg2: false);
+		GameScreen_Town_Home.sendMessageFunc.Invoke(message, flushQueue: false);
 	}
 
 	public static UIControl CreateUnitIconDrawCall(DEObject obj, bool useClippingMaterial = true)

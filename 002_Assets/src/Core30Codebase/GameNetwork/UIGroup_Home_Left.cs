@@ -63,7 +63,7 @@ public class UIGroup_Home_Left : UIGroup
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).MakeInfoUnique();
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).info.borderSize = "8%ss";
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).Add(UISystem.CreateControl("achievementsTagExclamation"));
-		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
 			PopupWindows.DisplayAchievementsPopUp();
 		}));
@@ -82,7 +82,7 @@ public class UIGroup_Home_Left : UIGroup
 		button.FindControl<UIControl_Sprite>("icon", recursive: true).info.offset = "0,-4%h";
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).MakeInfoUnique();
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).info.borderSize = "8%ss";
-		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
 			UIGroupState.battleLog = true;
 		}));
@@ -102,7 +102,7 @@ public class UIGroup_Home_Left : UIGroup
 		button.FindControl<UIControl>("lowerText", recursive: true).MakeInfoUnique();
 		button.FindControl<UIControl>("lowerText", recursive: true).info.fontSize = "7%ss";
 		button.FindControl<UIControl>("lowerText", recursive: true).info.color = "255,255,180,255";
-		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
 			if (GameScreen_Town_Battle_Attack.AttackValidationWithMessages(((GameScreen_Town)Game.currentScreen).world))
 			{

@@ -62,7 +62,7 @@ public class UIGroup_Home_Right : UIGroup
 		button.FindControl<UIControl_Sprite>("icon", recursive: true).info.offset = "0,-4%h";
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).MakeInfoUnique();
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).info.borderSize = "8%ss";
-		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
 			PopupWindows.DisplaySettingsPopUp();
 		}));
@@ -81,7 +81,7 @@ public class UIGroup_Home_Right : UIGroup
 		button.FindControl<UIControl_Sprite>("icon", recursive: true).info.offset = "0,-4%h";
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).MakeInfoUnique();
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).info.borderSize = "8%ss";
-		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
 			UIGroupState.allianceWindow = true;
 			UIGroupState.allianceWindowShowTopAlliances = true;
@@ -103,7 +103,7 @@ public class UIGroup_Home_Right : UIGroup
 		button.FindControl<UIControl>("lowerText", recursive: true).MakeInfoUnique();
 		button.FindControl<UIControl>("lowerText", recursive: true).info.fontSize = "7%ss";
 		button.FindControl<UIControl>("lowerText", recursive: true).info.color = "255,255,180,255";
-		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
 			Input_StructureMovement.CancelStructureActions();
 			UIGroupState.shopWindow = true;

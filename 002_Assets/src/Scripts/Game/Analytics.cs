@@ -1,9 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public static class Analytics {
+public static partial class Analytics {
   private static List<AnalyticsInterface> allInterfaces = new List<AnalyticsInterface>();
   public static void Init(Priralin.ConfigFileContents config) {
+    Init(config, Middleware.GetAppStore());
     StartSession();
   }
   public static void StartSession() {
@@ -20,6 +21,7 @@ public static class Analytics {
     Flush();
     for (int i = 0; i < allInterfaces.Count; i++) {
       allInterfaces[i].StopSession();
+      allInterfaces[i].Shutdown();
     }
   }
   public static void LogScreen(string title) {
@@ -34,6 +36,7 @@ public static class Analytics {
   }
 
   public static void SetUserId(string userId) {
+    PersistentData.SetString("AnalyticsUserId", userId);
     for (int i = 0; i < allInterfaces.Count; i++) {
       allInterfaces[i].SetUserId(userId);
     }

@@ -35,6 +35,10 @@ public class DEServerConnectionRecorder : DEServerConnection
 
 	public override void Finalise()
 	{
-		DEDebug.LogError("Unable to save stress test data");
+		// Saved where DEStressTestClient loads it from (Resources/Config/StressTestData).
+		string path = UnityEngine.Application.dataPath + "/Resources/" + DEStressTestClient.dataFilePath + ".txt";
+		System.IO.File.WriteAllText(path, eventList.ToData().ToString());
+		DEDebug.Log("Stress test data saved to " + path);
+		base.Finalise();
 	}
 }

@@ -1,3 +1,5 @@
+using Priralin;
+
 public class RenderObject_Structure : RenderObject
 {
 	public RenderObject_Structure(DEObject_Structure obj)

@@ -1,3 +1,4 @@
+using Priralin;
 using UnityEngine;
 
 public class RenderObject_Structure_Trap : RenderObject_Structure

@@ -1,3 +1,4 @@
+using Priralin;
 using UnityEngine;
 
 public class RenderObject_Wall : RenderObject_Sprite_Structure

@@ -322,6 +322,29 @@ namespace Priralin
 			return new Rect( rr.x + dimensions.x, rr.y + dimensions.y, dimensions.width, dimensions.height );
 		}
 		
+		//the screen rect that the ancestors with clipChildren leave visible; false when no ancestor clips
+		public bool ComputeClippingRect( out Rect r )
+		{
+			r = new Rect( 0,0,0,0 );
+			bool clipped = false;
+			for( UIControl c = parent; c != null; c = c.parent )
+			{
+				if( c.info != null && c.info.clipChildren )
+				{
+					Rect cr = c.ComputeScreenRect();
+					if( clipped )
+					{
+						float x = Mathf.Max( r.x, cr.x );
+						float y = Mathf.Max( r.y, cr.y );
+						cr = new Rect( x, y, Mathf.Max( 0, Mathf.Min( r.xMax, cr.xMax ) - x ), Mathf.Max( 0, Mathf.Min( r.yMax, cr.yMax ) - y ) );
+					}
+					r = cr;
+					clipped = true;
+				}
+			}
+			return clipped;
+		}
+		
 		static protected bool ReadEncodedDimension( string encodedDimension, Rect parentDimension, bool defaultsToWidth, ref float outSize )
 		{
 			if( encodedDimension == null || encodedDimension.Length == 0 ) { return false; }

@@ -56,7 +56,7 @@ public class UISpriteHelper {
         theSprite.MakeInfoUnique();
         theSprite.info.color = color;
 
-        uiRoot.Add(spriteDraw, redimension: true);
+        uiRoot.Add(spriteDraw, realign: true);
     }
 
     public void AddSprite(string name, string atlas = "main", float z = 0.0f) {
@@ -79,7 +79,7 @@ public class UISpriteHelper {
         zOffset = z;
         lastZ = z;
 
-        uiRoot.Add(spriteDraw, redimension: true);
+        uiRoot.Add(spriteDraw, realign: true);
     }
 
     public void RemoveSprite() {

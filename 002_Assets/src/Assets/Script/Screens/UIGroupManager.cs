@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Priralin;
-using DataEncapsulation;
 
 /// <summary>
 /// Class to allow control over groups of controls as to where and when they get toggled depending on certain states, condtions etc.

@@ -306,7 +306,7 @@ public class DEGameState {
 		return null;
 	}
 
-	public List<T> GetObjectsInArea<T>( FShape area, bool userOuterBounds ) where T : DEObject {
+	public List<T> GetObjectsInArea<T>( FShape area, bool userOuterBounds = true ) where T : DEObject {
 		List<T> output = null;
 		for( int i = 0; i < objects.Count; i++ ) {
 			DEObjectBase obj = objects[ i ];

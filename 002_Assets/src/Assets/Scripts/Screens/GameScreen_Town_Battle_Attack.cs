@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SolnoTro;
 using Priralin;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

@@ -1,4 +1,3 @@
-using SolnoTro;
 using UnityEngine;
 using Profiler = Priralin.Profiler;
 

@@ -1,5 +1,4 @@
 using System;
-using SolnoTro;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using PlayerPrefs = UnityEngine.PlayerPrefs;

@@ -122,11 +122,11 @@ public class UIGroup_FullScreenWindow_Research : UIGroup_FullScreenWindow
 			unitName = obj.objectTypeId;
 		
 		Priralin.UIControl_Container container = UIGroup.CreateImageButton(UIGroup.ButtonType.Large, unitName + (maxLevelReached ? levelString : ("\n" + Priralin.UIText.Get("research") + "\n" + levelString)), (currencyCost > 0 ? currencyCost.ToString() : String.Empty), null, DECurrencyTypeName.IconName(currencyType), new UIButtonClickHandler_Delegate(
-			delegate
+			delegate()
 			{
 				PopupWindows.DisplayUnitUpgradePopUp(obj, researchTime, currencyType, currencyCost, 
 				                                     new UIButtonClickHandler_Delegate(
-					delegate
+					delegate()
 					{
 						PopupWindows.DoActionWithCurrencyOffer(Game.lastKnownHomeTown, DECurrencyAmount.Create(currencyType, currencyCost), 
 						 () =>

@@ -1,5 +1,4 @@
 using System;
-using PowerUI;
 using Priralin;
 using UnityEngine;
 
@@ -72,7 +71,7 @@ public class RenderObject_Sprite : RenderObject
         Priralin.UITextureAtlas atlas = null;
         if (atlasId != null)
         {
-            atlas = Priralin.UISystem.GetTextureAtlas(atlasId, true);
+            atlas = Priralin.UISystem.GetTextureAtlas(atlasId);
         }
         else
         {

@@ -40,7 +40,7 @@ namespace Priralin
 			if(info.spacing != null && parent != null)
 			{
 				var rect = this.parent.dimensions;
-				ReadEncodedDimension(info.spacing, rect, false, out loadedValue);
+				ReadEncodedDimension(info.spacing, rect, false, ref loadedValue);
 			}
 			return loadedValue;
 		}

@@ -81,7 +81,7 @@ namespace Priralin
 				if(info.fontSize != null && info.fontSize.Length > 0 && parent != null)
 				{
 					Rect parentRect = parent.dimensions;
-					if(!ReadEncodedDimension(info.fontSize, parentRect, false, out fontSize))
+					if(!ReadEncodedDimension(info.fontSize, parentRect, false, ref fontSize))
 						Debug.LogError("Failed to set encoded font dimensions for control " + (id != null ? id : string.Empty));
 				}
 				else if(font != null)

@@ -20,7 +20,7 @@ namespace Priralin
 			{
 				if(info.spriteId != null)
 				{
-					atlas.GetBorders(info.spriteId, out borders);
+					atlas.GetBorders(info.spriteId, ref borders);
 				}
 				else
 					Debug.LogError("NineSlice controls need to have a sprite property.");
@@ -48,7 +48,7 @@ namespace Priralin
 			{
 				float loadedValue = 0f;
 				var rect = parent.dimensions;
-				if(ReadEncodedDimension(info.borderSize, rect, false, out loadedValue))
+				if(ReadEncodedDimension(info.borderSize, rect, false, ref loadedValue))
 					ret = loadedValue / topBorder;
 			}			
 			return ret;

@@ -12,6 +12,7 @@ namespace Priralin
     {
         protected List<UIControl> children = new List<UIControl>();
         protected List<UIControl> addList;
+        protected List<UIControl> removeList;
 
         public UIControl_Container()
             : base()
@@ -136,6 +137,32 @@ namespace Priralin
         }
 
         /// <summary>
+        /// Removes a control; when deferred, at the next Update, so as not to modify children while we are looping
+        /// through them (e.g. a child's handler removing the child).
+        /// </summary>
+        public void Remove(UIControl c, bool deferred)
+        {
+            if (!deferred)
+            {
+                Remove(c);
+                return;
+            }
+            if (removeList == null)
+            {
+                removeList = new List<UIControl>();
+            }
+            removeList.Add(c);
+        }
+
+        /// <summary>
+        /// Gives a container made with new its info, with no children created from it.
+        /// </summary>
+        public void SetInfo(UIControlInfo info)
+        {
+            this.info = info;
+        }
+
+        /// <summary>
         /// Removes all children from this control
         /// </summary>
         public void RemoveAll()
@@ -181,6 +208,15 @@ namespace Priralin
                     Add(c);
                 }
                 addList = null;
+            }
+
+            if (removeList != null)
+            {
+                for (int i = 0; i < removeList.Count; i++)
+                {
+                    Remove(removeList[i]);
+                }
+                removeList = null;
             }
 
             base.Update();

@@ -1,4 +1,3 @@
-using Engine;
 using Priralin;
 using UnityEngine;
 

@@ -136,7 +136,7 @@ public class UIGroup_FullScreenWindow_Shop : UIGroup_FullScreenWindow
         else
         {
             // show cool down time remaining
-            long remainingTime = Game.lastKnownHomeTown.GetShieldCoolDown(protectionType);
+            System.TimeSpan remainingTime = Game.lastKnownHomeTown.GetShieldCoolDown(protectionType);
             text = UIText.Get(protectionType.textId) + "\n" + "#FFFF00FF" + UIText.Get("cooldown_time_left") + "\n" + RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(remainingTime, true);
         }
 

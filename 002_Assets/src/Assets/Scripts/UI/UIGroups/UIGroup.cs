@@ -82,6 +82,16 @@ public abstract class UIGroup
 	}
 
 	// helper for creating image button
+	public static Priralin.UIControl_Container CreateImageButton(UIGroup.ButtonType buttonType, string lowerText, string upperText, string icon, string currencyIcon, Priralin.UIControlHandler handlerToAdd = null)
+	{
+		return CreateImageButton(buttonType, lowerText, upperText, icon, currencyIcon, handlerToAdd, Color.white, false);
+	}
+
+	public static Priralin.UIControl_Container CreateImageButton(UIGroup.ButtonType buttonType, string lowerText, string upperText, string icon, string currencyIcon, Priralin.UIControlHandler handlerToAdd, Color tintColor)
+	{
+		return CreateImageButton(buttonType, lowerText, upperText, icon, currencyIcon, handlerToAdd, tintColor, false);
+	}
+
 	public static Priralin.UIControl_Container CreateImageButton(UIGroup.ButtonType buttonType, string lowerText, string upperText, string icon, string currencyIcon, Priralin.UIControlHandler handlerToAdd, Color tintColor, bool useClippingMaterial)
 	{
 		Priralin.UIControl_Container button = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("imageButton");
@@ -161,7 +171,7 @@ public abstract class UIGroup
 		return button;
 	}
 
-	public static void OverrideShaders(Priralin.UIControl_Container container, string shaderName, bool enableClipping)
+	public static void OverrideShaders(Priralin.UIControl_Container container, string shaderName, bool enableClipping = false)
 	{
 		if (container == null)
 		{

@@ -62,7 +62,7 @@ public abstract class UIGroup_FullScreenWindow : UIGroup
 	protected void AddCloseButton()
 	{
 		Priralin.UIControl_Container closeButton = CreateCloseButton();
-		closeButton.FindControl<Priralin.UIControl_Button>(true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		closeButton.FindControl<Priralin.UIControl_Button>(true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
 			this.CloseButtonClicked();
 		}));

@@ -6,7 +6,7 @@ using Priralin;
 
 /// Analytics code for registering events with a backend analytics system for data collection.
 /// Currently uses Flurry Analytics
-public class Analytics
+public static partial class Analytics
 {
 	private static AnalyticsInterface _analytics = null;
 	
@@ -28,6 +28,7 @@ public class Analytics
 			{
 				_analytics = new Analytics_Editor();
 			}
+			allInterfaces.Add(_analytics);
 		}
 		
 		return _analytics;
@@ -146,17 +147,6 @@ public class Analytics
 		}
 	}
 	
-	public static void SetUserId(string userId)
-	{
-		PersistentData.SetString("AnalyticsUserId", userId);
-		
-		AnalyticsInterface analytics = GetAnalytics();
-		if (analytics != null)
-		{
-			analytics.SetUserId(userId);
-		}
-	}
-	
 	public static string GetUserId()
 	{
 		if (PersistentData.HasKey("AnalyticsUserId"))
@@ -166,15 +156,6 @@ public class Analytics
 		else
 		{
 			return null;
-		}
-	}
-	
-	public static void Shutdown()
-	{
-		AnalyticsInterface analytics = GetAnalytics();
-		if (analytics != null) 
-		{
-			analytics.Shutdown();
 		}
 	}
 }

@@ -16,7 +16,7 @@ public static class PopupWindows
     {
         if (popUp != null)
         {
-            UIControl_Label popUpTitle = popUp.FindControl<UIControl_Label>("popup_title", deepSearch: true);
+            UIControl_Label popUpTitle = popUp.FindControl<UIControl_Label>("popup_title", recursive: true);
 
             if (popUpTitle != null)
             {
@@ -38,8 +38,8 @@ public static class PopupWindows
         UIControl_Container popUp = UISystem.CreateControl<UIControl_Container>("popUpWindow");
         SetTitle(popUp, titleText);
 
-        popUp.FindControl<UIControl_Container>("popup_frame", deepSearch: true).MakeInfoUnique().size = widthPercentageSS + "%ss," + heightPercentageSS + "%ss";
-        popUp.FindControl<UIControl_Container>("popup_frame", deepSearch: true).info.offset = "" + (-widthPercentageSS / 2) + "%ss," + (-heightPercentageSS / 2) + "%ss";
+        popUp.FindControl<UIControl_Container>("popup_frame", recursive: true).MakeInfoUnique().size = widthPercentageSS + "%ss," + heightPercentageSS + "%ss";
+        popUp.FindControl<UIControl_Container>("popup_frame", recursive: true).info.offset = "" + (-widthPercentageSS / 2) + "%ss," + (-heightPercentageSS / 2) + "%ss";
 
         popUp.MakeInfoUnique().interactionPriority = interactionPriority;
         popUp.MakeInfoUnique().zOffset = zOffset;
@@ -59,17 +59,17 @@ public static class PopupWindows
             close.info.offset = "-1%ss, 1%ss";
         }
 
-        close.FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+        close.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
         {
             popUp.FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(true);
         }));
 
         popUp.FindHandler<UIHandler_PopUpCloser>().onCancelDelegate = onCancelDelegate;
-        popUp.FindControl<UIControl_Container>("popup_frame", deepSearch: true).Add(close, dueToHardcodedConstructionOfUI: true);
+        popUp.FindControl<UIControl_Container>("popup_frame", recursive: true).Add(close, realign: true);
 
         if (contents != null)
         {
-            popUp.FindControl<UIControl_Container>("popup_contents", deepSearch: true).Add(contents, dueToHardcodedConstructionOfUI: true);
+            popUp.FindControl<UIControl_Container>("popup_contents", recursive: true).Add(contents, realign: true);
         }
 
         if (activeWindow != null && activeWindow.FindHandler<UIHandler_PopUpCloser>() != null)
@@ -78,7 +78,7 @@ public static class PopupWindows
         }
         activeWindow = popUp;
 
-        UIControl_Sprite additionalStone = popUp.FindControl<UIControl_Sprite>("additional_stone", deepSearch: true);
+        UIControl_Sprite additionalStone = popUp.FindControl<UIControl_Sprite>("additional_stone", recursive: true);
         if (additionalStone != null)
         {
             additionalStone.visible = false;
@@ -90,15 +90,15 @@ public static class PopupWindows
         UIButtonClickHandler_Delegate.OnClickHandlerDelegate onCancelDelegate = null)
     {
         UIControl_Container confirmContents = UISystem.CreateControl<UIControl_Container>("popup_contents_confirm");
-        confirmContents.FindControl<UIControl_Label>(deepSearch: true).MakeInfoUnique().text = bodyText;
-        confirmContents.FindControl<UIControl_Label>(deepSearch: true).text = bodyText;
+        confirmContents.FindControl<UIControl_Label>(recursive: true).MakeInfoUnique().text = bodyText;
+        confirmContents.FindControl<UIControl_Label>(recursive: true).text = bodyText;
 
-        confirmContents.FindControl<UIControl_Button>(deepSearch: true).MakeInfoUnique().textId = confirmTextId;
-        confirmContents.FindControl<UIControl_Button>(deepSearch: true).SetTextIdInChildLabels(confirmTextId);
+        confirmContents.FindControl<UIControl_Button>(recursive: true).MakeInfoUnique().textId = confirmTextId;
+        confirmContents.FindControl<UIControl_Button>(recursive: true).SetTextIdInChildLabels(confirmTextId);
 
-        confirmContents.FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIButtonClickHandler_Delegate(onYesButtonClicked));
+        confirmContents.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(onYesButtonClicked));
 
-        confirmContents.FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+        confirmContents.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
         {
             confirmContents.FindParent<UIControl_DrawCall>("popUpWindow").FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
         }));
@@ -109,13 +109,13 @@ public static class PopupWindows
     public static UIControl_Container DisplayTextEntryPopUp(string titleText, string caption, string defaultText, TextEnteredDelegate textEnteredDelegate, UIButtonClickHandler_Delegate.OnClickHandlerDelegate onCancelDelegate = null, int maxTextLength = 30, string buttonTextId = "okay_exclamation", int widthPercentageSS = 70, int heightPercentageSS = 40)
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>("popup_contents_text_entry");
-        contents.FindControl<UIControl_Label>("caption", deepSearch: true).text = caption;
-        UIControl_Button button = contents.FindControl<UIControl_Container>("ok_button", deepSearch: true).FindControl<UIControl_Button>(deepSearch: true);
+        contents.FindControl<UIControl_Label>("caption", recursive: true).text = caption;
+        UIControl_Button button = contents.FindControl<UIControl_Container>("ok_button", recursive: true).FindControl<UIControl_Button>(recursive: true);
         button.MakeInfoUnique().textId = buttonTextId;
         button.SetTextIdInChildLabels(buttonTextId);
-        button.AddHandler(new UIButtonClickHandler_Delegate(delegate
+        button.AddHandler(new UIButtonClickHandler_Delegate(delegate()
         {
-            string text = contents.FindControl<UIControl_Container>("textToSend", deepSearch: true).FindControl<UIControl_Label>(deepSearch: true).text;
+            string text = contents.FindControl<UIControl_Container>("textToSend", recursive: true).FindControl<UIControl_Label>(recursive: true).text;
             if (textEnteredDelegate != null)
             {
                 textEnteredDelegate(text);
@@ -126,7 +126,7 @@ public static class PopupWindows
             }
         }));
 
-        button.AddHandler(new UIButtonClickHandler_Delegate(delegate
+        button.AddHandler(new UIButtonClickHandler_Delegate(delegate()
         {
             contents.FindParent<UIControl_DrawCall>("popUpWindow").FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
         }));
@@ -135,7 +135,7 @@ public static class PopupWindows
 
         if (defaultText != null)
         {
-            contents.FindControl<UIControl_Container>("textToSend", deepSearch: true).FindControl<UIControl_Label>(deepSearch: true).text = defaultText;
+            contents.FindControl<UIControl_Container>("textToSend", recursive: true).FindControl<UIControl_Label>(recursive: true).text = defaultText;
         }
 
         return Game.uiDrawCall.Add(CreatePopUpWindowWithContents(titleText, widthPercentageSS, heightPercentageSS, contents, onCancelDelegate));
@@ -145,11 +145,11 @@ public static class PopupWindows
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>(layoutContainerId);
 
-        if (leftContents != null) contents.FindControl<UIControl_Container>("left_panel", deepSearch : true).Add(leftContents, dueToHardcodedConstructionOfUI : true);
-        if (rightContents != null) contents.FindControl<UIControl_Container>("right_panel", deepSearch : true).Add(rightContents, dueToHardcodedConstructionOfUI : true);
-        if (bottomContents != null) contents.FindControl<UIControl_Container>("bottom_panel", deepSearch: true).Add(bottomContents, dueToHardcodedConstructionOfUI: true);
+        if (leftContents != null) contents.FindControl<UIControl_Container>("left_panel", recursive: true).Add(leftContents, realign: true);
+        if (rightContents != null) contents.FindControl<UIControl_Container>("right_panel", recursive: true).Add(rightContents, realign: true);
+        if (bottomContents != null) contents.FindControl<UIControl_Container>("bottom_panel", recursive: true).Add(bottomContents, realign: true);
 
-        UIControl_Label levelText = contents.FindControl<UIControl_Label>("level_text", deepSearch: true);
+        UIControl_Label levelText = contents.FindControl<UIControl_Label>("level_text", recursive: true);
         if (levelText != null)
         {
             DEDebug.Log("found level text! ");
@@ -158,7 +158,7 @@ public static class PopupWindows
 
         UIControl_Container retVal = CreatePopUpWindowWithContents(title, height, width, contents, null);
 
-        UIControl_Sprite additionalStone = retVal.FindControl<UIControl_Sprite>("additional_stone", deepSearch: true);
+        UIControl_Sprite additionalStone = retVal.FindControl<UIControl_Sprite>("additional_stone", recursive: true);
         if (additionalStone != null)
         {
             additionalStone.visible = true;
@@ -196,7 +196,7 @@ public static class PopupWindows
 
         if (DE.isGC && obj is DEObject_Unit)
         {
-            UIControl_Container bottomPanel = retVal.FindControl<UIControl_Container>("bottom_panel", deepSearch: true);
+            UIControl_Container bottomPanel = retVal.FindControl<UIControl_Container>("bottom_panel", recursive: true);
             if (bottomPanel != null)
             {
                 bottomPanel.MakeInfoUnique();
@@ -228,7 +228,7 @@ public static class PopupWindows
         drawCallControl.info.offset = "-10%,10%";
 
 
-        UIControl_Sprite sprite = drawCallControl.FindControl<UIControl_Sprite>(deepSearch: true);
+        UIControl_Sprite sprite = drawCallControl.FindControl<UIControl_Sprite>(recursive: true);
         sprite.MakeInfoUnique();
         sprite.info.zOffsetId = string.Empty;
         sprite.info.offset = "0,0";
@@ -263,7 +263,7 @@ public static class PopupWindows
         UITextureAtlas atlas = retVal.atlas;
         UISprite spriteId = atlas.FindSprite(obj.spreadsheet.niceNameTextId);
 
-        UIControl_Sprite sprite = retVal.FindControl<UIControl_Sprite>(deepSearch: true);
+        UIControl_Sprite sprite = retVal.FindControl<UIControl_Sprite>(recursive: true);
         sprite.MakeInfoUnique();
 
         sprite.info.spriteId = spriteId.id;
@@ -424,10 +424,10 @@ public static class PopupWindows
     {
         UIControl_Container entryContents = UISystem.CreateControl<UIControl_Container>("popup_contents_donate");
 
-        entryContents.FindControl<UIControl_Label>("donate_text", deepSearch: true).text = UIText.Get("request_troops_dispatch_select", user);
+        entryContents.FindControl<UIControl_Label>("donate_text", recursive: true).text = UIText.Get("request_troops_dispatch_select", user);
         UI_ChatPanel.AddUpdateScrollbarHandlers(entryContents, requestData);
 
-        UIControl_Grid grid = entryContents.FindControl<UIControl_Grid>(deepSearch: true);
+        UIControl_Grid grid = entryContents.FindControl<UIControl_Grid>(recursive: true);
 
         Dictionary<string, UnitQuantity> availableUnits = UnitQuantity.MakeAvailableUnitsList(Game.lastKnownHomeTown);
 
@@ -448,7 +448,7 @@ public static class PopupWindows
                     requestData.totalTroopsDonated += unit.spreadsheet.housingSpace;
                     SendDispatchUnitMessage(unitQuantity, button, requestData);
                 }
-                UIControl_DrawCall dc = container.FindControl<UIControl_DrawCall>(deepSearch: true);
+                UIControl_DrawCall dc = container.FindControl<UIControl_DrawCall>(recursive: true);
                 if (dc != null)
                 {
                     dc.RemoveHandlersOfType<UIHandler_ColorFlashEffect>();
@@ -508,11 +508,11 @@ public static class PopupWindows
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>("settingsContents");
 
-        contents.FindControl<UIControl_Container>("btn_music", deepSearch: true).FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIHandler_SettingsButton_Audio_MusicOnOff());
-        contents.FindControl<UIControl_Container>("btn_sfx", deepSearch: true).FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIHandler_SettingsButton_Audio_SfxOnOff());
-        contents.FindControl<UIControl_Container>("btn_language", deepSearch: true).FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIHandler_SettingsButton_Language());
-        contents.FindControl<UIControl_Container>("btn_facebook", deepSearch: true).FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIHandler_SettingsButton_FacebookLogin());
-        contents.FindControl<UIControl_Container>("btn_more_apps", deepSearch: true).FindControl<UIControl_Button>(deepSearch: true).AddHandler((UIControlHandler_Delegate.UpdateDelegateFunc)null, (UIControl dc) => { Chartboost.showMoreApps(CBLocation.Default); });
+        contents.FindControl<UIControl_Container>("btn_music", recursive: true).FindControl<UIControl_Button>(recursive: true).AddHandler(new UIHandler_SettingsButton_Audio_MusicOnOff());
+        contents.FindControl<UIControl_Container>("btn_sfx", recursive: true).FindControl<UIControl_Button>(recursive: true).AddHandler(new UIHandler_SettingsButton_Audio_SfxOnOff());
+        contents.FindControl<UIControl_Container>("btn_language", recursive: true).FindControl<UIControl_Button>(recursive: true).AddHandler(new UIHandler_SettingsButton_Language());
+        contents.FindControl<UIControl_Container>("btn_facebook", recursive: true).FindControl<UIControl_Button>(recursive: true).AddHandler(new UIHandler_SettingsButton_FacebookLogin());
+        contents.FindControl<UIControl_Container>("btn_more_apps", recursive: true).FindControl<UIControl_Button>(recursive: true).AddHandler(new UIControlHandler_Delegate(null, (UIControl dc) => { ChartboostSDK.Chartboost.showMoreApps(CBLocation.Default); }));
 
         int width = 90;
         int height = 90;
@@ -536,7 +536,7 @@ public static class PopupWindows
             if (item != null)
             {
                 item.AddHandler(new UIHandler_AchievementItem(achievements.GetByIndex(i)));
-                achievementsContents.FindControl<UIControl_Grid>(deepSearch: true).Add(item);
+                achievementsContents.FindControl<UIControl_Grid>(recursive: true).Add(item);
             }
         }
 
@@ -547,8 +547,8 @@ public static class PopupWindows
     public static UIControl_Container DisplayBeingAttackedPopUp(string attackerName, int battleId, UIButtonClickHandler_Delegate.OnClickHandlerDelegate onCancelDelegate)
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>("popup_being_attacked");
-        contents.FindControl<UIControl_Label>(deepSearch: true).MakeInfoUnique().text = UIText.Get("you_are_being_attacked_by", attackerName);
-        contents.FindControl<UIControl_Label>(deepSearch: true).text = UIText.Get("you_are_being_attacked_by", attackerName);
+        contents.FindControl<UIControl_Label>(recursive: true).MakeInfoUnique().text = UIText.Get("you_are_being_attacked_by", attackerName);
+        contents.FindControl<UIControl_Label>(recursive: true).text = UIText.Get("you_are_being_attacked_by", attackerName);
 
         return Game.uiDrawCall.Add(CreatePopUpWindowWithContents(UIText.Get("attack!"), 50, 35, contents, onCancelDelegate));
     }
@@ -572,19 +572,19 @@ public static class PopupWindows
         if (bottomContents == null)
         {
             bottomContents = UISystem.CreateControl<UIControl_Container>("upgrade_panel_bottom");
-            bottomContents.FindControl<UIControl_Button>(deepSearch: true).AddHandler(onUpgradeHandler);
+            bottomContents.FindControl<UIControl_Button>(recursive: true).AddHandler(onUpgradeHandler);
 
-            bottomContents.FindControl<UIControl_Button>(deepSearch: true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+            bottomContents.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
             {
                 bottomContents.FindParent<UIControl_DrawCall>("popUpWindow").FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
             }));
 
-            bottomContents.FindControl<UIControl_Label>("time", deepSearch: true).text = UIText.Get("upgrade_time", RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(upgradeTime, true));
+            bottomContents.FindControl<UIControl_Label>("time", recursive: true).text = UIText.Get("upgrade_time", RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(upgradeTime, true));
 
 
-            bottomContents.FindControl<UIControl_Sprite>("currency", deepSearch: true).MakeInfoUnique().spriteId = DECurrencyTypeName.IconName(currencyType);
+            bottomContents.FindControl<UIControl_Sprite>("currency", recursive: true).MakeInfoUnique().spriteId = DECurrencyTypeName.IconName(currencyType);
 
-            bottomContents.FindControl<UIControl_Label>("cost", deepSearch: true).text = cost.ToString();
+            bottomContents.FindControl<UIControl_Label>("cost", recursive: true).text = cost.ToString();
         }
 
         string title = DE.isGC ? UIText.Get("upgrade") : UIText.Get("upgrade_to_level", obj.spreadsheet.niceName, (obj.level + 1).ToString());
@@ -614,7 +614,7 @@ public static class PopupWindows
         if (!highCommand.CanUpgrade(obj.objectTypeId, obj.level + 1))
         {
             upgradingBottomContents = UISystem.CreateControl<UIControl_Container>("info_bottom_text");
-            upgradingBottomContents.FindControl<UIControl_Label>(deepSearch: true).SetTextInChildLabels(UIText.Get("requires_high_command_upgrade"));
+            upgradingBottomContents.FindControl<UIControl_Label>(recursive: true).SetTextInChildLabels(UIText.Get("requires_high_command_upgrade"));
         }
 
         obj.level++;

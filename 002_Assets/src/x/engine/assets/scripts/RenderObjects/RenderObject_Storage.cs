@@ -8,8 +8,15 @@ public class RenderObject_Storage_Fill_Silver : RenderObject_Storage_Fill
 	private Priralin.UIControl_Sprite fill;
 	private bool hasSprites;
 
-	public RenderObject_Storage_Fill_Silver(DEObject obj) : base(obj, DECurrencyType.Currency0)
+	private string fillPrefix;
+
+	public RenderObject_Storage_Fill_Silver(DEObject obj) : this(obj, DECurrencyType.Currency0, "silver_storage_L1_fill_")
 	{
+	}
+
+	protected RenderObject_Storage_Fill_Silver(DEObject obj, DECurrencyType currencyType, string fillPrefix) : base(obj, currencyType)
+	{
+		this.fillPrefix = fillPrefix;
 	}
 
 	protected override void CreateSprites()
@@ -46,7 +53,7 @@ public class RenderObject_Storage_Fill_Silver : RenderObject_Storage_Fill
 
 		if (percentageFull > 0)
 		{
-			fill = CreateFillSprite("silver_storage_L1_fill_", bg, atlas);
+			fill = CreateFillSprite(fillPrefix, bg, atlas);
 			if (fill != null)
 			{
 				container.Add(fill, true);

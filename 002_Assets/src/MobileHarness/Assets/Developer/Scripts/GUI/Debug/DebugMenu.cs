@@ -2,11 +2,9 @@ using UnityEngine;
 
 using System.Collections.Generic;
 
-namespace AudioTestSpace
-{
     public static partial class DebugMenu
     {
-        public delegate void OnMenuOption(out string buttonText, bool pressed);
+        public delegate void OnMenuOption(out string buttonText, bool pressed, ref string text);
 
         public class DebugMenuOption
         {
@@ -15,6 +13,7 @@ namespace AudioTestSpace
 
             public OnMenuOption option;
             public bool state;
+            public string text;
 
             public string sectionName;
 
@@ -104,8 +103,8 @@ namespace AudioTestSpace
 
                 string ot, st;
 
-                optionObj.option(out ot, false);
-                option(out st, false);
+                optionObj.option(out ot, false, ref optionObj.text);
+                option(out st, false, ref text);
 
                 return ot == st;
             }
@@ -289,7 +288,7 @@ namespace AudioTestSpace
                 {
                     string outText;
 
-                    option.option(out outText, option.state);
+                    option.option(out outText, option.state, ref option.text);
 
                     option.state = DrawButton(outText, ref buttonPos, buttonSize);
                 }
@@ -314,4 +313,3 @@ namespace AudioTestSpace
             }
         }
     }
-}

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using AudioTestSpace;
 
 public static class BattleLog
 {

@@ -1,0 +1,4 @@
+public class InAppPurchaseManager_AndroidAmazon : InAppPurchaseManager_Store
+{
+	public InAppPurchaseManager_AndroidAmazon() : base("Amazon") {}
+}

@@ -1,0 +1,4 @@
+public class InAppPurchaseManager_UnityPlayer : InAppPurchaseManager_Store
+{
+	public InAppPurchaseManager_UnityPlayer() : base("Unity player (placeholder)") {}
+}

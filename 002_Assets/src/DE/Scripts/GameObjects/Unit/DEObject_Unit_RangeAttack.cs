@@ -1,0 +1,39 @@
+using UnityEngine;
+
+/// <summary>
+/// A unit that attacks from a distance: it takes its place in a firing line, then fires on each "do" frame of its attack.
+/// </summary>
+public abstract class DEObject_Unit_RangeAttack : DEObject_Unit {
+
+    protected DEObject_Unit_RangeAttack() {
+        _isRangedAttackUnit = true;
+    }
+
+    protected void ConfigureStates_RangeAttack( UnitState_Idle.FindTargetFunc findTarget, UnitState_Pursue_Distance pursue ) {
+        stateMachine.Add( StateId.Idle, new UnitState_Idle( this, findTarget ) );
+        stateMachine.Add( StateId.Idle_WithDelay, new UnitState_IdleWithDelay( this ) );
+        stateMachine.Add( StateId.IdleMove, new UnitState_IdleMove( this ) );
+        stateMachine.Add( StateId.IdleSheltered, new UnitState_IdleSheltered( this, FindTarget_ClosestEnemyUnit ) );
+        stateMachine.Add( StateId.Pursue, pursue );
+        stateMachine.Add( StateId.Attack, new UnitState_DistanceAttackFormation( this ) );
+        stateMachine.Add( StateId.EffectiveAttack, new UnitState_Attack_Distance( this ) );
+        stateMachine.Add( StateId.Knockback, new UnitState_Knockback( this ) );
+        stateMachine.Add( StateId.Dead, new UnitState_Die( this ) );
+        stateMachine.Add( StateId.Retreat, new UnitState_Retreat( this ) );
+        stateMachine.Add( StateId.DeployWin, new UnitState_DeployWin( this ) );
+        stateMachine.Add( StateId.DeployLose, new UnitState_DeployLose( this ) );
+    }
+
+    /// <summary>
+    /// Fires a shot at the target.
+    /// </summary>
+    public virtual void DoFire() {
+        DEObject_Projectile_Shot shot = new DEObject_Projectile_Shot();
+        shot.owner = this;
+        shot.target = targetObject;
+        shot.damageCaused = spreadsheet.damagePerAttack;
+        shot.isFromAttackingFaction = !friendly;
+        shot.SetPosition( position3D + new Vector3( 0, 0, 0.4f ) );
+        world.AddObject( shot );
+    }
+}

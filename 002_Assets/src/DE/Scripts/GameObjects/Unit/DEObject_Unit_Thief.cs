@@ -1,0 +1,39 @@
+/// <summary>
+/// The close combat raider: an attacker goes for the structures that hold currency first.
+/// </summary>
+public class DEObject_Unit_Thief : DEObject_Unit {
+
+    public DEObject_Unit_Thief() {
+        stateMachine.Add( StateId.Idle, new UnitState_Idle( this, FindTarget_Thief, FindTarget_FavorStructure ) );
+        stateMachine.Add( StateId.Idle_WithDelay, new UnitState_IdleWithDelay( this ) );
+        stateMachine.Add( StateId.IdleMove, new UnitState_IdleMove( this ) );
+        stateMachine.Add( StateId.IdleSheltered, new UnitState_IdleSheltered( this, FindTarget_ClosestEnemyUnit ) );
+        stateMachine.Add( StateId.Pursue, new UnitState_Pursue_Melee( this ) );
+        stateMachine.Add( StateId.Attack, new UnitState_Attack_Melee( this ) );
+        stateMachine.Add( StateId.Knockback, new UnitState_Knockback( this ) );
+        stateMachine.Add( StateId.Dead, new UnitState_Die( this ) );
+        stateMachine.Add( StateId.Retreat, new UnitState_Retreat( this ) );
+        stateMachine.Add( StateId.DeployWin, new UnitState_DeployWin( this ) );
+        stateMachine.Add( StateId.DeployLose, new UnitState_DeployLose( this ) );
+        SetState( StateId.Idle );
+    }
+
+    public override string objectTypeId {
+        get {
+            return "thief";
+        }
+    }
+
+    public static string spreadsheetName {
+        get {
+            return "Spreadsheets/Units/Thief";
+        }
+    }
+
+    public DEObject FindTarget_Thief() {
+        if( friendly ) {
+            return FindTarget_FavorStructure();
+        }
+        return world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_ResourceHolder>( position2D, FindTargetFunc<DEObject_ResourceHolder> );
+    }
+}
