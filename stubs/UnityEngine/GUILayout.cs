@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): GUILayout, GUI controls placed one after another in vertical and horizontal groups,
-// and GUILayoutOption (a fixed width or height).
+// Stand-in for the Unity engine (UnityEngine): GUILayout, GUI controls placed one after another in vertical and horizontal groups, and GUILayoutOption.
 using System.Collections.Generic;
 
 namespace UnityEngine

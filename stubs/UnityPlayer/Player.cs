@@ -9,9 +9,11 @@
 //   type TEXT               type TEXT (into the on-screen keyboard when it is up)
 //   scroll D                turn the mouse wheel by D
 //   pause / resume          OnApplicationPause(true / false)
-//   dump                    after the next frame, list the GUI controls drawn in it, then "end of screen"
+//   dump                    after the next frame, list the visible UI controls ("id x,y wxh [sprite] "text"") and the GUI
+//                           controls drawn in it, then "end of screen"
 //   quit                    OnApplicationQuit, then exit
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -74,11 +76,29 @@ public class Player
     }
 
     // Reads the script as the frames go: each step applies a command's input for one frame.
+    // A script on standard input is read on a thread of its own, so the frames go on while no command has come.
     IEnumerator<bool> Commands( TextReader script )
     {
-        string line;
-        while( ( line = script.ReadLine() ) != null )
+        BlockingCollection<string> lines = new BlockingCollection<string>();
+        Thread reader = new Thread( () =>
         {
+            string read;
+            while( ( read = script.ReadLine() ) != null )
+            {
+                lines.Add( read );
+            }
+            lines.CompleteAdding();
+        } );
+        reader.IsBackground = true;
+        reader.Start();
+        while( !lines.IsCompleted )
+        {
+            string line;
+            if( !lines.TryTake( out line ) )
+            {
+                yield return true;
+                continue;
+            }
             string[] a = line.Trim().Split( ' ', 2 );
             string rest = a.Length > 1 ? a[ 1 ] : string.Empty;
             float[] n = a[ 0 ] == "type" || a[ 0 ] == "key" ? null : Numbers( rest );
@@ -160,12 +180,40 @@ public class Player
         Input.SetMousePosition( new Vector2( x, Screen.height - y ) );
     }
 
+    // Each visible control of the game's UI: id, screen rect, [sprite] and "text", then the GUI controls of the frame.
     void Dump()
     {
+        if( Game.uiDrawCall != null )
+        {
+            Game.uiDrawCall.Accept( new ControlPrinter() );
+        }
         foreach( GUI.Control c in GUI.drawn )
         {
             Console.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0} \"{1}\" {2},{3} {4}x{5}", c.kind, c.text, c.rect.x, c.rect.y, c.rect.width, c.rect.height ) );
         }
         Console.WriteLine( "end of screen" );
+    }
+
+    class ControlPrinter : UIControlVisitor
+    {
+        public VisitResult Visit( UIControl c, int depth )
+        {
+            if( !c.visible )
+            {
+                return VisitResult.SkipBranch;
+            }
+            Rect r = c.ComputeScreenRect();
+            string line = string.Format( CultureInfo.InvariantCulture, "{0} {1},{2} {3}x{4}", c.id, Math.Round( r.x ), Math.Round( r.y ), Math.Round( r.width ), Math.Round( r.height ) );
+            if( c is UIControl_Sprite && !string.IsNullOrEmpty( c.info.spriteId ) )
+            {
+                line += " [" + c.info.spriteId + "]";
+            }
+            if( c is UIControl_Label )
+            {
+                line += " \"" + ( (UIControl_Label)c ).text + "\"";
+            }
+            Console.WriteLine( line );
+            return VisitResult.Continue;
+        }
     }
 }
