@@ -114,6 +114,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
                 if (storages[i] != null)
                     storages[i].Restore(data.GetData("storageData_" + i));
             }
+            ObtainStartingAmounts();
 
             return true;
         }

@@ -23,10 +23,9 @@ namespace UnityEngine
 
         public static Quaternion AngleAxis( float angle, Vector3 axis )
         {
-            Vector3 n = axis.normalized;
             float half = angle * Mathf.PI / 360f;
-            float s = (float)Math.Sin( half );
-            return new Quaternion( n.x * s, n.y * s, n.z * s, (float)Math.Cos( half ) );
+            float s = (float)Math.Sin( half ) / (float)Math.Sqrt( axis.x * axis.x + axis.y * axis.y + axis.z * axis.z );
+            return new Quaternion( axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos( half ) );
         }
 
         // As in Unity: a rotation of z degrees about the z axis, then x about the x axis, then y about the y axis.
@@ -59,8 +58,8 @@ namespace UnityEngine
         public static Vector3 operator *( Quaternion q, Vector3 v )
         {
             Vector3 u = new Vector3( q.x, q.y, q.z );
-            Vector3 t = 2f * Cross( u, v );
-            return v + q.w * t + Cross( u, t );
+            Vector3 t = Cross( u, v ) * 2f;
+            return v + t * q.w + Cross( u, t );
         }
 
         static Vector3 Cross( Vector3 a, Vector3 b )

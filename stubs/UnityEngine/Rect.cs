@@ -40,8 +40,6 @@ namespace UnityEngine
             set { height = value - y; }
         }
 
-        public Vector2 center { get { return new Vector2( x + width / 2f, y + height / 2f ); } }
-
         // Inside when x <= p.x < xMax and y <= p.y < yMax, as in Unity.
         public bool Contains( Vector2 point )
         {

@@ -4,6 +4,12 @@ using Xunit;
 // The game's model through its own code: data written and read back, currency, units' states.
 public class GameModelTests
 {
+	// as Game.Start does: the object types' spreadsheets
+	public GameModelTests()
+	{
+		Middleware.InitSpreadsheetSystem();
+	}
+
 	[Fact]
 	public void ObjectDataRoundTripsThroughItsBytesAndBase64()
 	{
@@ -31,5 +37,56 @@ public class GameModelTests
 			Assert.Equal( 1.5f, back.GetData( "inner" ).GetFloat( "speed" ) );
 			Assert.Equal( 42, back.GetInt( "missing", 42 ) );
 		}
+	}
+
+	[Fact]
+	public void CurrencyIsDepositedWithdrawnAndLootedThroughTheStorages()
+	{
+		DEGameState home = DEDefaultGameState.Create();
+		DEObject_HighCommand hq = home.RetrieveFirst<DEObject_HighCommand>();
+		Assert.Equal( 1000, hq.GetUnitsStored( DECurrencyType.Currency0 ) );
+
+		// what the storages can't hold comes back; a withdrawal is all or nothing
+		Assert.Equal( 1000, home.DepositCurrency( DECurrencyType.Currency0, 5000 ) );
+		Assert.Equal( 5000, hq.GetUnitsStored( DECurrencyType.Currency0 ) );
+		Assert.False( home.DeductCurrency( DECurrencyType.LifeForce, 1001 ) );
+		Assert.True( home.DeductCurrency( DECurrencyType.LifeForce, 400 ) );
+		Assert.Equal( 600, hq.GetUnitsStored( DECurrencyType.LifeForce ) );
+
+		// the target world as a battle loads it: a hit that takes a quarter of the hitpoints takes a quarter of the currency
+		DEGameState target = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		DEObject_HighCommand targetHq = target.RetrieveFirst<DEObject_HighCommand>();
+		targetHq.TakeHit( targetHq.hitPoints / 4, UnityEngine.Vector2.one, null );
+		Assert.Equal( 750, targetHq.GetUnitsStored( DECurrencyType.Currency0 ) );
+		Assert.Equal( 250, target.battleSummary.currencyATaken );
+		Assert.Equal( 250, target.battleSummary.currencyBTaken );
+		Assert.True( home.DepositLoot( target.battleSummary ) );
+		Assert.Equal( 850, hq.GetUnitsStored( DECurrencyType.LifeForce ) );
+	}
+
+	[Fact]
+	public void UnitSwitchesStatesInOrderAsTheBattleDrivesIt()
+	{
+		DEGameState world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		DEObjectData create = new DEObjectData();
+		create.SetString( "id", "create" );
+		create.SetString( "objectTypeId", "soldier" );
+		create.SetInt( "level", 1 );
+		create.SetVector2( "pos", new UnityEngine.Vector2( 2.5f, 2.5f ) );
+		create.SetInt( "houseId", 7 );
+		Assert.True( world.ProcessMessage( create ) );
+		world.ProcessAddAndRemoveLists();
+		DEObject_Unit_Soldier soldier = world.RetrieveFirst<DEObject_Unit_Soldier>();
+		Assert.Equal( StateId.Idle, soldier.stateMachine.currentStateId );
+
+		// with no house to move about in, IdleMove's start switches back to Idle: the switch made on entering wins
+		soldier.stateMachine.SetState( StateId.IdleMove );
+		Assert.Equal( StateId.Idle, soldier.stateMachine.currentStateId );
+
+		world.StartRetreat();
+		Assert.Equal( StateId.Retreat, soldier.stateMachine.currentStateId );
+		world.KillAttackingUnits();
+		Assert.Equal( StateId.Dead, soldier.stateMachine.currentStateId );
+		Assert.Equal( 1, world.battleSummary.killedAttackingHousedUnits.Size() );
 	}
 }

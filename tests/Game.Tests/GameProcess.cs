@@ -100,6 +100,70 @@ public sealed class GameProcess : IDisposable
 		return Printed().Count( match );
 	}
 
+	// The controls on screen now: the lines of one dump ("id x,y wxh [sprite] "text"").
+	public string[] Screen()
+	{
+		int before = Count( l => l == "end of screen" );
+		Send( "dump" );
+		Stopwatch clock = Stopwatch.StartNew();
+		while( Count( l => l == "end of screen" ) == before )
+		{
+			if( clock.Elapsed.TotalSeconds > 30 || process.HasExited )
+			{
+				throw new TimeoutException( "No dump came; it printed:\n" + string.Join( "\n", Printed().TakeLast( 60 ) ) );
+			}
+			Thread.Sleep( 20 );
+		}
+		string[] all = Printed();
+		int end = Array.FindLastIndex( all, l => l == "end of screen" );
+		int start = Array.FindLastIndex( all, end - 1, l => l == "end of screen" ) + 1;
+		return all.Skip( start ).Take( end - start ).Where( l => Control( l ) != null ).ToArray();
+	}
+
+	// Dumps until a control line matches, and returns it.
+	public string WaitForScreen( Func<string, bool> match, int seconds = 60 )
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		string[] screen;
+		do
+		{
+			screen = Screen();
+			string found = screen.FirstOrDefault( match );
+			if( found != null )
+			{
+				return found;
+			}
+			Thread.Sleep( 200 );
+		}
+		while( clock.Elapsed.TotalSeconds < seconds );
+		throw new TimeoutException( "Not on screen; the screen was:\n" + string.Join( "\n", screen ) );
+	}
+
+	// Clicks the centre of a control line of a dump, then lets the game take it.
+	public void ClickLine( string line )
+	{
+		float[] r = Control( line );
+		Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", r[ 0 ] + r[ 2 ] / 2, r[ 1 ] + r[ 3 ] / 2 ) );
+		Send( "wait 20" );
+	}
+
+	// Clicks the first control on screen whose line matches.
+	public void Click( Func<string, bool> match )
+	{
+		ClickLine( WaitForScreen( match ) );
+	}
+
+	// x, y, width, height of a control line, or null for another line.
+	public static float[] Control( string line )
+	{
+		System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match( line, @"^(\S+) (-?[\d.]+),(-?[\d.]+) ([\d.]+)x([\d.]+)" );
+		if( !m.Success )
+		{
+			return null;
+		}
+		return Enumerable.Range( 2, 4 ).Select( i => float.Parse( m.Groups[ i ].Value, System.Globalization.CultureInfo.InvariantCulture ) ).ToArray();
+	}
+
 	public bool WaitForExit( int seconds = 30 )
 	{
 		return process.WaitForExit( seconds * 1000 );

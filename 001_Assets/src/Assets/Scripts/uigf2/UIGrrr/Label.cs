@@ -76,8 +76,6 @@ namespace Priralin
 			UIBitmapFont bestFont = GetBitmapFont(this.fontSize);
 			if(bestFont != null)
 			{
-				bestFont.ReadTextureRect(GetTextureAtlas());
-				
 				if(info.fontSize != null && info.fontSize.Length > 0 && parent != null)
 				{
 					Rect parentRect = parent.dimensions;
@@ -86,6 +84,10 @@ namespace Priralin
 				}
 				else if(font != null)
 					fontSize = bestFont.charSize;
+
+				// the bitmap for the size just read: the one Draw will print with
+				bestFont = GetBitmapFont(this.fontSize);
+				bestFont.ReadTextureRect(GetTextureAtlas());
 
 				if(!info.fitToParentWidth)
 				{ // then label simply sets its dimensions to fit the text
