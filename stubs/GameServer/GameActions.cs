@@ -44,12 +44,19 @@ public class GameActions
                 break;
 
             case "retrieve_for_editing":
-                response = World( request.GetInt( "worldId" ) );
+                DEGameState home = DEGameState.FromData( World( request.GetInt( "worldId" ) ) );
+                DEObject_Removable.GiveoutRemovables( home );
+                worlds[ home.worldId ] = home.ToData();
+                response = worlds[ home.worldId ];
                 break;
 
             case "edit_action":
                 int worldId = int.Parse( request.GetString( "worldId" ) );
                 DEGameState world = DEGameState.FromData( World( worldId ) );
+                for( int i = 0; request.GetData( "data" ).ContainsKey( i.ToString() ); i++ )
+                {
+                    Console.WriteLine( "GameServer: command " + request.GetData( "data" ).GetData( i.ToString() ).GetString( "id" ) + " world " + worldId );
+                }
                 if( !world.ProcessMessages( request.GetData( "data" ) ) )
                 {
                     status = "some commands failed";
@@ -144,6 +151,26 @@ public class GameActions
                 return null;
         }
         return response;
+    }
+
+    // Springs the traps of every stored world, as an attack that walked over them would; returns how many.
+    public int SpringTraps()
+    {
+        int sprung = 0;
+        foreach( int worldId in new List<int>( worlds.Keys ) )
+        {
+            DEGameState world = DEGameState.FromData( worlds[ worldId ] );
+            foreach( DEObject_Trap trap in world.GetObjects<DEObject_Trap>( null ) )
+            {
+                if( trap != null && trap.hitPoints > 0 )
+                {
+                    trap.hitPoints = 0;
+                    sprung++;
+                }
+            }
+            worlds[ worldId ] = world.ToData();
+        }
+        return sprung;
     }
 
     // The stored world; a world id this server hasn't made (the client keeps its id from an earlier server) gets a new town.

@@ -112,7 +112,11 @@ public class GameServer
         string action = request.GetString( "action" );
         string status;
         ServerTime.InitServerDateTime( ServerClock.now );
-        DEObjectData response = actions.Handle( action, request, out status );
+        DEObjectData response;
+        lock( actions )
+        {
+            response = actions.Handle( action, request, out status );
+        }
         int worldId = response != null ? response.GetInt( "worldId", request.GetInt( "playerWorldId", -1 ) ) : request.GetInt( "playerWorldId", -1 );
         if( response == null )
         {
@@ -123,6 +127,15 @@ public class GameServer
             Answer( context, 200, session.serverRC4.EncodeWithChecksum( response ).ToBytes() );
         }
         Console.WriteLine( "GameServer: POST " + action + " world " + worldId + " -> " + status );
+    }
+
+    // Springs the traps of the stored worlds between requests (the command "spring_traps").
+    public int SpringTraps()
+    {
+        lock( actions )
+        {
+            return actions.SpringTraps();
+        }
     }
 
     static void Answer( HttpListenerContext context, int statusCode, byte[] bytes )

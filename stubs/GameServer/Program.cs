@@ -1,12 +1,15 @@
 // The game server stand-in (a plain server that lets the client run, not the product's server): the command line.
 // It serves the port that Config/Config names, and reads commands from standard input:
 //   advance [d.]hh:mm:ss    move the server's clock forward
+//   spring_traps            spring the traps of every stored world, as an attack would
 using System;
 using System.Threading;
 using Priralin;
 
 public static class Program
 {
+    static GameServer server;
+
     public static int Main( string[] args )
     {
         ConfigFileContents config = ConfigFileParser.ParseTextResource( "Config/Config" );
@@ -14,12 +17,14 @@ public static class Program
         Uri serverUrl = new Uri( config.GetString( serverPrefix + "_server_url" ) );
 
         Middleware.InitSpreadsheetSystem();
+        UIText.Init( Spreadsheet.FromResourceName( "Spreadsheets/Text/GameText" ), () => "en" );
 
         Thread commands = new Thread( ReadCommands );
         commands.IsBackground = true;
         commands.Start();
 
-        new GameServer( serverUrl.Port ).Run();
+        server = new GameServer( serverUrl.Port );
+        server.Run();
         return 0;
     }
 
@@ -34,6 +39,10 @@ public static class Program
             {
                 ServerClock.Advance( time );
                 Console.WriteLine( "GameServer: server time " + ServerClock.now.ToString( "u" ) );
+            }
+            else if( words.Length == 1 && words[ 0 ] == "spring_traps" )
+            {
+                Console.WriteLine( "GameServer: sprang " + server.SpringTraps() + " traps" );
             }
             else if( words.Length > 0 )
             {

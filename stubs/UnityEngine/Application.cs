@@ -23,14 +23,14 @@ namespace UnityEngine
             {
                 if( _dataPath == null )
                 {
-                    _dataPath = FindAssets( Directory.GetCurrentDirectory() ) ?? FindAssets( AppContext.BaseDirectory );
+                    _dataPath = Path.Combine( RepositoryRoot, "002_Assets", "src", "Assets" );
                 }
                 return _dataPath;
             }
             internal set { _dataPath = value; }
         }
 
-        // The folder of saved data (PlayerPrefs): GAME_DATA_DIR when set, else .data at the repository's root.
+        // The folder of saved data (PlayerPrefs): GAME_DATA_DIR when set, else .data at the repository's root; made when missing.
         public static string persistentDataPath
         {
             get
@@ -40,10 +40,10 @@ namespace UnityEngine
                     _persistentDataPath = Environment.GetEnvironmentVariable( "GAME_DATA_DIR" );
                     if( string.IsNullOrEmpty( _persistentDataPath ) )
                     {
-                        _persistentDataPath = Path.GetFullPath( Path.Combine( dataPath, "..", "..", "..", ".data" ) );
+                        _persistentDataPath = Path.Combine( RepositoryRoot, ".data" );
                     }
-                    Directory.CreateDirectory( _persistentDataPath );
                 }
+                Directory.CreateDirectory( _persistentDataPath );
                 return _persistentDataPath;
             }
             internal set { _persistentDataPath = value; }
@@ -71,14 +71,19 @@ namespace UnityEngine
             Console.WriteLine( "Application.OpenURL: " + url );
         }
 
-        static string FindAssets( string start )
+        // The first folder holding 002_Assets/src/Assets, going up from the current directory, then from the program's.
+        static string RepositoryRoot
+        {
+            get { return FindRepository( Directory.GetCurrentDirectory() ) ?? FindRepository( AppContext.BaseDirectory ); }
+        }
+
+        static string FindRepository( string start )
         {
             for( DirectoryInfo dir = new DirectoryInfo( start ); dir != null; dir = dir.Parent )
             {
-                string assets = Path.Combine( dir.FullName, "002_Assets", "src", "Assets" );
-                if( Directory.Exists( assets ) )
+                if( Directory.Exists( Path.Combine( dir.FullName, "002_Assets", "src", "Assets" ) ) )
                 {
-                    return assets;
+                    return dir.FullName;
                 }
             }
             return null;

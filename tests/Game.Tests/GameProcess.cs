@@ -47,6 +47,29 @@ public sealed class GameProcess : IDisposable
 		return new GameProcess( "UnityPlayer", "--script -", dataDir );
 	}
 
+	// The game of a new player (the server must run): types the name into the name window, continues, and waits for the town.
+	public static GameProcess NewPlayer( string dataDir, string name )
+	{
+		GameProcess game = Game( dataDir );
+		game.WaitForScreen( l => l.StartsWith( "dataEntryPage " ) );
+		game.Send( "wait 30" );
+		game.Send( "type " + name );
+		game.Send( "wait 5" );
+		game.Send( "key Return" );
+		game.Send( "wait 60" );
+		game.Click( l => l.StartsWith( "text " ) && l.EndsWith( "\"Continue\"" ) );
+		Stopwatch clock = Stopwatch.StartNew();
+		while( game.Screen().Any( l => l.StartsWith( "dataEntryPage " ) ) )
+		{
+			if( clock.Elapsed.TotalSeconds > 60 )
+			{
+				throw new TimeoutException( "The name window stayed; it printed:\n" + string.Join( "\n", game.Printed().TakeLast( 60 ) ) );
+			}
+			Thread.Sleep( 200 );
+		}
+		return game;
+	}
+
 	public static string NewDataDir()
 	{
 		string dir = Path.Combine( Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString( "N" ) );
@@ -151,6 +174,16 @@ public sealed class GameProcess : IDisposable
 	public void Click( Func<string, bool> match )
 	{
 		ClickLine( WaitForScreen( match ) );
+	}
+
+	// A new player's first start: the name window takes the name, and Continue leads to the town.
+	public void EnterName( string name )
+	{
+		WaitForScreen( l => l.StartsWith( "dataEntryPage " ) );
+		Send( "type " + name );
+		WaitForScreen( l => l.StartsWith( "input " ) && l.EndsWith( "\"" + name + "\"" ) );
+		Click( l => l.StartsWith( "createButton " ) );
+		WaitForScreen( l => l.StartsWith( "playerName " ) && l.EndsWith( "\"" + name + "\"" ) );
 	}
 
 	// x, y, width, height of a control line, or null for another line.

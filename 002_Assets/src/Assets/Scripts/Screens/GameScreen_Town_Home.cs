@@ -115,6 +115,10 @@ public class GameScreen_Town_Home : GameScreen_Town
 		{
 			messageQueue.Flush();
 		}
+		if (start)
+		{
+			DELocalNotificationScheduler.RescheduleNotifications(world);
+		}
 
 		base.OnApplicationPause(start);
 	}
@@ -127,6 +131,7 @@ public class GameScreen_Town_Home : GameScreen_Town
 			messageQueue = null;
 		}
 		sendMessageFunc = null;
+		DELocalNotificationScheduler.RescheduleNotifications(world);
 
 		Input_StructureMovement.Shutdown();
 

@@ -511,6 +511,11 @@ public class Game : MonoBehaviour
 
 		AudioManager.OnGuiDebug();
 
+		if (PlayerPrefs.GetInt("DebugMenu", 0) == 1)
+		{
+			DebugMenu.GuiUpdate();
+		}
+
 		if(PersistentData.GetInt("UI.InteractionPriority", 0) == 1)
 		{
 			GUI.Label(new Rect(0, 0, 100, 100), "Int Prrty=" + uiRoot.currentInteractionPriority);

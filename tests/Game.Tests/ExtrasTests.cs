@@ -1,0 +1,265 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 9: achievements, settings, sound, notifications, analytics, the debug menu and the build-version check.
+// Each job run in the player against the server stand-in; the rules they rest on through the game's own classes.
+public class ExtrasTests
+{
+	public ExtrasTests()
+	{
+		Middleware.InitSpreadsheetSystem();
+		Priralin.UIText.Init( Priralin.Spreadsheet.FromResourceName( "Spreadsheets/Text/GameText" ), DELanguageSetting.CurrentLanguageId );
+	}
+
+	// A new player in a fresh data dir (with these PlayerPrefs lines): named, in the home town.
+	static GameProcess Town( params string[] prefs )
+	{
+		string dir = GameProcess.NewDataDir();
+		File.WriteAllLines( Path.Combine( dir, "PlayerPrefs.txt" ), prefs );
+		GameProcess game = GameProcess.Game( dir );
+		game.WaitForScreen( l => l.StartsWith( "caption " ) && l.EndsWith( "\"Enter name\"" ) );
+		game.Send( "type Tester" );
+		game.Click( l => l.StartsWith( "text " ) && l.EndsWith( "\"Continue\"" ) );
+		game.WaitForScreen( l => l.StartsWith( "playerName " ) && l.EndsWith( "\"Tester\"" ) );
+		game.WaitForScreen( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_settings]" ) );
+		return game;
+	}
+
+	static string Crystals( GameProcess game )
+	{
+		string[] screen = game.Screen();
+		int button = Array.FindIndex( screen, l => l.StartsWith( "premiumCurrencyButton " ) );
+		return screen.Skip( button ).First( l => l.StartsWith( "text " ) ).Split( '"' )[ 1 ];
+	}
+
+	[Fact]
+	public void AchievementMetIsClaimedForCrystalsAndTheVideoOneWaitsForAnAd()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Town() )
+		{
+			// the badge is up: "First Steps" is claimable
+			game.WaitForScreen( l => l.StartsWith( "achievementsTagExclamation " ) );
+			Assert.Equal( "500", Crystals( game ) );
+			game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_achievements]" ) );
+			string[] popup = game.Screen().SkipWhile( l => !l.StartsWith( "popup_title " ) ).ToArray();
+			if( popup.Length == 0 || !popup.Any( l => l.EndsWith( "\"First Steps\"" ) ) )
+			{
+				game.WaitForScreen( l => l.EndsWith( "\"First Steps\"" ) );
+				popup = game.Screen().SkipWhile( l => !l.StartsWith( "popup_title " ) ).ToArray();
+			}
+
+			// "Movie Buff": the ad stand-in has no video, so 0 of 1 and no claim button before "First Steps"
+			int video = Array.FindIndex( popup, l => l.EndsWith( "\"Movie Buff\"" ) );
+			int firstSteps = Array.FindIndex( popup, l => l.EndsWith( "\"First Steps\"" ) );
+			Assert.Contains( popup.Skip( video ).Take( firstSteps - video ), l => l.StartsWith( "achievement_progress_text " ) && l.EndsWith( "\"0/1\"" ) );
+			Assert.DoesNotContain( popup.Skip( video ).Take( firstSteps - video ), l => l.StartsWith( "achievement_reward_button " ) );
+			Assert.Contains( popup.Skip( firstSteps ), l => l.StartsWith( "reward_text " ) && l.EndsWith( "\"10 x\"" ) );
+
+			game.ClickLine( popup.Skip( firstSteps ).First( l => l.StartsWith( "button_background " ) ) );
+			game.WaitForScreen( l => l.StartsWith( "achievement_description " ) && l.EndsWith( "\"First steps, step 2.\"" ) );
+			Assert.Equal( "510", Crystals( game ) );
+			game.WaitFor( l => l.StartsWith( "Analytics.LogEvent(Achievements," ) );
+			server.WaitFor( l => l.StartsWith( "GameServer: POST edit_action" ) );
+		}
+	}
+
+	[Fact]
+	public void AchievementsNeedTheirGoalAndTheLikeOneAsksForASignIn()
+	{
+		DEGameState world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		DEAchievements achievements = world.achievements;
+		int crystals = world.runes;
+
+		// no ad video: nothing to claim; logged out of the sign-in service: "I like it" gives nothing
+		Assert.False( achievements.Claim( "watchVideo" ) );
+		Assert.True( achievements.GetById( "ilikeit" ).CanBeClaimed() );
+		Assert.False( achievements.Claim( "ilikeit" ) );
+		Assert.False( achievements.Claim( "aligned" ) );
+		Assert.Equal( crystals, world.runes );
+
+		// the goal met: claimed once for its reward, then the next step waits
+		int claimable = achievements.CountClaimable();
+		Assert.True( world.ProcessMessage( Claim( "first_steps" ) ) );
+		Assert.Equal( crystals + 10, world.runes );
+		Assert.Equal( claimable - 1, achievements.CountClaimable() );
+		Assert.False( world.ProcessMessage( Claim( "first_steps" ) ) );
+	}
+
+	static DEObjectData Claim( string achievementId )
+	{
+		DEObjectData message = new DEObjectData();
+		message.SetString( "id", "claimAchievement" );
+		message.SetString( "achievementId", achievementId );
+		return message;
+	}
+
+	[Fact]
+	public void SettingsTurnMusicAndSoundOffAndCycleTheLanguage()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Town() )
+		{
+			game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_settings]" ) );
+			string[] popup = game.Screen().SkipWhile( l => !l.StartsWith( "settingsContents " ) ).ToArray();
+			Func<string, string> button = id => popup.SkipWhile( l => !l.StartsWith( id + " " ) ).First( l => l.StartsWith( "text " ) );
+			Assert.EndsWith( "\"On\"", button( "btn_music" ) );
+			Assert.EndsWith( "\"English\"", button( "btn_language" ) );
+			Assert.EndsWith( "\"Logged out\"", button( "btn_facebook" ) );
+
+			game.ClickLine( button( "btn_music" ) );
+			game.ClickLine( button( "btn_sfx" ) );
+			game.ClickLine( button( "btn_language" ) );
+			game.ClickLine( button( "btn_facebook" ) );
+			game.ClickLine( button( "btn_more_apps" ) );
+			game.WaitFor( l => l == "Chartboost: no more-apps page to show at Default" );
+
+			// Portuguese: its own name translated, the texts it lacks in English; the sign-in stand-in stays logged out
+			popup = game.WaitForScreen( l => l.EndsWith( "\"Português\"" ) ) != null ? game.Screen().SkipWhile( l => !l.StartsWith( "settingsContents " ) ).ToArray() : null;
+			Assert.EndsWith( "\"Off\"", button( "btn_music" ) );
+			Assert.EndsWith( "\"Off\"", button( "btn_sfx" ) );
+			Assert.EndsWith( "\"Logged out\"", button( "btn_facebook" ) );
+			game.Send( "quit" );
+			Assert.True( game.WaitForExit() );
+		}
+	}
+
+	[Fact]
+	public void LanguageCyclesThroughTheSupportedOnesAndFallsBackToEnglish()
+	{
+		PlayerPrefs.SetInt( "game_current_language", 0 );
+		string[] names = new string[ DESupportedLanguages.count + 1 ];
+		for( int i = 0; i < names.Length; i++ )
+		{
+			names[ i ] = DELanguageSetting.CurrentLanguageNiceName();
+			if( i == 3 )
+			{
+				Assert.Equal( "de", DELanguageSetting.CurrentLanguageId() );
+				Assert.Equal( "Logged out", Priralin.UIText.Get( "logged_out" ) );
+			}
+			DELanguageSetting.CycleLanguages();
+		}
+		Assert.Equal( new[] { "English", "Português", "Español", "Deutsch", "Français", "English" }, names );
+	}
+
+	[Fact]
+	public void SoundPlaysInItsGroupByTheConfigsRules()
+	{
+		AudioManager.Init( "Audio/AudioConfig" );
+		foreach( string group in new[] { "music", "game", "ui" } )
+		{
+			AudioManager.FindGroup( group ).enabled = true;
+			AudioManager.FindGroup( group ).StopAll();
+		}
+
+		// music: only if not playing; a new tune fades the rest of the group out
+		int home = AudioManager.Play( "music_home" );
+		Assert.True( home > 0 );
+		Assert.Equal( -1, AudioManager.Play( "music_home" ) );
+		Assert.True( AudioManager.Play( "music_battle" ) > 0 );
+		Assert.True( AudioManager.GetChannelByHandler( home ).fadeOutTime > 0f );
+		Assert.NotNull( AudioManager.FindGroup( "music" ).IsClipPlaying( "music_battle" ) );
+
+		// at most two mortar shots at once in the game group
+		Assert.True( AudioManager.Play( "game_mortar_fire" ) > 0 );
+		Assert.True( AudioManager.Play( "game_mortar_fire" ) > 0 );
+		Assert.Equal( -1, AudioManager.Play( "game_mortar_fire" ) );
+		Assert.True( AudioManager.Play( "ui_structure_build" ) > 0 );
+
+		// a group turned off plays nothing and stops what it played
+		AudioManager.FindGroup( "game" ).enabled = false;
+		Assert.Null( AudioManager.IsClipPlaying( "game_mortar_fire" ) );
+		Assert.Equal( -1, AudioManager.Play( "game_structure_destroyed" ) );
+		AudioManager.FindGroup( "game" ).enabled = true;
+	}
+
+	[Fact]
+	public void PausingTheHomeTownSchedulesTheComeBackReminders()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Town() )
+		{
+			game.Send( "pause" );
+			game.WaitFor( l => l.StartsWith( "Notification scheduled for " ) && l.EndsWith( "Tester, come back to your town!" ) );
+			Assert.Equal( 3, game.Count( l => l.StartsWith( "Notification scheduled for " ) ) );
+		}
+	}
+
+	[Fact]
+	public void NotificationsAreOnePerStructureFinishingAndThreeComeBackReminders()
+	{
+		DEGameState world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		DEObjectData create = new DEObjectData();
+		create.SetString( "id", "create" );
+		create.SetString( "objectTypeId", "storageSilver" );
+		create.SetVector2( "pos", new Vector2( 10, 10 ) );
+		Assert.True( world.ProcessMessage( create ) );
+		world.Update();
+
+		DELocalNotificationScheduler.RescheduleNotifications( world );
+		Assert.Equal( 4, LocalNotifications.pending.Count );
+		Assert.Equal( 1, LocalNotifications.pending.Count( n => n.message.EndsWith( " is built!" ) ) );
+
+		// rescheduling replaces what was scheduled
+		DELocalNotificationScheduler.RescheduleNotifications( world );
+		Assert.Equal( 4, LocalNotifications.pending.Count );
+	}
+
+	[Fact]
+	public void AnalyticsLogTheScreensAndEventsOfTheGame()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Town() )
+		{
+			game.WaitFor( l => l.StartsWith( "Analytics.SetUserId(" ) );
+			game.WaitFor( l => l == "Analytics.LogEvent(Screen_Home town,, False)" );
+			game.Send( "quit" );
+			game.WaitFor( l => l == "Analytics.Shutdown()" );
+			Assert.Equal( 1, game.Count( l => l.StartsWith( "Analytics.EndTimedEvent(Session," ) ) );
+		}
+	}
+
+	// GUI controls of the last dump: "GUI.Button "text" x,y wxh"
+	static string GuiButton( GameProcess game, string text )
+	{
+		game.Screen();
+		string[] all = game.Printed();
+		int end = Array.FindLastIndex( all, l => l == "end of screen" );
+		int start = Array.FindLastIndex( all, end - 1, l => l == "end of screen" ) + 1;
+		return all.Skip( start ).Take( end - start ).FirstOrDefault( l => l.StartsWith( "GUI.Button \"" + text + "\"" ) );
+	}
+
+	static void ClickGui( GameProcess game, string line )
+	{
+		string[] r = line.Substring( line.LastIndexOf( '"' ) + 2 ).Split( ' ', ',', 'x' );
+		float[] n = r.Select( s => float.Parse( s, System.Globalization.CultureInfo.InvariantCulture ) ).ToArray();
+		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", n[ 0 ] + n[ 2 ] / 2, n[ 1 ] + n[ 3 ] / 2 ) );
+		game.Send( "wait 10" );
+	}
+
+	[Fact]
+	public void DebugMenuOptionsDoWhatTheirButtonsSay()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Town( "DebugMenu\ti\t1" ) )
+		{
+			ClickGui( game, GuiButton( game, "DebugRender" ) );
+			ClickGui( game, GuiButton( game, "Camera Info Off" ) );
+			Assert.NotNull( GuiButton( game, "Camera Info On" ) );
+			Assert.Contains( game.Printed(), l => l.StartsWith( "GUI.Label \"focus=" ) );
+			ClickGui( game, GuiButton( game, "Back" ) );
+
+			ClickGui( game, GuiButton( game, "Game" ) );
+			ClickGui( game, GuiButton( game, "Offline mode Off" ) );
+			Assert.NotNull( GuiButton( game, "Offline mode On" ) );
+			ClickGui( game, GuiButton( game, "Back" ) );
+
+			ClickGui( game, GuiButton( game, "Audio" ) );
+			ClickGui( game, GuiButton( game, "Audio ON" ) );
+			Assert.NotNull( GuiButton( game, "Audio OFF" ) );
+		}
+	}
+}
