@@ -15,7 +15,18 @@ public class GameActions
     Dictionary<int, int> groupLeaders = new Dictionary<int, int>();
     int nextGroupId = 1;
     Dictionary<int, List<DEChatMessage>> chats = new Dictionary<int, List<DEChatMessage>>();
+    Dictionary<int, List<DEObjectData>> worldMessages = new Dictionary<int, List<DEObjectData>>();
     long lastMessageId;
+    Dictionary<int, Battle> battles = new Dictionary<int, Battle>();
+    Dictionary<int, int> lastTargets = new Dictionary<int, int>();
+
+    // A battle: who attacks whom, and the commands the attacker sent ("battle_commands"), in order.
+    class Battle
+    {
+        public int attackerId;
+        public int targetId;
+        public List<DEObjectData> commands = new List<DEObjectData>();
+    }
 
     // The answer to the request, or null for an action this server doesn't know; status says how it went.
     public DEObjectData Handle( string action, DEObjectData request, out string status )
@@ -47,6 +58,7 @@ public class GameActions
                 DEGameState home = DEGameState.FromData( World( request.GetInt( "worldId" ) ) );
                 DEObject_Removable.GiveoutRemovables( home );
                 worlds[ home.worldId ] = home.ToData();
+                worldMessages.Remove( home.worldId );
                 response = worlds[ home.worldId ];
                 break;
 
@@ -61,6 +73,8 @@ public class GameActions
                 {
                     status = "some commands failed";
                 }
+                // the commands' new objects join the world at its next update, as on the client
+                world.Update();
                 worlds[ worldId ] = world.ToData();
                 break;
 
@@ -83,6 +97,17 @@ public class GameActions
             case "request_messages":
                 response.SetInt( "lastSentId", request.GetInt( "lastSentId" ) );
                 response.SetDate( "toTime", ServerTime.now );
+                if( worldMessages.ContainsKey( playerWorldId ) )
+                {
+                    DEObjectData ogsm = new DEObjectData();
+                    ogsm.SetString( "messageType", "ogsm" );
+                    for( int i = 0; i < worldMessages[ playerWorldId ].Count; i++ )
+                    {
+                        ogsm.SetData( i.ToString(), worldMessages[ playerWorldId ][ i ] );
+                    }
+                    response.SetData( "0", ogsm );
+                    worldMessages.Remove( playerWorldId );
+                }
                 break;
 
             case "get_public_messages":
@@ -111,15 +136,33 @@ public class GameActions
                     chats[ chat ] = new List<DEChatMessage>();
                 }
                 chats[ chat ].Add( message );
+                if( message.chatMessageType == DEChatMessage.ChatMessageType.RequestToJoinUpdate && message.messageData.GetBool( "accepted" ) )
+                {
+                    DEObjectData join = new DEObjectData();
+                    join.SetString( "id", "join_group" );
+                    join.SetInt( "groupId", message.groupId );
+                    join.SetString( "groupName", message.groupName );
+                    Tell( message.messageData.GetInt( "gameStateIdA" ), join );
+                }
+                break;
+
+            case "group_promote":
+            case "group_demote":
+            case "group_kick":
+                DEObjectData groupMessage = new DEObjectData();
+                groupMessage.SetString( "id", action );
+                groupMessage.SetString( "otherPlayerName", World( playerWorldId ).GetString( "playerName" ) );
+                Tell( request.GetInt( "playerId" ), groupMessage );
                 break;
 
             case "create_group":
                 int newGroupId = -1;
-                if( !groupNames.ContainsValue( request.GetString( "groupName" ) ) )
+                DEGameState founder = DEGameState.FromData( World( playerWorldId ) );
+                DEObject_Embassy embassy = founder.RetrieveFirst<DEObject_Embassy>();
+                if( !groupNames.ContainsValue( request.GetString( "groupName" ) ) && embassy != null && embassy.DeductCurrencyForGroupCreation() )
                 {
-                    newGroupId = nextGroupId++;
-                    groupNames[ newGroupId ] = request.GetString( "groupName" );
-                    groupLeaders[ newGroupId ] = playerWorldId;
+                    worlds[ playerWorldId ] = founder.ToData();
+                    newGroupId = CreateGroup( playerWorldId, request.GetString( "groupName" ), false );
                 }
                 response.SetInt( "groupId", newGroupId );
                 break;
@@ -146,11 +189,152 @@ public class GameActions
                 response = Players( request.GetInt( "groupId" ), true ).ToData();
                 break;
 
+            case "retrieve":
+                response = Now( request.GetInt( "worldId_Visit" ) ).ToData();
+                break;
+
+            case "gamestate_has_active_shield":
+                DEGameState shielded = DEGameState.FromData( World( request.GetInt( "gameStateId" ) ) );
+                response.SetBool( "hasShield", shielded.shieldTimeLeft.TotalMinutes > 0 );
+                response.SetTimeSpan( "shieldLeft", shielded.shieldTimeLeft );
+                break;
+
+            case "new_battle":
+                int attackerId = request.GetInt( "attackerId" );
+                int targetId = Target( attackerId );
+                if( targetId < 0 )
+                {
+                    response.SetBool( "noValidTarget", true );
+                    Console.WriteLine( "GameServer: no target for world " + attackerId );
+                    break;
+                }
+                DEGameState target = Now( targetId );
+                target.battleMode = true;
+                target.battleDateTime = ServerTime.now;
+                Battle battle = new Battle();
+                battle.attackerId = attackerId;
+                battle.targetId = targetId;
+                int battleId = battles.Count + 1;
+                battles[ battleId ] = battle;
+                response.SetInt( "battleId", battleId );
+                response.SetData( "targetWorld", target.ToData() );
+                DEGameState attacker = Now( attackerId );
+                response.SetData( "attackerWorld", attacker.ToData() );
+                Console.WriteLine( "GameServer: battle " + battleId + ": world " + attackerId + " with " + attacker.ListAvailableUnits( true ).Count
+                    + " units attacks world " + targetId );
+                break;
+
+            case "battle_commands":
+                Battle fought = battles[ int.Parse( request.GetString( "battleId" ) ) ];
+                for( int i = 0; request.GetData( "data" ).ContainsKey( i.ToString() ); i++ )
+                {
+                    DEObjectData command = request.GetData( "data" ).GetData( i.ToString() );
+                    fought.commands.Add( command );
+                    if( command.ContainsKey( "battleSummary" ) )
+                    {
+                        ApplyBattleSummary( fought, DEBattleSummary.FromData( command.GetData( "battleSummary" ) ) );
+                    }
+                }
+                break;
+
             default:
                 status = "unknown action";
                 return null;
         }
         return response;
+    }
+
+    // A new group led by the world; told to the world (as its own join when it sent create_group) when tellLeader.
+    public int CreateGroup( int leaderWorldId, string groupName, bool tellLeader )
+    {
+        int groupId = nextGroupId++;
+        groupNames[ groupId ] = groupName;
+        groupLeaders[ groupId ] = leaderWorldId;
+        if( tellLeader )
+        {
+            DEObjectData join = new DEObjectData();
+            join.SetString( "id", "join_group" );
+            join.SetInt( "groupId", groupId );
+            join.SetString( "groupName", groupName );
+            join.SetInt( "groupStatus", (int)PlayerSummary.GroupStatus.Leader );
+            Tell( leaderWorldId, join );
+        }
+        return groupId;
+    }
+
+    // Applies a world message to the stored world and keeps it for the player's next request_messages ("ogsm").
+    void Tell( int worldId, DEObjectData message )
+    {
+        DEGameState world = DEGameState.FromData( World( worldId ) );
+        if( world.ProcessMessage( message ) )
+        {
+            worlds[ worldId ] = world.ToData();
+        }
+        if( !worldMessages.ContainsKey( worldId ) )
+        {
+            worldMessages[ worldId ] = new List<DEObjectData>();
+        }
+        worldMessages[ worldId ].Add( message );
+        Console.WriteLine( "GameServer: world message " + message.GetString( "id" ) + " for world " + worldId );
+    }
+
+    // The stored world brought up to the server's time (its training, construction and extraction done), and stored so.
+    DEGameState Now( int worldId )
+    {
+        DEGameState world = DEGameState.FromData( World( worldId ) );
+        world.Update();
+        worlds[ worldId ] = world.ToData();
+        return world;
+    }
+
+    // A stored world for the attacker to fight, not its own; "next" gives another one than the last when there is one; -1 for none.
+    int Target( int attackerId )
+    {
+        int target = -1;
+        foreach( int worldId in worlds.Keys )
+        {
+            if( worldId != attackerId && ( target < 0 || !lastTargets.ContainsKey( attackerId ) || target == lastTargets[ attackerId ] ) )
+            {
+                target = worldId;
+            }
+        }
+        lastTargets[ attackerId ] = target;
+        return target;
+    }
+
+    // The battle's end as the game's summary says: the target loses the loot, its killed housed units and the points the
+    // attacker wins, its structures are mended and its sprung traps stay sprung; the attacker pays the attack, loses the units it deployed and
+    // gains the loot and the points.
+    void ApplyBattleSummary( Battle battle, DEBattleSummary summary )
+    {
+        DEGameState target = DEGameState.FromData( World( battle.targetId ) );
+        target.ExtractLoot( summary );
+        target.ExtractUnits( summary.killedDefendingHousedUnits );
+        summary.UpdateStructureHitpoints( target );
+        target.RestoreStructureHitpoints();
+        target.totalPoints += summary.defendersPointChange;
+        worlds[ battle.targetId ] = target.ToData();
+
+        DEGameState attacker = DEGameState.FromData( World( battle.attackerId ) );
+        attacker.DeductCurrencyForAttack();
+        int lastCycle = -1;
+        int n = 0;
+        foreach( DEObjectData command in battle.commands )
+        {
+            if( command.ContainsKey( "lastCycleCommandSent" ) )
+            {
+                // the commands of one cycle are numbered "<cycle>_0", "<cycle>_1", ... in the order they were sent
+                int cycle = command.GetInt( "lastCycleCommandSent" );
+                n = cycle == lastCycle ? n + 1 : 0;
+                lastCycle = cycle;
+                attacker.DeductItemsForBattleMessage( command.GetData( cycle + "_" + n ) );
+            }
+        }
+        attacker.DepositLoot( summary );
+        attacker.totalPoints += summary.attackersPointChange;
+        worlds[ battle.attackerId ] = attacker.ToData();
+        Console.WriteLine( "GameServer: battle " + summary.id + " " + ( summary.attackerWon ? "won" : "lost" ) + " by world " + battle.attackerId
+            + " against world " + battle.targetId + ", loot " + summary.currencyATaken + "/" + summary.currencyBTaken + ", points " + summary.attackersPointChange );
     }
 
     // Springs the traps of every stored world, as an attack that walked over them would; returns how many.

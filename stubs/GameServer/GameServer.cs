@@ -138,6 +138,15 @@ public class GameServer
         }
     }
 
+    // A new group led by the world, between requests (the command "group").
+    public int CreateGroup( int leaderWorldId, string groupName )
+    {
+        lock( actions )
+        {
+            return actions.CreateGroup( leaderWorldId, groupName, true );
+        }
+    }
+
     static void Answer( HttpListenerContext context, int statusCode, byte[] bytes )
     {
         context.Response.StatusCode = statusCode;

@@ -2,6 +2,7 @@
 // It serves the port that Config/Config names, and reads commands from standard input:
 //   advance [d.]hh:mm:ss    move the server's clock forward
 //   spring_traps            spring the traps of every stored world, as an attack would
+//   group <worldId> <name>  a new group led by the world, as if it had paid for it at its embassy
 using System;
 using System.Threading;
 using Priralin;
@@ -43,6 +44,10 @@ public static class Program
             else if( words.Length == 1 && words[ 0 ] == "spring_traps" )
             {
                 Console.WriteLine( "GameServer: sprang " + server.SpringTraps() + " traps" );
+            }
+            else if( words.Length == 3 && words[ 0 ] == "group" )
+            {
+                Console.WriteLine( "GameServer: group " + server.CreateGroup( int.Parse( words[ 1 ] ), words[ 2 ] ) + " " + words[ 2 ] );
             }
             else if( words.Length > 0 )
             {

@@ -58,6 +58,7 @@ public sealed class GameProcess : IDisposable
 		game.Send( "key Return" );
 		game.Send( "wait 60" );
 		game.Click( l => l.StartsWith( "text " ) && l.EndsWith( "\"Continue\"" ) );
+		game.WaitFor( l => l == "UserMessage: Your name is now " + name + "." );
 		Stopwatch clock = Stopwatch.StartNew();
 		while( game.Screen().Any( l => l.StartsWith( "dataEntryPage " ) ) )
 		{

@@ -129,4 +129,158 @@ public class TownBuildTests
 		Assert.Equal( 2, hq.level );
 		Assert.False( hq.upgrading );
 	}
+
+	// ---- in the player, against the server stand-in
+
+	static bool Is( string line, string id, string text )
+	{
+		return line.StartsWith( id + " " ) && line.Contains( "\"" + text );
+	}
+
+	static int Edits( GameProcess server )
+	{
+		return server.Count( l => l.StartsWith( "GameServer: POST edit_action " ) && l.EndsWith( "-> ok" ) );
+	}
+
+	// clicks a structure of the map where it stands (its control's corner is its position)
+	static void ClickStructure( GameProcess game, string objectTypeId )
+	{
+		float[] r = GameProcess.Control( game.WaitForScreen( l => l.StartsWith( objectTypeId + " " ) ) );
+		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", r[ 0 ], r[ 1 ] ) );
+		game.Send( "wait 20" );
+	}
+
+	static void OpenMarketPage( GameProcess game, string icon )
+	{
+		game.Click( l => Is( l, "lowerText", "Market" ) );
+		game.Click( l => l.Contains( "[" + icon + "]" ) );
+	}
+
+	// the lower text of a shop button: its name, and under it the count ("1/2")
+	static string ShopButtonCount( GameProcess game, string name )
+	{
+		game.WaitForScreen( l => Is( l, "lowerText", name ) );
+		string[] printed = game.Printed();
+		int at = Array.FindLastIndex( printed, l => Is( l, "lowerText", name ) );
+		return printed[ at + 1 ].TrimEnd( '"' );
+	}
+
+	// the cost a shop button shows over the name
+	static string ShopButtonCost( GameProcess game, string name )
+	{
+		string[] screen = game.Screen();
+		int at = Array.FindIndex( screen, l => Is( l, "lowerText", name ) );
+		string cost = screen.Take( at ).Last( l => l.StartsWith( "upperText " ) );
+		return cost.Substring( cost.IndexOf( '"' ) ).Trim( '"' );
+	}
+
+	// the structure being placed is dragged from the screen's centre onto free ground, then built
+	static void PlaceAndBuild( GameProcess game, string objectTypeId, int dx, int dy )
+	{
+		float[] r = GameProcess.Control( game.WaitForScreen( l => l.StartsWith( objectTypeId + " " ) ) );
+		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 20", r[ 0 ], r[ 1 ], r[ 0 ] + dx, r[ 1 ] + dy ) );
+		game.Send( "wait 20" );
+		game.Click( l => l.Contains( "[icon_build]" ) );
+	}
+
+	[Fact]
+	public void ShopBuildsAHutchUpToItsCountAndWallsInARowWhichCompleteByTheServersClock()
+	{
+		string dir = GameProcess.NewDataDir();
+		using( GameProcess server = GameProcess.Server() )
+		{
+			using( GameProcess game = GameProcess.Game( dir ) )
+			{
+				game.EnterName( "Mason" );
+				OpenMarketPage( game, "icon_structures" );
+				Assert.Equal( "250", ShopButtonCost( game, "Builder's Hutch" ) );
+				Assert.Equal( "1/2", ShopButtonCount( game, "Builder's Hutch" ) );
+				Assert.Equal( "50", ShopButtonCost( game, "Wall" ) );
+				game.Click( l => Is( l, "lowerText", "Builder's Hutch" ) );
+				game.WaitForScreen( l => Is( l, "structureName", "Builder's Hutch" ) );
+				int edits = Edits( server );
+				PlaceAndBuild( game, "hutch", 192, 96 );
+				server.WaitFor( l => Edits( server ) > edits );
+
+				// the second hutch is the last one the high command allows: its button no longer buys
+				OpenMarketPage( game, "icon_structures" );
+				Assert.Equal( "2/2", ShopButtonCount( game, "Builder's Hutch" ) );
+				game.Click( l => Is( l, "lowerText", "Builder's Hutch" ) );
+				game.Send( "wait 30" );
+				Assert.DoesNotContain( game.Screen(), l => l.StartsWith( "structureName " ) );
+
+				// a wall, and the next one offered beside it
+				game.Click( l => Is( l, "lowerText", "Wall" ) );
+				PlaceAndBuild( game, "wall", -96, 144 );
+				game.WaitForScreen( l => Is( l, "structureName", "Wall" ) );
+				game.Click( l => l.Contains( "[icon_build]" ) );
+				game.WaitForScreen( l => Is( l, "structureName", "Wall" ) );
+				edits = Edits( server );
+				game.Click( l => l.Contains( "[icon_close]" ) );
+				server.WaitFor( l => Edits( server ) > edits );
+				game.Send( "quit" );
+				Assert.True( game.WaitForExit() );
+			}
+			server.Send( "advance 01:00:00" );
+			using( GameProcess game = GameProcess.Game( dir ) )
+			{
+				game.WaitForScreen( l => Is( l, "playerName", "Mason" ) );
+				string[] town = game.Screen();
+				Assert.Equal( 2, town.Count( l => l.Contains( "[hutch_L_1]" ) ) );
+				Assert.Equal( 2, town.Count( l => l.Contains( "[wall_" ) && l.Contains( "L_1]" ) ) );
+				Assert.Contains( town, l => Is( l, "value", "650" ) );
+			}
+			Assert.Equal( 0, server.Count( l => l.Contains( "failed" ) ) );
+		}
+	}
+
+	[Fact]
+	public void UpgradeStopsAtTheHighCommandsLevelFinishesNowAndUpgradesAllSelectedWalls()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
+		{
+			game.EnterName( "Ward" );
+			OpenMarketPage( game, "icon_resources" );
+			game.Click( l => l.Contains( "[icon_silver_fill_100pc]" ) );
+			game.Click( l => l.Contains( "[icon_close]" ) );
+			game.WaitForScreen( l => Is( l, "value", "5,000" ) );
+
+			// the hutch may not pass the high command's level
+			ClickStructure( game, "hutch" );
+			game.Click( l => l.Contains( "[icon_upgrade]" ) );
+			game.WaitForScreen( l => Is( l, "text", "Requires high command upgrade" ) );
+			Assert.DoesNotContain( game.Screen(), l => l.StartsWith( "upgrade_button " ) );
+			game.Click( l => l.Contains( "[icon_close]" ) );
+
+			// the high command upgrades, and finishes now for a crystal
+			ClickStructure( game, "highCommand" );
+			game.Click( l => l.Contains( "[icon_upgrade]" ) );
+			game.Click( l => l.StartsWith( "upgrade_button " ) );
+			game.WaitForScreen( l => l.Contains( "[scaffold" ) );
+			int edits = Edits( server );
+			ClickStructure( game, "highCommand" );
+			game.Click( l => l.Contains( "[icon_finish]" ) );
+			game.WaitForScreen( l => l.Contains( "[highCommand_L_2]" ) );
+			server.WaitFor( l => Edits( server ) > edits );
+
+			// two walls, then both selected and upgraded: the one builder takes the first, the second is refused
+			OpenMarketPage( game, "icon_structures" );
+			game.Click( l => Is( l, "lowerText", "Wall" ) );
+			PlaceAndBuild( game, "wall", -96, 144 );
+			game.WaitForScreen( l => Is( l, "structureName", "Wall" ) );
+			game.Click( l => l.Contains( "[icon_build]" ) );
+			game.WaitForScreen( l => Is( l, "structureName", "Wall" ) );
+			game.Click( l => l.Contains( "[icon_close]" ) );
+			game.WaitFor( l => game.Count( m => m == "UserMessage: Wall is built!" ) == 2 );
+			ClickStructure( game, "wall" );
+			game.Click( l => l.Contains( "[icon_multipleselect_" ) );
+			game.Click( l => Is( l, "lowerText", "Upgrade all" ) );
+			game.Click( l => l.StartsWith( "confirm_button " ) );
+			game.WaitFor( l => l == "UserMessage: Not enough builders" );
+			edits = Edits( server );
+			server.WaitFor( l => Edits( server ) > edits );
+			Assert.Equal( 0, server.Count( l => l.Contains( "failed" ) ) );
+		}
+	}
 }

@@ -92,29 +92,261 @@ public class TownSpendTests
 		WaitForEdit( server, edits );
 	}
 
+	// quits the game and starts it again from its data dir, after the server's command (e.g. moving its clock)
+	static GameProcess Restart( GameProcess game, GameProcess server, string dir, string serverCommand )
+	{
+		game.Send( "quit" );
+		game.WaitForExit();
+		game.Dispose();
+		server.Send( serverCommand );
+		server.WaitFor( l => l.StartsWith( "GameServer: server time" ) || l.StartsWith( "GameServer: sprang" ) );
+		GameProcess next = GameProcess.Game( dir );
+		next.WaitForScreen( l => l.StartsWith( "playerName " ) );
+		return next;
+	}
+
+	// clicks a structure of the map (the lower middle of its picture, where its floor is)
+	static void Select( GameProcess game, string line )
+	{
+		float[] r = GameProcess.Control( line );
+		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", r[ 0 ] + r[ 2 ] / 2, r[ 1 ] + r[ 3 ] * 3 / 4 ) );
+		game.Send( "wait 20" );
+		game.WaitForScreen( l => l.StartsWith( "structureName " ) );
+	}
+
+	static void ClickPanelButton( GameProcess game, GameProcess server, string text )
+	{
+		int edits = Edits( server );
+		game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"" + text + "\"" ) );
+		WaitForEdit( server, edits );
+	}
+
 	[Fact]
 	public void CollectFromAnExtractorByItsPanelAndItsBubbleIntoTheStoragesUntilTheyAreFull()
 	{
 		string dir = GameProcess.NewDataDir();
 		using( GameProcess server = GameProcess.Server() )
 		{
-			using( GameProcess game = GameProcess.Game( dir ) )
+			GameProcess game = GameProcess.Game( dir );
+			try
 			{
 				game.EnterName( "Collector" );
 				Build( game, server, "Silver Mine", "extractorSilver", 144, 88 );
 				WaitForScreenWithout( game, l => l.Contains( "[scaffold" ) );
-				game.Send( "quit" );
-				game.WaitForExit();
-			}
-			server.Send( "advance 03:00:00" );
-			using( GameProcess game = GameProcess.Game( dir ) )
-			{
+
+				// three hours later the mine is full (500): the panel collects it
+				game = Restart( game, server, dir, "advance 03:00:00" );
 				game.WaitForScreen( l => l.StartsWith( "extractorPopUpDrawCall " ) );
-				int silver = Silver( game );
-				Assert.Equal( 1000, silver );
-				string[] all = game.Screen();
-				Console.WriteLine( string.Join( "\n", all ) );
+				Assert.Equal( 1000, Silver( game ) );
+				Select( game, game.WaitForScreen( l => l.StartsWith( "extractorSilver " ) ) );
+				ClickPanelButton( game, server, "Collect currency" );
+				game.WaitForScreen( l => Is( l, "value", "1,500" ) );
+				WaitForScreenWithout( game, l => l.StartsWith( "extractorPopUpDrawCall " ) );
+
+				// full again: the bubble collects it
+				game = Restart( game, server, dir, "advance 03:00:00" );
+				int edits = Edits( server );
+				game.Click( l => l.StartsWith( "extractorPopUpDrawCall " ) );
+				WaitForEdit( server, edits );
+				game.WaitForScreen( l => Is( l, "value", "2,000" ) );
+
+				// full once more, but so are the storages: refused, the silver stays in the mine
+				game = Restart( game, server, dir, "advance 03:00:00" );
+				OpenShopPage( game, "Resources" );
+				edits = Edits( server );
+				ClickShopButton( game, "Silver fill 100" );
+				WaitForEdit( server, edits );
+				game.Click( l => l.Contains( "[icon_close]" ) );
+				game.WaitForScreen( l => Is( l, "value", "5,000" ) );
+				game.Click( l => l.StartsWith( "extractorPopUpDrawCall " ) );
+				game.WaitForScreen( l => Is( l, "text", "Not enough storage" ) );
+				game.WaitForScreen( l => l.StartsWith( "extractorPopUpDrawCall " ) );
+			}
+			finally
+			{
+				game.Dispose();
 			}
 		}
+	}
+
+	[Fact]
+	public void ObstaclesAreGivenOutOverTimeAndRemovedByABuilder()
+	{
+		string dir = GameProcess.NewDataDir();
+		using( GameProcess server = GameProcess.Server() )
+		{
+			GameProcess game = GameProcess.Game( dir );
+			try
+			{
+				game.EnterName( "Remover" );
+				Assert.DoesNotContain( game.Screen(), l => l.StartsWith( "removable " ) );
+
+				// one every 12 hours
+				game = Restart( game, server, dir, "advance 1.01:00:00" );
+				game.WaitForScreen( l => l.StartsWith( "removable " ) );
+				string[] removables = game.Screen().Where( l => l.StartsWith( "removable " ) ).ToArray();
+				Assert.Equal( 2, removables.Length );
+
+				string removable = BringIntoView( game, removables[ 0 ] );
+				Select( game, removable );
+				ClickPanelButton( game, server, "Remove" );
+				Assert.Equal( 900, Silver( game ) );
+				int crystals = Crystals( game );
+
+				// the builder takes it away, and may find a crystal
+				string found = game.WaitForScreen( l => Is( l, "text", "Removing Rubble you found 1 crystal" ) || Is( l, "text", "Object removed" ), 90 );
+				Assert.Equal( 1, game.Screen().Count( l => l.StartsWith( "removable " ) ) );
+				Assert.Equal( crystals + ( found.Contains( "found" ) ? 1 : 0 ), Crystals( game ) );
+			}
+			finally
+			{
+				game.Dispose();
+			}
+		}
+	}
+
+	// clicks Okay (or Okay!) in the confirm popup
+	static void Confirm( GameProcess game )
+	{
+		game.Click( l => l.StartsWith( "text " ) && ( l.EndsWith( "\"Okay\"" ) || l.EndsWith( "\"Okay!\"" ) ) );
+	}
+
+	[Fact]
+	public void PayWithCrystalsForAFillOrAShortfallAndGetMoreWhenTheyAreShort()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
+		{
+			game.EnterName( "Payer" );
+
+			// a mortar (600 silver) leaves 400; the second is offered for crystals: 200 silver bought, 6 crystals
+			Build( game, server, "Mortar", "mortar", 144, 88 );
+			game.WaitForScreen( l => Is( l, "value", "400" ) );
+			OpenShopPage( game, "Structures" );
+			ClickShopButton( game, "Mortar" );
+			game.WaitForScreen( l => l.Contains( "\"You need 200 more" ) );
+			int edits = Edits( server );
+			Confirm( game );
+			WaitForEdit( server, edits );
+			game.WaitForScreen( l => l.StartsWith( "structureName " ) && l.Contains( "Mortar" ) );
+			game.Click( l => Is( l, "lowerText", "Cancel" ) );
+			game.WaitForScreen( l => Is( l, "value", "600" ) );
+			Assert.Equal( 494, Crystals( game ) );
+
+			// a tenth of the free silver storage (4,400) for 5 crystals
+			OpenShopPage( game, "Resources" );
+			edits = Edits( server );
+			ClickShopButton( game, "Silver fill 10" );
+			WaitForEdit( server, edits );
+			game.Click( l => l.Contains( "[icon_close]" ) );
+			game.WaitForScreen( l => Is( l, "value", "1,040" ) );
+			Assert.Equal( 489, Crystals( game ) );
+
+			// spent down to 89, the 1 day shield (100) opens the shop's crystal page
+			BuyShield( game, server, "1 week protection" );
+			BuyShield( game, server, "2 days protection" );
+			Assert.Equal( 89, Crystals( game ) );
+			OpenShopPage( game, "Protection menu" );
+			ClickShopButton( game, "1 day protection" );
+			game.WaitForScreen( l => l.Contains( "\"You need 11 more crystals" ) );
+			Confirm( game );
+			game.WaitForScreen( l => Is( l, "lowerText", "Silver fill 10" ) );
+		}
+	}
+
+	static void BuyShield( GameProcess game, GameProcess server, string name )
+	{
+		OpenShopPage( game, "Protection menu" );
+		ClickShopButton( game, name );
+		int edits = Edits( server );
+		Confirm( game );
+		WaitForEdit( server, edits );
+		game.Click( l => l.Contains( "[icon_close]" ) );
+		game.WaitForScreen( l => Is( l, "lowerText", "Market" ) );
+	}
+
+	[Fact]
+	public void AShieldIsBoughtFromTheProtectionPageAndCoolsDown()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
+		{
+			game.EnterName( "Shielded" );
+			OpenShopPage( game, "Protection menu" );
+			game.WaitForScreen( l => Is( l, "lowerText", "1 day protection" ) );
+			Assert.Contains( game.Printed(), l => l.StartsWith( "#FFFF00FFCooldown time: 5d" ) || l.Contains( "Cooldown time: 5d" ) );
+			BuyShield( game, server, "1 day protection" );
+			Assert.Equal( 400, Crystals( game ) );
+
+			// its cooldown is shown, and its button no longer buys it
+			OpenShopPage( game, "Protection menu" );
+			game.WaitForScreen( l => Is( l, "lowerText", "1 day protection" ) );
+			Assert.Contains( game.Printed().TakeLast( 400 ), l => l.Contains( "Cooldown time left" ) );
+			ClickShopButton( game, "1 day protection" );
+			game.Click( l => l.Contains( "[icon_close]" ) );
+			game.WaitForScreen( l => Is( l, "lowerText", "Market" ) );
+			BuyShield( game, server, "2 days protection" );
+			Assert.Equal( 250, Crystals( game ) );
+		}
+	}
+
+	[Fact]
+	public void SprungTrapsAreRearmedOneAndAll()
+	{
+		string dir = GameProcess.NewDataDir();
+		using( GameProcess server = GameProcess.Server() )
+		{
+			GameProcess game = GameProcess.Game( dir );
+			try
+			{
+				game.EnterName( "Trapper" );
+				Build( game, server, "Jaws Trap", "trap_jaws", 144, 88 );
+				Build( game, server, "Jaws Trap", "trap_jaws", 208, 120 );
+				game.WaitForScreen( l => Is( l, "value", "800" ) );
+
+				// an attack springs them (the server's stored world)
+				game = Restart( game, server, dir, "spring_traps" );
+				Assert.Contains( server.Printed(), l => l == "GameServer: sprang 2 traps" );
+				string[] traps = game.Screen().Where( l => l.StartsWith( "trap_jaws " ) ).ToArray();
+				Assert.Equal( 2, traps.Length );
+
+				Select( game, traps[ 0 ] );
+				game.WaitForScreen( l => Is( l, "lowerText", "Rearm all" ) );
+				ClickPanelButton( game, server, "Rearm" );
+				game.WaitForScreen( l => Is( l, "value", "750" ) );
+
+				Select( game, traps[ 1 ] );
+				ClickPanelButton( game, server, "Rearm all" );
+				game.WaitForScreen( l => Is( l, "value", "700" ) );
+
+				// armed again: nothing left to rearm
+				Select( game, traps[ 0 ] );
+				WaitForScreenWithout( game, l => l.StartsWith( "lowerText " ) && l.Contains( "\"Rearm" ) );
+			}
+			finally
+			{
+				game.Dispose();
+			}
+		}
+	}
+
+	// drags the map until the control of the line is well inside the screen; returns its line then
+	static string BringIntoView( GameProcess game, string line )
+	{
+		string id = line.Substring( 0, line.IndexOf( ' ' ) );
+		for( int i = 0; i < 10; ++i )
+		{
+			float[] r = GameProcess.Control( line );
+			float dx = Math.Clamp( 512 - ( r[ 0 ] + r[ 2 ] / 2 ), -400, 400 ), dy = Math.Clamp( 384 - ( r[ 1 ] + r[ 3 ] / 2 ), -250, 250 );
+			if( Math.Abs( dx ) < 200 && Math.Abs( dy ) < 150 )
+			{
+				return line;
+			}
+			game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 20", 512 - dx / 2, 384 - dy / 2, 512 + dx / 2, 384 + dy / 2 ) );
+			game.Send( "wait 20" );
+			float x = r[ 0 ] + dx, y = r[ 1 ] + dy;
+			line = game.Screen().Where( l => l.StartsWith( id + " " ) ).OrderBy( l => Math.Abs( GameProcess.Control( l )[ 0 ] - x ) + Math.Abs( GameProcess.Control( l )[ 1 ] - y ) ).First();
+		}
+		return line;
 	}
 }

@@ -152,7 +152,26 @@ public class PopUpMenuBuilder
 			}, Color.yellow);
 		}
 
+		if (UIGroupState.allianceWindow && targetGroupId >= 0 && targetGroupId == Game.lastKnownHomeTown.groupId && Game.lastKnownHomeTown.groupStatus == PlayerSummary.GroupStatus.Leader)
+		{
+			builder.AddGroupMemberOption("group_promote", "promote", targetId);
+			builder.AddGroupMemberOption("group_demote", "demote", targetId);
+			builder.AddGroupMemberOption("group_kick", "kick", targetId);
+		}
+
 		return builder;
+	}
+
+	// the leader's option for a member of the group: the server tells the member as a world message (group_*)
+	void AddGroupMemberOption(string action, string textId, int targetId)
+	{
+		AddButton(UIText.Get(textId), (UIControl c) =>
+		{
+			var request = new DEServerRequest();
+			request.SetString("action", action);
+			request.SetInt("playerId", targetId);
+			Game.serverConnection.Enqueue(request);
+		}, Color.yellow);
 	}
 
 	public static void DisplayPlayerOptionsPopUp(string targetName, int targetId, int targetGroupId, int targetTotalPoints)

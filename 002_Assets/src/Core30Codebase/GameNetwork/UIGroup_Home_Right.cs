@@ -83,8 +83,7 @@ public class UIGroup_Home_Right : UIGroup
 		button.FindControl<UIControl_NineSlice>("background", recursive: true).info.borderSize = "8%ss";
 		button.FindControl<UIControl_Button>(recursive: true).AddHandler(new UIButtonClickHandler_Delegate(delegate()
 		{
-			UIGroupState.allianceWindow = true;
-			UIGroupState.allianceWindowShowTopAlliances = true;
+			UIGroupState.leaderboardWindow = true;
 		}));
 		return button;
 	}

@@ -79,6 +79,16 @@ public class UI_ChatPanel
 			name += " #AAAAAAFF[" + m.groupName + "]#FFFFFFFF";
 		}
 		item.FindControl<UIControl_Label>("playerName", true).text = name;
+		UIControl_Button popUpButton = item.FindControl<UIControl_Button>("pop_up_button", true);
+		if (popUpButton != null && m.gameStateId != Game.lastKnownHomeTown.worldId)
+		{
+			popUpButton.AddHandler(new UIButtonClickHandler_Delegate(delegate()
+			{
+				PopUpMenuBuilder builder = PopUpMenuBuilder.CreateBuilderWithPlayerOptions(m.playerName, m.gameStateId, m.groupId, m.totalPoints);
+				builder.AddButton(UIText.Get("mute"), (UIControl c) => client.MutePlayer(m.gameStateId), Color.red);
+				builder.Display();
+			}));
+		}
 		item.FindControl<UIControl_Label>("time", true).text = UIText.Get("time_ago", RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(DE.serverNow.Subtract(m.timeStamp), true));
 
 		UIControl_Label message = item.FindControl<UIControl_Label>("message", true);
@@ -93,6 +103,25 @@ public class UI_ChatPanel
 				SetActionButton(actionButton, "request_troops_dispatch_troops", delegate
 				{
 					PopupWindows.DisplayDonateTroopsPopUp(m.playerName, m.troopRequestData);
+				});
+				return item;
+			}
+		}
+		else if (m.chatMessageType == DEChatMessage.ChatMessageType.RequestToJoin || m.chatMessageType == DEChatMessage.ChatMessageType.RequestToJoinUpdate)
+		{
+			bool accepted = m.chatMessageType == DEChatMessage.ChatMessageType.RequestToJoinUpdate || m.messageData.GetBool("accepted");
+			message.text = accepted ? UIText.Get("accepted") : UIText.Get("request_to_join", m.groupName);
+			if (!accepted && Game.lastKnownHomeTown.groupStatus > PlayerSummary.GroupStatus.Member)
+			{
+				SetActionButton(actionButton, "accept", delegate
+				{
+					DEGameState world = Game.lastKnownHomeTown;
+					DEObjectData answer = new DEObjectData();
+					answer.SetInt("joinRequestId", m.messageData.GetInt("joinRequestId"));
+					answer.SetInt("gameStateIdA", m.gameStateId);
+					answer.SetBool("accepted", true);
+					m.messageData = answer;
+					client.SendMessage(DEChatMessage.Create(world.playerName, null, answer, world.worldId, world.groupId, world.groupName, world.totalPoints, DE.serverNow, DEChatMessage.ChatMessageType.RequestToJoinUpdate, world.groupStatus, world.shieldExpiresOn));
 				});
 				return item;
 			}

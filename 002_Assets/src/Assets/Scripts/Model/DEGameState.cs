@@ -815,6 +815,7 @@ public class DEGameState {
 		else if( message.GetString( "id" ) == "join_group" ) {
 			groupId = message.GetInt( "groupId", -1 );
 			groupName = message.GetString( "groupName" );
+			groupStatus = (PlayerSummary.GroupStatus)message.GetInt( "groupStatus", 0 );
 			return true;
 		}
 
@@ -1015,7 +1016,7 @@ public class DEGameState {
 	}
 
 	public static bool IsValidName( string name ) {
-		if( name == null || name.Length <= 2 || DEObjectData.ContainsInvalidCharacters( name ) ) {
+		if( name == null || name.Length < 2 || DEObjectData.ContainsInvalidCharacters( name ) ) {
 			return false;
 		}
 

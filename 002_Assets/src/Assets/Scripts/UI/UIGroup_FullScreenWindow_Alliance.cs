@@ -2,8 +2,8 @@ using System;
 using Priralin;
 using UnityEngine;
 
-// The alliance window (UIGroupState.allianceWindow): the top alliances, one alliance's members with join/leave,
-// or, for a player without an alliance, the page to create one
+// The alliance window (UIGroupState.allianceWindow): the top alliances, one alliance's members with a join request
+// (a RequestToJoin message in that alliance's chat) or leave, or, for a player without an alliance, the page to create one
 
 public class UIGroup_FullScreenWindow_Alliance : UIGroup_FullScreenWindow
 {
@@ -128,7 +128,7 @@ public class UIGroup_FullScreenWindow_Alliance : UIGroup_FullScreenWindow
             {
                 AddBottomButton("join_alliance", Color.green, delegate()
                 {
-                    SendJoinGroupMessage(groupId, groupName);
+                    SendJoinRequest(groupId, groupName);
                 });
             }
             else if (world.groupId == groupId)
@@ -137,7 +137,7 @@ public class UIGroup_FullScreenWindow_Alliance : UIGroup_FullScreenWindow
                 {
                     PopupWindows.DisplayConfirmPopUp(UIText.Get("leave_alliance"), UIText.Get("leave_alliance_confirm", groupName), delegate()
                     {
-                        SendJoinGroupMessage(-1, null);
+                        SendJoinGroupMessage(-1, null, PlayerSummary.GroupStatus.Member);
                     });
                 });
             }
@@ -165,6 +165,15 @@ public class UIGroup_FullScreenWindow_Alliance : UIGroup_FullScreenWindow
         }
         groupName = groupName.Trim();
 
+        int silver;
+        int silverStorage;
+        Game.lastKnownHomeTown.CalcTotalCurrency(DECurrencyType.Currency0, out silver, out silverStorage);
+        if (silver < DEObject_Embassy.requiredCurrency)
+        {
+            UserMessages.Report(UIText.Get("cost_create_alliance", DEObject_Embassy.requiredCurrency.ToString()));
+            return;
+        }
+
         DEServerRequest request = new DEServerRequest();
         request.SetString("action", "create_group");
         request.SetString("groupName", groupName);
@@ -175,19 +184,31 @@ public class UIGroup_FullScreenWindow_Alliance : UIGroup_FullScreenWindow
                 UserMessages.ReportId("alliance_name_taken");
                 return;
             }
-            SendJoinGroupMessage(responseData.GetInt("groupId"), groupName);
+            Game.lastKnownHomeTown.RetrieveFirst<DEObject_Embassy>().DeductCurrencyForGroupCreation();
+            SendJoinGroupMessage(responseData.GetInt("groupId"), groupName, PlayerSummary.GroupStatus.Leader);
             AudioManager.Play("ui_created_alliance");
         });
         Game.serverConnection.Enqueue(request);
     }
 
+    // asks the group's members, in their chat, to let the player in; one of them answers with a RequestToJoinUpdate
+    private void SendJoinRequest(int groupId, string groupName)
+    {
+        DEGameState world = Game.lastKnownHomeTown;
+        DEObjectData requestData = new DEObjectData();
+        requestData.SetInt("joinRequestId", UnityEngine.Random.Range(1, int.MaxValue));
+        DEChatClientManager.groupClient.SendMessage(DEChatMessage.Create(world.playerName, null, requestData, world.worldId, groupId, groupName, world.totalPoints, DE.serverNow, DEChatMessage.ChatMessageType.RequestToJoin, world.groupStatus, world.shieldExpiresOn));
+        UserMessages.ReportId("request_to_join_sent");
+    }
+
     // joins the group, or leaves the current one when groupId is -1
-    private void SendJoinGroupMessage(int groupId, string groupName)
+    private void SendJoinGroupMessage(int groupId, string groupName, PlayerSummary.GroupStatus groupStatus)
     {
         DEObjectData message = new DEObjectData();
         message.SetString("id", "join_group");
         message.SetInt("groupId", groupId);
         message.SetString("groupName", groupName);
+        message.SetInt("groupStatus", (int)groupStatus);
 
         if (GameScreen_Town_Home.sendMessageFunc != null && GameScreen_Town_Home.sendMessageFunc(message, true))
         {

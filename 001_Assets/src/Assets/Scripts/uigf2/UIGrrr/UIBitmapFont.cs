@@ -89,11 +89,28 @@ namespace Priralin
 			return null;
 		}
 
+		// A colour code in the text, "#RRGGBBAA", colours the characters after it and is not drawn itself.
+		private static bool ReadColorCode(string line, int i, ref Color color)
+		{
+			uint rgba;
+			if(line[i] != '#' || i + 9 > line.Length || !uint.TryParse(line.Substring(i + 1, 8), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgba))
+				return false;
+			color = new Color((rgba >> 24) / 255f, ((rgba >> 16) & 255) / 255f, ((rgba >> 8) & 255) / 255f, (rgba & 255) / 255f);
+			return true;
+		}
+
 		private float CalcLineWidth(string line, float scale, int extraKerning)
 		{
 			float w = 0;
-			foreach(char c in line)
+			Color code = Color.white;
+			for(int i = 0; i < line.Length; i++)
 			{
+				char c = line[i];
+				if(ReadColorCode(line, i, ref code))
+				{
+					i += 8;
+					continue;
+				}
 				Glyph glyph = FindGlyph(c);
 				if(glyph != null)
 					w += (glyph.width + info.spacingX + extraKerning) * scale;
@@ -156,8 +173,14 @@ namespace Priralin
 				else if(lineAlign == UIAlignment.topRight || lineAlign == UIAlignment.centerRight || lineAlign == UIAlignment.bottomRight)
 					x += rect.width - lineWidth;
 
-				foreach(char c in line)
+				for(int n = 0; n < line.Length; n++)
 				{
+					char c = line[n];
+					if(ReadColorCode(line, n, ref color))
+					{
+						n += 8;
+						continue;
+					}
 					Glyph glyph = FindGlyph(c);
 					if(glyph == null)
 						continue;

@@ -1,0 +1,275 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Battles (issue 7): attack, deploy, the battle, its end, visit. Each job run in the player against the server stand-in: the
+// target is a second player started first; the attacker builds a training camp and barracks and trains its army; then the rules.
+public class BattleTests
+{
+	public BattleTests()
+	{
+		Middleware.InitSpreadsheetSystem();
+		Priralin.UIText.Init( Priralin.Spreadsheet.FromResourceName( "Spreadsheets/Text/GameText" ), () => "en" );
+	}
+
+	// ---- in the player ----
+
+	static bool Text( string line, string id, string text )
+	{
+		return line.StartsWith( id + " " ) && line.EndsWith( "\"" + text + "\"" );
+	}
+
+	static bool Sprite( string line, string sprite )
+	{
+		return line.StartsWith( "sprite " ) && line.EndsWith( "[" + sprite + "]" );
+	}
+
+	static Vector2 Centre( string line )
+	{
+		float[] r = GameProcess.Control( line );
+		return new Vector2( r[ 0 ] + r[ 2 ] / 2, r[ 1 ] + r[ 3 ] / 2 );
+	}
+
+	static void Tap( GameProcess game, Vector2 at )
+	{
+		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", at.x, at.y ) );
+		game.Send( "wait 20" );
+	}
+
+	// Clicks a control after the UI button's short real-time guard since the last click.
+	static void Tap( GameProcess game, Func<string, bool> match )
+	{
+		System.Threading.Thread.Sleep( 300 );
+		game.Click( match );
+	}
+
+	// A new player in its town, once the server has its name.
+	static GameProcess Player( GameProcess server, string name, string dataDir = null )
+	{
+		int named = server.Count( l => l.StartsWith( "GameServer: command setPlayerName" ) );
+		GameProcess game = GameProcess.Game( dataDir ?? GameProcess.NewDataDir() );
+		game.EnterName( name );
+		game.WaitForScreen( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
+		server.WaitFor( l => server.Count( m => m.StartsWith( "GameServer: command setPlayerName" ) ) > named );
+		return game;
+	}
+
+	// Buys the structure in the market, drags it from the screen centre by (tilesX, tilesY) of its sprite, builds it and waits for it.
+	static void Build( GameProcess game, string name, string objectTypeId, float tilesX, float tilesY )
+	{
+		int built = game.Count( l => l == "UserMessage: " + name + " is built!" );
+		game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
+		game.Click( l => Text( l, "lowerText", "Structures" ) );
+		game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"" + name ) );
+		game.WaitForScreen( l => Text( l, "structureName", name ) );
+		string[] screen = game.Screen();
+		while( screen.Any( l => l.StartsWith( "game_window " ) ) )
+		{
+			screen = game.Screen();
+		}
+		string sprite = screen.Last( l => Sprite( l, objectTypeId + "_L_1" ) );
+		Vector2 from = Centre( sprite );
+		float[] r = GameProcess.Control( sprite );
+		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 10", from.x, from.y, from.x + tilesX * r[ 2 ], from.y + tilesY * r[ 3 ] ) );
+		game.Send( "wait 20" );
+		game.Click( l => Text( l, "lowerText", "Build" ) );
+		game.WaitFor( l => game.Count( m => m == "UserMessage: " + name + " is built!" ) > built, 90 );
+	}
+
+	// The army: a training camp and barracks, and soldiers trained at once for crystals.
+	static void Army( GameProcess game, int soldiers )
+	{
+		Build( game, "Training Camp", "trainingCamp", 1.5f, 1f );
+		Build( game, "Barracks", "barracks", 1.5f, -1.33f );
+		game.Click( l => Sprite( l, "trainingCamp_L_1" ) );
+		game.Click( l => Text( l, "lowerText", "Train" ) );
+		for( int i = 1; i <= soldiers; i++ )
+		{
+			game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"Soldier" ) );
+			game.WaitForScreen( l => Text( l, "mediumText", i + "/10" ) );
+		}
+		game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_close]" ) );
+		game.Click( l => Text( l, "lowerText", "Finish Training" ) );
+	}
+
+	static void ClickBattle( GameProcess game )
+	{
+		Tap( game, l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_battle]" ) );
+	}
+
+	// Attacks from home with a small army: the warning asks first.
+	static void ClickBattleWithSmallArmy( GameProcess game )
+	{
+		ClickBattle( game );
+		game.WaitForScreen( l => l.EndsWith( "\"Your army is small confirm attack\"" ) );
+		Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
+	}
+
+	// A target (Bob) and an attacker (Alice) with soldiers, scouting Bob's town.
+	static GameProcess Attack( GameProcess server, int soldiers )
+	{
+		using( Player( server, "Bob" ) )
+		{
+		}
+		GameProcess game = Player( server, "Alice" );
+		Army( game, soldiers );
+		ClickBattleWithSmallArmy( game );
+		game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
+		return game;
+	}
+
+	// Chooses the soldier in the units panel and deploys one at a free place beside the high command.
+	static void Deploy( GameProcess game, int left, int of )
+	{
+		game.Click( l => Sprite( l, "icon_soldier" ) );
+		string hq = game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) );
+		float[] r = GameProcess.Control( hq );
+		Tap( game, Centre( hq ) + new Vector2( 1.5f * r[ 2 ], -0.5f * r[ 3 ] ) );
+		game.WaitForScreen( l => Text( l, "lowerText", left + "/" + of ) );
+	}
+
+	[Fact]
+	public void AttackNeedsAnArmyFindsNoTargetThenScoutsATargetAndNextLoadsAnother()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Player( server, "Alice" ) )
+		{
+			ClickBattle( game );
+			game.WaitFor( l => l == "UserMessage: You need an army" );
+			Assert.Equal( 0, server.Count( l => l.StartsWith( "GameServer: POST new_battle" ) ) );
+
+			// alone on the server: no target, back home
+			Army( game, 2 );
+			int homes = game.Count( l => l.Contains( "Screen_Home town" ) );
+			ClickBattleWithSmallArmy( game );
+			server.WaitFor( l => l.StartsWith( "GameServer: no target for world" ) );
+			game.WaitFor( l => game.Count( m => m.Contains( "Screen_Home town" ) ) > homes );
+
+			using( Player( server, "Bob" ) )
+			{
+			}
+			using( Player( server, "Carol" ) )
+			{
+			}
+			ClickBattleWithSmallArmy( game );
+			string first = game.WaitForScreen( l => l.StartsWith( "playerNames " ) ).Split( '"' )[ 1 ];
+			server.WaitFor( l => l.StartsWith( "GameServer: battle 1: world" ) && l.Contains( " with 2 units " ) );
+
+			// the red scouting countdown runs
+			string timer = game.WaitForScreen( l => l.StartsWith( "mediumText " ) && l.Contains( "\"00:" ) );
+			game.WaitForScreen( l => l.StartsWith( "mediumText " ) && l.Contains( "\"00:" ) && string.CompareOrdinal( l.Split( '"' )[ 1 ], timer.Split( '"' )[ 1 ] ) < 0 );
+
+			// next: another town
+			Tap( game, l => Text( l, "upperText", "Next" ) );
+			server.WaitFor( l => l.StartsWith( "GameServer: battle 2: world" ) );
+			string second = first == "Alice vs Bob" ? "Alice vs Carol" : "Alice vs Bob";
+			game.WaitForScreen( l => Text( l, "playerNames", second ) );
+		}
+	}
+
+	[Fact]
+	public void DeployingRefusesTheNoDeployAreaAndCountsTheArmyDown()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Attack( server, 2 ) )
+		{
+			// no unit chosen: nothing happens; on the high command: refused
+			game.Click( l => Sprite( l, "icon_soldier" ) );
+			game.ClickLine( game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) ) );
+			game.WaitFor( l => l == "UserMessage: Cant deploy here" );
+			game.WaitForScreen( l => Text( l, "lowerText", "2/2" ) );
+
+			Deploy( game, 1, 2 );
+			Deploy( game, 0, 2 );
+			game.WaitForScreen( l => l.StartsWith( "mediumText " ) && l.Contains( "\"02:" ) );
+			Assert.DoesNotContain( game.Screen(), l => Text( l, "upperText", "Next" ) );
+			server.WaitFor( l => l.StartsWith( "GameServer: POST battle_commands" ) );
+		}
+	}
+
+	[Fact]
+	public void TheSoldiersWalkToTheHighCommandAndDestroyItForItsLoot()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Attack( server, 2 ) )
+		{
+			Assert.Contains( game.Screen(), l => Text( l, "percentageOperational", "100% operational" ) );
+			Deploy( game, 1, 2 );
+			Vector2 hq = Centre( game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) ) );
+			Vector2 deployed = Centre( game.WaitForScreen( l => l.StartsWith( "spriteAnimTemplate " ) ) );
+			game.WaitForScreen( l => l.StartsWith( "spriteAnimTemplate " ) && ( Centre( l ) - hq ).magnitude < ( deployed - hq ).magnitude - 50 );
+
+			// the high command falls: half the town destroyed, its silver and life force taken
+			game.WaitForScreen( l => Text( l, "percentageOperational", "50% operational" ), 60 );
+			Assert.Contains( game.Screen(), l => Text( l, "value", "0" ) );
+		}
+	}
+
+	[Fact]
+	public void EndingTheBattleShowsTheSummaryAndBothWorldsKeepTheResult()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		{
+			string bob = GameProcess.NewDataDir();
+			using( Player( server, "Bob", bob ) )
+			{
+			}
+			using( GameProcess game = Player( server, "Alice" ) )
+			{
+				Army( game, 2 );
+				ClickBattleWithSmallArmy( game );
+				game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
+				Deploy( game, 1, 2 );
+				Deploy( game, 0, 2 );
+				game.WaitForScreen( l => Text( l, "percentageOperational", "50% operational" ), 60 );
+
+				// the end button asks first
+				Tap( game, l => Text( l, "lowerText", "End" ) );
+				Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
+				game.WaitForScreen( l => Text( l, "heading", "Battle won" ) );
+				string[] summary = game.Screen();
+				Assert.Contains( summary, l => Text( l, "silver_taken", "Silver plundered: 1000" ) );
+				Assert.Contains( summary, l => l.StartsWith( "percentage_destroyed " ) && l.Contains( "% destroyed\"" ) );
+				server.WaitFor( l => l.StartsWith( "GameServer: battle 1 won by world" ) && l.Contains( "loot 1000/1000" ) );
+
+				// home: the loot is the attacker's
+				Tap( game, l => Text( l, "lowerText", "Home" ) );
+				game.WaitForScreen( l => Text( l, "value", "2,000" ) );
+			}
+			using( GameProcess game = GameProcess.Game( bob ) )
+			{
+				game.WaitForScreen( l => Text( l, "playerName", "Bob" ) );
+				game.WaitForScreen( l => Text( l, "value", "0" ) );
+				Assert.Contains( game.Screen(), l => Sprite( l, "highCommand_L_1" ) );
+			}
+		}
+	}
+
+	[Fact]
+	public void VisitingAPlayerFromTheLeaderboardShowsTheTownAndGoesHome()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		{
+			using( Player( server, "Bob" ) )
+			{
+			}
+			using( GameProcess game = Player( server, "Alice" ) )
+			{
+				game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_medal]" ) );
+				game.WaitForScreen( l => Text( l, "playerName", "Bob" ) );
+				string[] board = game.Screen();
+				System.Threading.Thread.Sleep( 300 );
+				game.ClickLine( board.Skip( Array.FindIndex( board, l => Text( l, "playerName", "Bob" ) ) ).First( l => l.StartsWith( "pop_up_button " ) ) );
+				Tap( game, l => l.EndsWith( "\"Scout\"" ) );
+				server.WaitFor( l => l.StartsWith( "GameServer: POST retrieve world" ) );
+				game.WaitForScreen( l => Text( l, "playerName", "Bob" ) );
+				Assert.DoesNotContain( game.Screen(), l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
+
+				Tap( game, l => Text( l, "lowerText", "Home" ) );
+				game.WaitForScreen( l => Text( l, "playerName", "Alice" ) );
+				game.WaitForScreen( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
+			}
+		}
+	}
+}
