@@ -29,6 +29,17 @@ public abstract class DEObject_Unit : DEObject {
         hitPoints = CalcMaxHitPoints();
     }
 
+    // The states every fighting unit has alike; each unit adds its own idle, shelter, pursue and attack states.
+    protected void AddCommonStates() {
+        stateMachine.Add( StateId.Idle_WithDelay, new UnitState_IdleWithDelay( this ) );
+        stateMachine.Add( StateId.IdleMove, new UnitState_IdleMove( this ) );
+        stateMachine.Add( StateId.Knockback, new UnitState_Knockback( this ) );
+        stateMachine.Add( StateId.Dead, new UnitState_Die( this ) );
+        stateMachine.Add( StateId.Retreat, new UnitState_Retreat( this ) );
+        stateMachine.Add( StateId.DeployWin, new UnitState_DeployWin( this ) );
+        stateMachine.Add( StateId.DeployLose, new UnitState_DeployLose( this ) );
+    }
+
     public bool isRangedAttackUnit {
         get {
             return _isRangedAttackUnit;

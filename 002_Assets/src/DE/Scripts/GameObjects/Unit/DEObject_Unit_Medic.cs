@@ -5,16 +5,10 @@ public class DEObject_Unit_Medic : DEObject_Unit {
 
     public DEObject_Unit_Medic() {
         stateMachine.Add( StateId.Idle, new UnitState_Idle( this, FindTargetFunc_ClosestSameTeamUnit ) );
-        stateMachine.Add( StateId.Idle_WithDelay, new UnitState_IdleWithDelay( this ) );
-        stateMachine.Add( StateId.IdleMove, new UnitState_IdleMove( this ) );
+        AddCommonStates();
         stateMachine.Add( StateId.IdleSheltered, new UnitState_IdleSheltered( this, FindTargetFunc_ClosestSameTeamUnit ) );
         stateMachine.Add( StateId.Pursue, new UnitState_Pursue_Medic( this ) );
         stateMachine.Add( StateId.Attack, new UnitState_Medic_Heal( this ) );
-        stateMachine.Add( StateId.Knockback, new UnitState_Knockback( this ) );
-        stateMachine.Add( StateId.Dead, new UnitState_Die( this ) );
-        stateMachine.Add( StateId.Retreat, new UnitState_Retreat( this ) );
-        stateMachine.Add( StateId.DeployWin, new UnitState_DeployWin( this ) );
-        stateMachine.Add( StateId.DeployLose, new UnitState_DeployLose( this ) );
         SetState( StateId.Idle );
     }
 

@@ -11,17 +11,11 @@ public abstract class DEObject_Unit_RangeAttack : DEObject_Unit {
 
     protected void ConfigureStates_RangeAttack( UnitState_Idle.FindTargetFunc findTarget, UnitState_Pursue_Distance pursue ) {
         stateMachine.Add( StateId.Idle, new UnitState_Idle( this, findTarget ) );
-        stateMachine.Add( StateId.Idle_WithDelay, new UnitState_IdleWithDelay( this ) );
-        stateMachine.Add( StateId.IdleMove, new UnitState_IdleMove( this ) );
+        AddCommonStates();
         stateMachine.Add( StateId.IdleSheltered, new UnitState_IdleSheltered( this, FindTarget_ClosestEnemyUnit ) );
         stateMachine.Add( StateId.Pursue, pursue );
         stateMachine.Add( StateId.Attack, new UnitState_DistanceAttackFormation( this ) );
         stateMachine.Add( StateId.EffectiveAttack, new UnitState_Attack_Distance( this ) );
-        stateMachine.Add( StateId.Knockback, new UnitState_Knockback( this ) );
-        stateMachine.Add( StateId.Dead, new UnitState_Die( this ) );
-        stateMachine.Add( StateId.Retreat, new UnitState_Retreat( this ) );
-        stateMachine.Add( StateId.DeployWin, new UnitState_DeployWin( this ) );
-        stateMachine.Add( StateId.DeployLose, new UnitState_DeployLose( this ) );
     }
 
     /// <summary>
