@@ -278,10 +278,12 @@ public class GameActions
         Console.WriteLine( "GameServer: world message " + message.GetString( "id" ) + " for world " + worldId );
     }
 
-    // The stored world brought up to the server's time (its training, construction and extraction done), and stored so.
+    // The stored world brought up to the server's time (its training, construction and extraction done), and stored so:
+    // the first update finishes what is due, the second lets what it finished take part (new barracks house trained units).
     DEGameState Now( int worldId )
     {
         DEGameState world = DEGameState.FromData( World( worldId ) );
+        world.Update();
         world.Update();
         worlds[ worldId ] = world.ToData();
         return world;

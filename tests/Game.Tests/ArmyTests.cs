@@ -69,6 +69,25 @@ public class ArmyTests
 		game.WaitForScreen( l => Text( l, "structureName", name + " (Level 1)" ) );
 	}
 
+	// Dumps until a printed line of the dump (labels of several lines print one line each) matches; returns the dump.
+	static string[] WaitForDump( GameProcess game, Func<string, bool> match )
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while( true )
+		{
+			game.Screen();
+			string[] all = game.Printed();
+			int end = Array.FindLastIndex( all, l => l == "end of screen" );
+			int start = Array.FindLastIndex( all, end - 1, l => l == "end of screen" ) + 1;
+			string[] dump = all.Skip( start ).Take( end - start ).ToArray();
+			if( dump.Any( match ) || clock.Elapsed.TotalSeconds > 60 )
+			{
+				Assert.Contains( dump, l => match( l ) );
+				return dump;
+			}
+		}
+	}
+
 	static string Crystals( GameProcess game )
 	{
 		string[] screen = game.Screen();
@@ -95,8 +114,7 @@ public class ArmyTests
 			// one button per unit type at the workshop's level (no workshop: level 1), with its cost; the queue is empty
 			game.WaitForScreen( l => Text( l, "gameWindowTitle", "Train units" ) );
 			game.WaitForScreen( l => Text( l, "mediumText", "0/10" ) );
-			string[] window = game.Screen();
-			Assert.Equal( 8, window.Count( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"Level 1\"" ) ) );
+			Assert.Equal( 8, WaitForDump( game, l => l == "Level 1\"" ).Count( l => l == "Level 1\"" ) );
 			for( int i = 1; i <= 5; i++ )
 			{
 				game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"Soldier" ) );
@@ -133,7 +151,9 @@ public class ArmyTests
 			// the running research and its time left
 			Select( game, "Workshop", "workshop" );
 			game.Click( l => Text( l, "lowerText", "Research" ) );
-			game.WaitForScreen( l => l.StartsWith( "mediumText " ) && l.Contains( "Soldier level 2" ) );
+			game.WaitForScreen( l => l.StartsWith( "mediumText " ) && l.EndsWith( "\"Research in progress" ) );
+			WaitForDump( game, l => l == "Soldier level 2" );
+			WaitForDump( game, l => l.StartsWith( "Time left: " ) );
 			game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_close]" ) );
 
 			// finish now: the soldier's next research is level 3, which needs workshop level 2
@@ -143,7 +163,7 @@ public class ArmyTests
 			game.WaitForScreen( l => Text( l, "lowerText", "Research" ) );
 			game.Click( l => Text( l, "lowerText", "Research" ) );
 			game.WaitForScreen( l => Text( l, "gameWindowTitle", "R&D" ) );
-			game.WaitForScreen( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"Level 3\"" ) );
+			WaitForDump( game, l => l == "Level 3\"" );
 			game.WaitForScreen( l => l.EndsWith( "\"Workshop level 2 required\"" ) );
 			Assert.DoesNotContain( server.Printed(), l => l.Contains( "some commands failed" ) );
 		}
@@ -178,7 +198,10 @@ public class ArmyTests
 			game.WaitFor( l => l == "UserMessage: Ranged attack unit required" );
 			Assert.Equal( 1, server.Count( l => l.StartsWith( "GameServer: command populate world" ) ) );
 
-			// back to the barracks
+			// back to the barracks: a tap on the ground below the hutch closes the panel, then the bunker's options
+			string hutch = game.WaitForScreen( l => l.StartsWith( "sprite " ) && l.EndsWith( "[hutch_L_1]" ) );
+			game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", Centre( hutch ).x, Centre( hutch ).y + 1.4f * GameProcess.Control( hutch )[ 3 ] ) );
+			game.Send( "wait 20" );
 			Select( game, "Bunker", "bunker" );
 			game.Click( l => Text( l, "lowerText", "Disperse" ) );
 			Command( server, "empty" );

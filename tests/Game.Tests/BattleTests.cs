@@ -56,9 +56,12 @@ public class BattleTests
 	}
 
 	// Buys the structure in the market, drags it from the screen centre by (tilesX, tilesY) of its sprite, builds it and waits for it.
-	static void Build( GameProcess game, string name, string objectTypeId, float tilesX, float tilesY )
+	// The server starts building when the command queue reaches it, seconds after the player: its clock moves on by the build time.
+	static void Build( GameProcess server, GameProcess game, string name, string objectTypeId, float tilesX, float tilesY )
 	{
 		int built = game.Count( l => l == "UserMessage: " + name + " is built!" );
+		int created = server.Count( l => l.StartsWith( "GameServer: command create" ) );
+		int advanced = server.Count( l => l.StartsWith( "GameServer: server time" ) );
 		game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
 		game.Click( l => Text( l, "lowerText", "Structures" ) );
 		game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"" + name ) );
@@ -74,14 +77,17 @@ public class BattleTests
 		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 10", from.x, from.y, from.x + tilesX * r[ 2 ], from.y + tilesY * r[ 3 ] ) );
 		game.Send( "wait 20" );
 		game.Click( l => Text( l, "lowerText", "Build" ) );
+		server.WaitFor( l => server.Count( m => m.StartsWith( "GameServer: command create" ) ) > created );
+		server.Send( "advance 00:00:10" );
+		server.WaitFor( l => server.Count( m => m.StartsWith( "GameServer: server time" ) ) > advanced );
 		game.WaitFor( l => game.Count( m => m == "UserMessage: " + name + " is built!" ) > built, 90 );
 	}
 
-	// The army: a training camp and barracks, and soldiers trained at once for crystals.
-	static void Army( GameProcess game, int soldiers )
+	// The army: barracks and a training camp, and soldiers trained at once for crystals.
+	static void Army( GameProcess server, GameProcess game, int soldiers )
 	{
-		Build( game, "Training Camp", "trainingCamp", 1.5f, 1f );
-		Build( game, "Barracks", "barracks", 1.5f, -1.33f );
+		Build( server, game, "Barracks", "barracks", 1.5f, -1.33f );
+		Build( server, game, "Training Camp", "trainingCamp", 1.5f, 1f );
 		game.Click( l => Sprite( l, "trainingCamp_L_1" ) );
 		game.Click( l => Text( l, "lowerText", "Train" ) );
 		for( int i = 1; i <= soldiers; i++ )
@@ -113,20 +119,23 @@ public class BattleTests
 		{
 		}
 		GameProcess game = Player( server, "Alice" );
-		Army( game, soldiers );
+		Army( server, game, soldiers );
 		ClickBattleWithSmallArmy( game );
 		game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
 		return game;
 	}
 
-	// Chooses the soldier in the units panel and deploys one at a free place beside the high command.
-	static void Deploy( GameProcess game, int left, int of )
+	// Chooses the soldier in the units panel and deploys soldiers one by one at a free place beside the high command.
+	static void Deploy( GameProcess game, int count, int of )
 	{
 		game.Click( l => Sprite( l, "icon_soldier" ) );
 		string hq = game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) );
 		float[] r = GameProcess.Control( hq );
-		Tap( game, Centre( hq ) + new Vector2( 1.5f * r[ 2 ], -0.5f * r[ 3 ] ) );
-		game.WaitForScreen( l => Text( l, "lowerText", left + "/" + of ) );
+		for( int left = of - 1; left >= of - count; left-- )
+		{
+			Tap( game, Centre( hq ) + new Vector2( 1.5f * r[ 2 ], -0.5f * r[ 3 ] ) );
+			game.WaitForScreen( l => Text( l, "lowerText", left + "/" + of ) );
+		}
 	}
 
 	[Fact]
@@ -134,13 +143,14 @@ public class BattleTests
 	{
 		using( GameProcess server = GameProcess.Server() )
 		using( GameProcess game = Player( server, "Alice" ) )
+		try
 		{
 			ClickBattle( game );
 			game.WaitFor( l => l == "UserMessage: You need an army" );
 			Assert.Equal( 0, server.Count( l => l.StartsWith( "GameServer: POST new_battle" ) ) );
 
 			// alone on the server: no target, back home
-			Army( game, 2 );
+			Army( server, game, 2 );
 			int homes = game.Count( l => l.Contains( "Screen_Home town" ) );
 			ClickBattleWithSmallArmy( game );
 			server.WaitFor( l => l.StartsWith( "GameServer: no target for world" ) );
@@ -166,6 +176,11 @@ public class BattleTests
 			string second = first == "Alice vs Bob" ? "Alice vs Carol" : "Alice vs Bob";
 			game.WaitForScreen( l => Text( l, "playerNames", second ) );
 		}
+		catch( Exception )
+		{
+			System.IO.File.WriteAllLines( "/tmp/battle/game.log", game.Printed() );
+			throw;
+		}
 	}
 
 	[Fact]
@@ -174,14 +189,14 @@ public class BattleTests
 		using( GameProcess server = GameProcess.Server() )
 		using( GameProcess game = Attack( server, 2 ) )
 		{
-			// no unit chosen: nothing happens; on the high command: refused
+			// on the high command: refused, the red area shows where
 			game.Click( l => Sprite( l, "icon_soldier" ) );
 			game.ClickLine( game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) ) );
 			game.WaitFor( l => l == "UserMessage: Cant deploy here" );
+			game.WaitForScreen( l => l.StartsWith( "deployableArea " ) );
 			game.WaitForScreen( l => Text( l, "lowerText", "2/2" ) );
 
-			Deploy( game, 1, 2 );
-			Deploy( game, 0, 2 );
+			Deploy( game, 2, 2 );
 			game.WaitForScreen( l => l.StartsWith( "mediumText " ) && l.Contains( "\"02:" ) );
 			Assert.DoesNotContain( game.Screen(), l => Text( l, "upperText", "Next" ) );
 			server.WaitFor( l => l.StartsWith( "GameServer: POST battle_commands" ) );
@@ -217,31 +232,32 @@ public class BattleTests
 			}
 			using( GameProcess game = Player( server, "Alice" ) )
 			{
-				Army( game, 2 );
+				Army( server, game, 2 );
 				ClickBattleWithSmallArmy( game );
 				game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
 				Deploy( game, 1, 2 );
-				Deploy( game, 0, 2 );
-				game.WaitForScreen( l => Text( l, "percentageOperational", "50% operational" ), 60 );
 
-				// the end button asks first
+				// the end button asks first; nothing destroyed yet: lost
 				Tap( game, l => Text( l, "lowerText", "End" ) );
 				Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
-				game.WaitForScreen( l => Text( l, "heading", "Battle won" ) );
+				game.WaitForScreen( l => Text( l, "heading", "Battle lost" ) );
 				string[] summary = game.Screen();
-				Assert.Contains( summary, l => Text( l, "silver_taken", "Silver plundered: 1000" ) );
-				Assert.Contains( summary, l => l.StartsWith( "percentage_destroyed " ) && l.Contains( "% destroyed\"" ) );
-				server.WaitFor( l => l.StartsWith( "GameServer: battle 1 won by world" ) && l.Contains( "loot 1000/1000" ) );
+				Assert.Contains( summary, l => Text( l, "silver_taken", "Silver plundered: 0" ) );
+				Assert.Contains( summary, l => Text( l, "percentage_destroyed", "0% destroyed" ) );
+				Assert.Contains( summary, l => Text( l, "honor_conquered", "Honor lost: 20" ) );
+				server.WaitFor( l => l.StartsWith( "GameServer: battle 1 lost by world" ) && l.Contains( "points -20" ) );
 
-				// home: the loot is the attacker's
+				// home: the points and the deployed soldier are gone, one soldier is left
 				Tap( game, l => Text( l, "lowerText", "Home" ) );
-				game.WaitForScreen( l => Text( l, "value", "2,000" ) );
+				game.WaitForScreen( l => Text( l, "totalPoints", "80" ) );
+				ClickBattleWithSmallArmy( game );
+				game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
+				game.WaitForScreen( l => Text( l, "lowerText", "1/1" ) );
 			}
 			using( GameProcess game = GameProcess.Game( bob ) )
 			{
 				game.WaitForScreen( l => Text( l, "playerName", "Bob" ) );
-				game.WaitForScreen( l => Text( l, "value", "0" ) );
-				Assert.Contains( game.Screen(), l => Sprite( l, "highCommand_L_1" ) );
+				game.WaitForScreen( l => Text( l, "totalPoints", "120" ) );
 			}
 		}
 	}

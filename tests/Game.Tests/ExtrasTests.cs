@@ -62,7 +62,7 @@ public class ExtrasTests
 			game.ClickLine( popup.Skip( firstSteps ).First( l => l.StartsWith( "button_background " ) ) );
 			game.WaitForScreen( l => l.StartsWith( "achievement_description " ) && l.EndsWith( "\"First steps, step 2.\"" ) );
 			Assert.Equal( "510", Crystals( game ) );
-			game.WaitFor( l => l.StartsWith( "Analytics.LogEvent(Achievements," ) );
+			game.WaitFor( l => l.StartsWith( "Analytics.LogEvent(Claim_First Steps,label=\"Achievements\"" ) );
 			server.WaitFor( l => l.StartsWith( "GameServer: POST edit_action" ) );
 		}
 	}

@@ -47,6 +47,12 @@ public sealed class GameProcess : IDisposable
 		return new GameProcess( "UnityPlayer", "--script -", dataDir );
 	}
 
+	// The stand-alone stress tester (StressTester.Main) as the README starts it; its settings are the PlayerPrefs of dataDir.
+	public static GameProcess StressTest( string dataDir )
+	{
+		return new GameProcess( "StressTester", "", dataDir );
+	}
+
 	// The game of a new player (the server must run): types the name into the name window, continues, and waits for the town.
 	public static GameProcess NewPlayer( string dataDir, string name )
 	{

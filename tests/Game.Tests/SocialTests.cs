@@ -157,6 +157,10 @@ public class SocialTests
 			Tap( alice, l => Text( l, "playerName", "Bob" ) );
 			Tap( alice, l => Text( l, "text", "Kick" ) );
 			bob.WaitFor( l => l.StartsWith( "UserMessage: You were kicked from Wolves" ) );
+			if( !bob.Screen().Any( l => l.StartsWith( "chat_input " ) ) )
+			{
+				OpenChat( bob );
+			}
 			Tap( bob, l => Text( l, "text", "Group chat" ) );
 			bob.WaitForScreen( l => l.StartsWith( "messages " ) );
 			Assert.DoesNotContain( bob.Screen(), l => Text( l, "message", "welcome wolf" ) );

@@ -174,10 +174,11 @@ public class TownBuildTests
 		return cost.Substring( cost.IndexOf( '"' ) ).Trim( '"' );
 	}
 
-	// the structure being placed is dragged from the screen's centre onto free ground, then built
+	// the structure being placed (the last of its type drawn) is dragged from the screen's centre onto free ground, then built
 	static void PlaceAndBuild( GameProcess game, string objectTypeId, int dx, int dy )
 	{
-		float[] r = GameProcess.Control( game.WaitForScreen( l => l.StartsWith( objectTypeId + " " ) ) );
+		game.WaitForScreen( l => l.StartsWith( objectTypeId + " " ) );
+		float[] r = GameProcess.Control( game.Screen().Last( l => l.StartsWith( objectTypeId + " " ) ) );
 		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 20", r[ 0 ], r[ 1 ], r[ 0 ] + dx, r[ 1 ] + dy ) );
 		game.Send( "wait 20" );
 		game.Click( l => l.Contains( "[icon_build]" ) );

@@ -1,9 +1,11 @@
 // Stand-in for the app-store billing services behind the InAppPurchaseManager_* classes (Apple StoreKit, Google Play
 // In-app Billing, Amazon In-App Purchasing, and the desktop player, which has no store). The store knows every product
-// it is asked about, but nobody pays: a purchase request is answered as cancelled on the next Update. Only a test's
+// it is asked about and prices them at its price tiers (the n-th product asked about at tier n: 0.99, 1.99, 2.99 ... USD),
+// but nobody pays: a purchase request is answered as cancelled on the next Update. Only a test's
 // own call to ApproveNextPurchase makes the next answer a paid purchase with an order id and a receipt.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text;
 
@@ -14,6 +16,13 @@ public class StorePurchase
     public string productId;
     public string orderId;
     public string receipt;      // base64 of {"orderId":...,"productId":...}
+}
+
+public class StoreProduct
+{
+    public string productId;
+    public string price;        // e.g. "0.99"
+    public string currency;     // e.g. "USD"
 }
 
 public class StoreBilling
@@ -39,9 +48,17 @@ public class StoreBilling
         approvedPurchases++;
     }
 
-    public string[] RequestProductData( string[] productIds )
+    public StoreProduct[] RequestProductData( string[] productIds )
     {
-        return (string[])productIds.Clone();
+        StoreProduct[] products = new StoreProduct[ productIds.Length ];
+        for( int i = 0; i < productIds.Length; i++ )
+        {
+            products[ i ] = new StoreProduct();
+            products[ i ].productId = productIds[ i ];
+            products[ i ].price = ( i + 0.99 ).ToString( "0.00", CultureInfo.InvariantCulture );
+            products[ i ].currency = "USD";
+        }
+        return products;
     }
 
     public void PurchaseProduct( string productId )

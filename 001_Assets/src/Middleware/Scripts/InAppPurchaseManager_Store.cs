@@ -24,14 +24,18 @@ public abstract class InAppPurchaseManager_Store : InAppPurchaseManager
 		{
 			ids[i] = itemIdList[i].itemId;
 		}
-		List<string> knownIds = new List<string>(billing.RequestProductData(ids));
+		StoreProduct[] products = billing.RequestProductData(ids);
 
 		availableItems.Clear();
 		foreach (InAppPurchaseItemData item in itemIdList)
 		{
-			if (knownIds.Contains(item.itemId))
+			StoreProduct product = System.Array.Find(products, p => p.productId == item.itemId);
+			if (product != null)
 			{
-				availableItems.Add(new InAppPurchaseItemData(item));
+				InAppPurchaseItemData available = new InAppPurchaseItemData(item);
+				available.price = product.price;
+				available.currency = product.currency;
+				availableItems.Add(available);
 			}
 		}
 		Middleware.Log(billing.storeName + ": " + availableItems.Count + " of " + itemIdList.Length + " items available");

@@ -33,6 +33,7 @@ public class StressTester : MonoBehaviour
 		string devicePrefix = "stress_test_device_";
 		List< DEStressTestClient > clients = new List< DEStressTestClient >();
 		DateTime lastActivation = DateTime.MinValue;
+		DateTime lastSummary = DateTime.MinValue;
 		Vector2 scrollPosition;
 
 		void Start()
@@ -130,7 +131,18 @@ public class StressTester : MonoBehaviour
 
 		void UpdateWriteSummary()
 		{
-
+			if ( DateTime.Now.Subtract( lastSummary ).TotalSeconds >= 1.0 )
+			{
+				lastSummary = DateTime.Now;
+				Debug.Log( GetSummary() );
+				for ( int i = 0; i < clients.Count; ++i )
+				{
+					if ( clients[ i ] != null )
+					{
+						Debug.Log( clients[ i ].GetStatusString( playing ) );
+					}
+				}
+			}
 		}
 
 		void Update()

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// Issue 9, jobs 3 and 9: buying crystals from the shop against the billing stand-in, and the stand-alone stress tester
+// replaying the recorded session against the server stand-in.
+public class ExtrasPurchaseTests
+{
+	[Fact]
+	public void CrystalPageShowsStorePricesAnOrderStaysUnpaidAndOnlyATestsApprovalIsDelivered()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = GameProcess.NewPlayer( GameProcess.NewDataDir(), "Buyer" ) )
+		{
+			game.Click( l => l.StartsWith( "premiumCurrencyButton " ) );
+			game.WaitForScreen( l => l.StartsWith( "upperText " ) && l.EndsWith( "\"4.99\"" ) );
+			string[] page = game.Screen();
+			for( int i = 0; i < 5; i++ )
+			{
+				int icon = Array.FindIndex( page, l => l.EndsWith( "[icon_crystals_iap_" + i + "]" ) );
+				Assert.EndsWith( "\"" + i + ".99\"", page[ icon + 1 ] );
+			}
+
+			// the billing stand-in answers unpaid: no command reaches the server, the crystals stay
+			game.ClickLine( page.First( l => l.EndsWith( "[icon_crystals_iap_0]" ) ) );
+			game.WaitFor( l => l.Contains( "purchase of com.renroza.dark.iap_0 failed: Payment cancelled" ) );
+			game.Click( l => l.EndsWith( "[icon_back]" ) );
+			game.Click( l => l.EndsWith( "[icon_close]" ) );
+			game.WaitForScreen( l => l.StartsWith( "premiumCurrencyButton " ) );
+			Assert.EndsWith( "\"500\"", game.Screen().SkipWhile( l => !l.StartsWith( "premiumCurrencyButton " ) ).First( l => l.StartsWith( "text " ) ) );
+			Assert.Equal( 0, server.Count( l => l.Contains( "inAppPurchase" ) ) );
+		}
+
+		// a purchase this test approves on the stand-in is sent once as "inAppPurchase"; the validator refuses a forged product
+		Middleware.InitSpreadsheetSystem();
+		Priralin.UIText.Init( Priralin.Spreadsheet.FromResourceName( "Spreadsheets/Text/GameText" ), DELanguageSetting.CurrentLanguageId );
+		DEGameState world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		int runes = world.runes;
+		List<DEObjectData> sent = new List<DEObjectData>();
+		GameInAppPurchaseManager.Init();
+		StoreBilling.ApproveNextPurchase();
+		GameInAppPurchaseManager.OrderPurchase( "com.renroza.dark.iap_1" );
+		GameInAppPurchaseManager.Update();
+		GameInAppPurchaseManager.UpdateDeliverItems( world, ( m, flush ) => { sent.Add( m ); return true; } );
+		DEObjectData purchase = Assert.Single( sent );
+		Assert.Equal( "inAppPurchase", purchase.GetString( "id" ) );
+
+		DEObjectData forged = purchase.GetCopy();
+		forged.SetString( "productId", "com.renroza.dark.iap_4" );
+		Assert.False( world.ProcessMessage( forged ) );
+		Assert.True( world.ProcessMessage( purchase ) );
+		Assert.Equal( runes + 1200, world.runes );
+		sent.Clear();
+		GameInAppPurchaseManager.UpdateDeliverItems( world, ( m, flush ) => { sent.Add( m ); return true; } );
+		Assert.Empty( sent );
+	}
+
+	[Fact]
+	public void StressTesterBootsNewDevicesThatReplayTheRecordingUntilTheirSessionEnds()
+	{
+		string dir = GameProcess.NewDataDir();
+		File.WriteAllLines( Path.Combine( dir, "PlayerPrefs.txt" ), new[] {
+			"StressTester_sessionLength\ti\t1", "StressTester_maxActiveDevices\ti\t1", "StressTester_intervalToCreateNewDevice\tf\t0.5" } );
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess tester = GameProcess.StressTest( dir ) )
+		{
+			// one device at a time: the second is only booted once the first has replayed the session and its length has passed
+			tester.WaitFor( l => l.Contains( "s stress_test_device_20000 player_name_available" ) );
+			tester.WaitFor( l => l.StartsWith( "Live=1 Dead=0 " ) && l.Contains( " currentIndex=20002 " ), 90 );
+			tester.WaitFor( l => l.Contains( "s stress_test_device_20001 " ) );
+			server.WaitFor( l => l.StartsWith( "GameServer: POST new_game world 2 " ) );
+			Assert.True( server.Count( l => l.StartsWith( "GameServer: POST player_name_available " ) ) >= 1 );
+		}
+	}
+}
