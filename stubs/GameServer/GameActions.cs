@@ -336,7 +336,8 @@ public class GameActions
         attacker.totalPoints += summary.attackersPointChange;
         worlds[ battle.attackerId ] = attacker.ToData();
         Console.WriteLine( "GameServer: battle " + summary.id + " " + ( summary.attackerWon ? "won" : "lost" ) + " by world " + battle.attackerId
-            + " against world " + battle.targetId + ", loot " + summary.currencyATaken + "/" + summary.currencyBTaken + ", points " + summary.attackersPointChange );
+            + " against world " + battle.targetId + ", loot " + summary.currencyATaken + "/" + summary.currencyBTaken + ", points " + summary.attackersPointChange
+            + ", " + attacker.ListAvailableUnits( true ).Count + " units left" );
     }
 
     // Springs the traps of every stored world, as an attack that walked over them would; returns how many.

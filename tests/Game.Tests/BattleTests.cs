@@ -134,7 +134,19 @@ public class BattleTests
 		for( int left = of - 1; left >= of - count; left-- )
 		{
 			Tap( game, Centre( hq ) + new Vector2( 1.5f * r[ 2 ], -0.5f * r[ 3 ] ) );
-			game.WaitForScreen( l => Text( l, "lowerText", left + "/" + of ) );
+			if( left > 0 )
+			{
+				game.WaitForScreen( l => Text( l, "lowerText", left + "/" + of ) );
+			}
+		}
+		if( count == of )
+		{
+			// the panel goes with the last unit
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			while( game.Screen().Any( l => l.StartsWith( "unit_selection_panel " ) ) )
+			{
+				Assert.True( clock.Elapsed.TotalSeconds < 30 );
+			}
 		}
 	}
 
@@ -143,7 +155,6 @@ public class BattleTests
 	{
 		using( GameProcess server = GameProcess.Server() )
 		using( GameProcess game = Player( server, "Alice" ) )
-		try
 		{
 			ClickBattle( game );
 			game.WaitFor( l => l == "UserMessage: You need an army" );
@@ -175,11 +186,6 @@ public class BattleTests
 			server.WaitFor( l => l.StartsWith( "GameServer: battle 2: world" ) );
 			string second = first == "Alice vs Bob" ? "Alice vs Carol" : "Alice vs Bob";
 			game.WaitForScreen( l => Text( l, "playerNames", second ) );
-		}
-		catch( Exception )
-		{
-			System.IO.File.WriteAllLines( "/tmp/battle/game.log", game.Printed() );
-			throw;
 		}
 	}
 
@@ -251,6 +257,7 @@ public class BattleTests
 				Tap( game, l => Text( l, "lowerText", "Home" ) );
 				game.WaitForScreen( l => Text( l, "totalPoints", "80" ) );
 				ClickBattleWithSmallArmy( game );
+				ClickBattleWithSmallArmy( game );
 				game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
 				game.WaitForScreen( l => Text( l, "lowerText", "1/1" ) );
 			}
@@ -287,5 +294,72 @@ public class BattleTests
 				game.WaitForScreen( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
 			}
 		}
+	}
+
+	// ---- the rules ----
+
+	static DEGameState Town( int worldId )
+	{
+		DEGameState world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		world.worldId = worldId;
+		return world;
+	}
+
+	[Fact]
+	public void AnAttackNeedsAnArmyAndTheLifeForceItCosts()
+	{
+		DEGameState world = Town( 1 );
+		Assert.False( GameScreen_Town_Battle_Attack.AttackValidationWithMessages( world ) );
+
+		DEObject_Barracks barracks = DEObjectFactory.Create<DEObject_Barracks>( "barracks" );
+		barracks.SetPosition( new Vector2( 30, 20 ) );
+		barracks.level = 1;
+		barracks.world = world;
+		world.AddObject( barracks );
+		world.ProcessAddAndRemoveLists();
+		DEObject_Unit soldier = DEObjectFactory.Create<DEObject_Unit>( "soldier" );
+		soldier.level = 1;
+		Assert.True( barracks.HouseUnit( soldier ) );
+		Assert.True( GameScreen_Town_Battle_Attack.AttackValidationWithMessages( world ) );
+
+		// 200 life force an attack
+		int lifeForce;
+		int storage;
+		world.CalcTotalCurrency( DECurrencyType.LifeForce, out lifeForce, out storage );
+		Assert.True( world.DeductCurrency( DECurrencyType.LifeForce, lifeForce - 199 ) );
+		Assert.False( GameScreen_Town_Battle_Attack.AttackValidationWithMessages( world ) );
+	}
+
+	[Fact]
+	public void ASoldierTakesTheHighCommandsLootAndHalfTheTownDestroyedWinsNoPoints()
+	{
+		DEGameState attacker = Town( 1 );
+		DEGameState target = Town( 2 );
+		target.battleMode = true;
+		target.battleDateTime = new DateTime( 2026, 1, 1 );
+		int silver;
+		int storage;
+		target.CalcTotalCurrencyAvailableForLoot( DECurrencyType.Currency0, out silver, out storage );
+		Assert.True( silver > 0 );
+
+		DEObjectData create = new DEObjectData();
+		create.SetString( "id", "create" );
+		create.SetString( "objectTypeId", "soldier" );
+		create.SetInt( "level", 1 );
+		create.SetVector2( "pos", new Vector2( 36, 30 ) );
+		create.SetInt( "houseId", -1 );
+		Assert.True( target.ProcessMessage( create ) );
+		target.ProcessAddAndRemoveLists();
+		Assert.True( target.HasAttackingUnits() );
+
+		for( int cycle = 0; cycle < 10800 && target.CalcPercentageOfDestroyedStructures() < 0.5f; cycle++ )
+		{
+			target.Update();
+		}
+		DEBattleSummary summary = target.GetFinalBattleSummary( attacker, 1 );
+		Assert.True( summary.attackerWon );
+		Assert.Equal( 0.5f, summary.percentageDestroyed );
+		Assert.Equal( silver, summary.currencyATaken );
+		Assert.Equal( 0, summary.attackersPointChange );
 	}
 }

@@ -118,7 +118,8 @@ public class ExtrasTests
 			game.WaitFor( l => l == "Chartboost: no more-apps page to show at Default" );
 
 			// Portuguese: its own name translated, the texts it lacks in English; the sign-in stand-in stays logged out
-			popup = game.WaitForScreen( l => l.EndsWith( "\"Português\"" ) ) != null ? game.Screen().SkipWhile( l => !l.StartsWith( "settingsContents " ) ).ToArray() : null;
+			game.WaitForScreen( l => l.EndsWith( "\"Português\"" ) );
+			popup = game.Screen().SkipWhile( l => !l.StartsWith( "settingsContents " ) ).ToArray();
 			Assert.EndsWith( "\"Off\"", button( "btn_music" ) );
 			Assert.EndsWith( "\"Off\"", button( "btn_sfx" ) );
 			Assert.EndsWith( "\"Logged out\"", button( "btn_facebook" ) );
@@ -142,6 +143,7 @@ public class ExtrasTests
 			}
 			DELanguageSetting.CycleLanguages();
 		}
+		PlayerPrefs.SetInt( "game_current_language", 0 );
 		Assert.Equal( new[] { "English", "Português", "Español", "Deutsch", "Français", "English" }, names );
 	}
 

@@ -82,9 +82,11 @@ public class TownSpendTests
 	{
 		OpenShopPage( game, "Structures" );
 		ClickShopButton( game, name );
-		float[] placed = GameProcess.Control( game.WaitForScreen( l => l.StartsWith( "structureName " ) && l.Contains( name ) ) );
-		float[] r = GameProcess.Control( game.WaitForScreen( l => l.StartsWith( objectTypeId + " " ) ) );
-		float x = r[ 0 ] + r[ 2 ] / 2, y = r[ 1 ] + r[ 3 ] * 3 / 4;
+		game.WaitForScreen( l => l.StartsWith( "structureName " ) && l.Contains( name ) );
+		// the placed structure is between its selection arrows
+		game.WaitForScreen( l => l.StartsWith( "ne " ) && l.EndsWith( "[arrow]" ) );
+		float[][] arrows = game.Screen().Where( l => l.EndsWith( "[arrow]" ) ).Select( l => GameProcess.Control( l ) ).ToArray();
+		float x = arrows.Average( a => a[ 0 ] + a[ 2 ] / 2 ), y = arrows.Average( a => a[ 1 ] + a[ 3 ] / 2 );
 		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 20", x, y, x + dx, y + dy ) );
 		game.Send( "wait 20" );
 		int edits = Edits( server );
@@ -105,11 +107,11 @@ public class TownSpendTests
 		return next;
 	}
 
-	// clicks a structure of the map (the lower middle of its picture, where its floor is)
+	// clicks a structure of the map (a map object's control is placed at the object's position)
 	static void Select( GameProcess game, string line )
 	{
 		float[] r = GameProcess.Control( line );
-		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", r[ 0 ] + r[ 2 ] / 2, r[ 1 ] + r[ 3 ] * 3 / 4 ) );
+		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", r[ 0 ], r[ 1 ] ) );
 		game.Send( "wait 20" );
 		game.WaitForScreen( l => l.StartsWith( "structureName " ) );
 	}
@@ -164,6 +166,7 @@ public class TownSpendTests
 			}
 			finally
 			{
+				System.IO.File.WriteAllLines( "/tmp/t3/" + game.GetHashCode() + ".log", game.Printed().Concat( server.Printed() ) );
 				game.Dispose();
 			}
 		}
@@ -200,6 +203,7 @@ public class TownSpendTests
 			}
 			finally
 			{
+				System.IO.File.WriteAllLines( "/tmp/t3/" + game.GetHashCode() + ".log", game.Printed().Concat( server.Printed() ) );
 				game.Dispose();
 			}
 		}
@@ -325,6 +329,7 @@ public class TownSpendTests
 			}
 			finally
 			{
+				System.IO.File.WriteAllLines( "/tmp/t3/" + game.GetHashCode() + ".log", game.Printed().Concat( server.Printed() ) );
 				game.Dispose();
 			}
 		}
@@ -337,8 +342,8 @@ public class TownSpendTests
 		for( int i = 0; i < 10; ++i )
 		{
 			float[] r = GameProcess.Control( line );
-			float dx = Math.Clamp( 512 - ( r[ 0 ] + r[ 2 ] / 2 ), -400, 400 ), dy = Math.Clamp( 384 - ( r[ 1 ] + r[ 3 ] / 2 ), -250, 250 );
-			if( Math.Abs( dx ) < 200 && Math.Abs( dy ) < 150 )
+			float dx = Math.Clamp( 512 - r[ 0 ], -400, 400 ), dy = Math.Clamp( 384 - r[ 1 ], -250, 250 );
+			if( Math.Abs( dx ) < 250 && Math.Abs( dy ) < 150 )
 			{
 				return line;
 			}
