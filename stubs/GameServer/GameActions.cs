@@ -347,6 +347,7 @@ public class GameActions
         foreach( int worldId in new List<int>( worlds.Keys ) )
         {
             DEGameState world = DEGameState.FromData( worlds[ worldId ] );
+            world.Update();
             foreach( DEObject_Trap trap in world.GetObjects<DEObject_Trap>( null ) )
             {
                 if( trap != null && trap.hitPoints > 0 )

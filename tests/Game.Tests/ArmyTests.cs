@@ -90,7 +90,13 @@ public class ArmyTests
 
 	static string Crystals( GameProcess game )
 	{
-		string[] screen = game.Screen();
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		string[] screen;
+		do
+		{
+			screen = game.Screen();
+		}
+		while( !screen.Any( l => l.StartsWith( "premiumCurrencyButton " ) ) && clock.Elapsed.TotalSeconds < 60 );
 		int button = Array.FindIndex( screen, l => l.StartsWith( "premiumCurrencyButton " ) );
 		return screen.Skip( button ).First( l => l.StartsWith( "text " ) ).Split( '"' )[ 1 ];
 	}
@@ -129,6 +135,11 @@ public class ArmyTests
 			game.WaitForScreen( l => Text( l, "mediumText", "0/10" ), 10 );
 			Command( server, "finishTrainingNow" );
 			Assert.DoesNotContain( server.Printed(), l => l.Contains( "some commands failed" ) );
+			game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_close]" ) );
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			while( Crystals( game ) == "500" && clock.Elapsed.TotalSeconds < 30 )
+			{
+			}
 			Assert.NotEqual( "500", Crystals( game ) );
 		}
 	}

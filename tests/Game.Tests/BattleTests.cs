@@ -251,15 +251,12 @@ public class BattleTests
 				Assert.Contains( summary, l => Text( l, "silver_taken", "Silver plundered: 0" ) );
 				Assert.Contains( summary, l => Text( l, "percentage_destroyed", "0% destroyed" ) );
 				Assert.Contains( summary, l => Text( l, "honor_conquered", "Honor lost: 20" ) );
-				server.WaitFor( l => l.StartsWith( "GameServer: battle 1 lost by world" ) && l.Contains( "points -20" ) );
+				server.WaitFor( l => l.StartsWith( "GameServer: battle 1 lost by world" ) && l.Contains( "points -20, 1 units left" ) );
 
-				// home: the points and the deployed soldier are gone, one soldier is left
+				// home: the points and the attack's life force are gone
 				Tap( game, l => Text( l, "lowerText", "Home" ) );
 				game.WaitForScreen( l => Text( l, "totalPoints", "80" ) );
-				ClickBattleWithSmallArmy( game );
-				ClickBattleWithSmallArmy( game );
-				game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
-				game.WaitForScreen( l => Text( l, "lowerText", "1/1" ) );
+				Assert.Contains( game.Screen(), l => Text( l, "value", "360" ) );
 			}
 			using( GameProcess game = GameProcess.Game( bob ) )
 			{

@@ -156,7 +156,7 @@ public class TownBuildTests
 		game.Click( l => l.Contains( "[" + icon + "]" ) );
 	}
 
-	// the lower text of a shop button: its name, and under it the count ("1/2")
+	// the second line of a shop button's lower text (a dump prints it on a line of its own): the count ("1/2"), or why none is sold
 	static string ShopButtonCount( GameProcess game, string name )
 	{
 		game.WaitForScreen( l => Is( l, "lowerText", name ) );
@@ -203,9 +203,9 @@ public class TownBuildTests
 				PlaceAndBuild( game, "hutch", 192, 96 );
 				server.WaitFor( l => Edits( server ) > edits );
 
-				// the second hutch is the last one the high command allows: its button no longer buys
+				// the second hutch is the last one the high command allows: its button says so and no longer buys
 				OpenMarketPage( game, "icon_structures" );
-				Assert.Equal( "2/2", ShopButtonCount( game, "Builder's Hutch" ) );
+				Assert.Equal( "High Command level 2 required.", ShopButtonCount( game, "Builder's Hutch" ) );
 				game.Click( l => Is( l, "lowerText", "Builder's Hutch" ) );
 				game.Send( "wait 30" );
 				Assert.DoesNotContain( game.Screen(), l => l.StartsWith( "structureName " ) );

@@ -107,12 +107,17 @@ public class TownSpendTests
 		return next;
 	}
 
-	// clicks a structure of the map (a map object's control is placed at the object's position)
-	static void Select( GameProcess game, string line )
+	// clicks where a control of the map is placed (a map object's control is placed at the object's position, its picture around it)
+	static void ClickAt( GameProcess game, string line )
 	{
 		float[] r = GameProcess.Control( line );
 		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", r[ 0 ], r[ 1 ] ) );
 		game.Send( "wait 20" );
+	}
+
+	static void Select( GameProcess game, string line )
+	{
+		ClickAt( game, line );
 		game.WaitForScreen( l => l.StartsWith( "structureName " ) );
 	}
 
@@ -134,7 +139,7 @@ public class TownSpendTests
 			{
 				game.EnterName( "Collector" );
 				Build( game, server, "Silver Mine", "extractorSilver", 144, 88 );
-				WaitForScreenWithout( game, l => l.Contains( "[scaffold" ) );
+				game.WaitFor( l => l == "UserMessage: Silver Mine is built!" );
 
 				// three hours later the mine is full (500): the panel collects it
 				game = Restart( game, server, dir, "advance 03:00:00" );
@@ -148,7 +153,7 @@ public class TownSpendTests
 				// full again: the bubble collects it
 				game = Restart( game, server, dir, "advance 03:00:00" );
 				int edits = Edits( server );
-				game.Click( l => l.StartsWith( "extractorPopUpDrawCall " ) );
+				ClickAt( game, game.WaitForScreen( l => l.StartsWith( "extractorPopUpDrawCall " ) ) );
 				WaitForEdit( server, edits );
 				game.WaitForScreen( l => Is( l, "value", "2,000" ) );
 
@@ -160,7 +165,7 @@ public class TownSpendTests
 				WaitForEdit( server, edits );
 				game.Click( l => l.Contains( "[icon_close]" ) );
 				game.WaitForScreen( l => Is( l, "value", "5,000" ) );
-				game.Click( l => l.StartsWith( "extractorPopUpDrawCall " ) );
+				ClickAt( game, game.WaitForScreen( l => l.StartsWith( "extractorPopUpDrawCall " ) ) );
 				game.WaitForScreen( l => Is( l, "text", "Not enough storage" ) );
 				game.WaitForScreen( l => l.StartsWith( "extractorPopUpDrawCall " ) );
 			}
@@ -219,42 +224,53 @@ public class TownSpendTests
 	public void PayWithCrystalsForAFillOrAShortfallAndGetMoreWhenTheyAreShort()
 	{
 		using( GameProcess server = GameProcess.Server() )
-		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
 		{
-			game.EnterName( "Payer" );
+			using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
+			{
+				game.EnterName( "Payer" );
 
-			// a mortar (600 silver) leaves 400; the second is offered for crystals: 200 silver bought, 6 crystals
-			Build( game, server, "Mortar", "mortar", 144, 88 );
-			game.WaitForScreen( l => Is( l, "value", "400" ) );
-			OpenShopPage( game, "Structures" );
-			ClickShopButton( game, "Mortar" );
-			game.WaitForScreen( l => l.Contains( "\"You need 200 more" ) );
-			int edits = Edits( server );
-			Confirm( game );
-			WaitForEdit( server, edits );
-			game.WaitForScreen( l => l.StartsWith( "structureName " ) && l.Contains( "Mortar" ) );
-			game.Click( l => Is( l, "lowerText", "Cancel" ) );
-			game.WaitForScreen( l => Is( l, "value", "600" ) );
-			Assert.Equal( 494, Crystals( game ) );
+				// a mortar (600 silver) leaves 400; the second is offered for crystals: 200 silver bought for 2
+				Build( game, server, "Mortar", "mortar", 144, 88 );
+				game.WaitForScreen( l => Is( l, "value", "400" ) );
+				OpenShopPage( game, "Structures" );
+				ClickShopButton( game, "Mortar" );
+				game.WaitForScreen( l => l.Contains( "\"You need 200 more" ) );
+				Assert.Contains( game.Printed(), l => l.Contains( "Buy it for 2 crystals?" ) );
+				int edits = Edits( server );
+				Confirm( game );
+				WaitForEdit( server, edits );
+				game.WaitForScreen( l => l.StartsWith( "structureName " ) && l.Contains( "Mortar" ) );
+				game.Click( l => Is( l, "lowerText", "Cancel" ) );
+				game.WaitForScreen( l => Is( l, "value", "600" ) );
+				Assert.Equal( 498, Crystals( game ) );
 
-			// a tenth of the free silver storage (4,400) for 5 crystals
-			OpenShopPage( game, "Resources" );
-			edits = Edits( server );
-			ClickShopButton( game, "Silver fill 10" );
-			WaitForEdit( server, edits );
-			game.Click( l => l.Contains( "[icon_close]" ) );
-			game.WaitForScreen( l => Is( l, "value", "1,040" ) );
-			Assert.Equal( 489, Crystals( game ) );
+				// a tenth of the free silver storage (440 of 4,400) for 5 crystals
+				OpenShopPage( game, "Resources" );
+				edits = Edits( server );
+				ClickShopButton( game, "Silver fill 10" );
+				WaitForEdit( server, edits );
+				game.Click( l => l.Contains( "[icon_close]" ) );
+				game.WaitForScreen( l => Is( l, "value", "1,040" ) );
+				Assert.Equal( 493, Crystals( game ) );
+			}
 
-			// spent down to 89, the 1 day shield (100) opens the shop's crystal page
-			BuyShield( game, server, "1 week protection" );
-			BuyShield( game, server, "2 days protection" );
-			Assert.Equal( 89, Crystals( game ) );
-			OpenShopPage( game, "Protection menu" );
-			ClickShopButton( game, "1 day protection" );
-			game.WaitForScreen( l => l.Contains( "\"You need 11 more crystals" ) );
-			Confirm( game );
-			game.WaitForScreen( l => Is( l, "lowerText", "Silver fill 10" ) );
+			// another player spends all his crystals on shields: the silver they would buy sends him to the shop's crystal page
+			using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
+			{
+				game.EnterName( "Broke" );
+				Build( game, server, "Mortar", "mortar", 144, 88 );
+				BuyShield( game, server, "1 week protection" );
+				BuyShield( game, server, "2 days protection" );
+				BuyShield( game, server, "1 day protection" );
+				Assert.Equal( 0, Crystals( game ) );
+				OpenShopPage( game, "Structures" );
+				ClickShopButton( game, "Mortar" );
+				game.WaitForScreen( l => l.Contains( "\"You need 200 more" ) );
+				Confirm( game );
+				game.WaitForScreen( l => l.Contains( "\"You need 2 more crystals" ) );
+				Confirm( game );
+				game.WaitForScreen( l => Is( l, "lowerText", "Silver fill 10" ) );
+			}
 		}
 	}
 
@@ -278,12 +294,15 @@ public class TownSpendTests
 			game.EnterName( "Shielded" );
 			OpenShopPage( game, "Protection menu" );
 			game.WaitForScreen( l => Is( l, "lowerText", "1 day protection" ) );
-			Assert.Contains( game.Printed(), l => l.StartsWith( "#FFFF00FFCooldown time: 5d" ) || l.Contains( "Cooldown time: 5d" ) );
+			Assert.Contains( game.Printed(), l => l.Contains( "Cooldown time: 5d" ) );
+			game.Click( l => l.Contains( "[icon_close]" ) );
+			game.WaitForScreen( l => Is( l, "lowerText", "Market" ) );
 			BuyShield( game, server, "1 day protection" );
 			Assert.Equal( 400, Crystals( game ) );
 
 			// its cooldown is shown, and its button no longer buys it
 			OpenShopPage( game, "Protection menu" );
+			game.WaitForScreen( l => Is( l, "lowerText", "2 days protection" ) );
 			game.WaitForScreen( l => Is( l, "lowerText", "1 day protection" ) );
 			Assert.Contains( game.Printed().TakeLast( 400 ), l => l.Contains( "Cooldown time left" ) );
 			ClickShopButton( game, "1 day protection" );
@@ -307,6 +326,7 @@ public class TownSpendTests
 				Build( game, server, "Jaws Trap", "trap_jaws", 144, 88 );
 				Build( game, server, "Jaws Trap", "trap_jaws", 208, 120 );
 				game.WaitForScreen( l => Is( l, "value", "800" ) );
+				game.WaitFor( l => game.Count( m => m == "UserMessage: Jaws Trap is built!" ) == 2 );
 
 				// an attack springs them (the server's stored world)
 				game = Restart( game, server, dir, "spring_traps" );

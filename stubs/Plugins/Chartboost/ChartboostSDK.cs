@@ -26,8 +26,15 @@ namespace ChartboostSDK
         public static event Action<CBLocation, int> didCompleteRewardedVideo;
         public static event Action<CBLocation> didDismissRewardedVideo;
 
+        static bool cacheReported;
+
         public static void cacheRewardedVideo( CBLocation location )
         {
+            if( cacheReported )
+            {
+                return;
+            }
+            cacheReported = true;
             Console.WriteLine( "Chartboost: no rewarded video to cache at " + location );
         }
 

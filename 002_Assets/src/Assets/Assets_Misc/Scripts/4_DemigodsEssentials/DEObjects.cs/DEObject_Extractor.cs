@@ -36,7 +36,7 @@ public abstract class DEObject_Extractor : DEObject_ResourceHolder
 
 		// move produced resources into internal storage once more than 600 seconds have passed since the last update
 		// the reason we don't want to do this every time is because we have to update the bits every time the built in storage gets touched
-		if ((world.now - timeLastUpdated).TotalSeconds > 600)
+		if (level > 0 && (world.now - timeLastUpdated).TotalSeconds > 600)
 		{
 			UpdateInternalStorage();
 		}

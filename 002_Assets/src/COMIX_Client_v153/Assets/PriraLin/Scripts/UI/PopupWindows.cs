@@ -384,7 +384,7 @@ public static class PopupWindows
             else
             {
                 int difference = cost.amount - totalStored;
-                int specialCurrencyCost = DECurrencyCalculator.CurrencyToPremiumCurrency(cost.amount, cost.currencyType);
+                int specialCurrencyCost = DECurrencyCalculator.CurrencyToPremiumCurrency(difference, cost.currencyType);
                 string currencyName = DECurrencyTypeName.Name(cost.currencyType);
                 DisplayConfirmPopUp(UIText.Get("info"), UIText.Get("you_need_soft_currency_offer", difference.ToString(), currencyName.ToString(), specialCurrencyCost.ToString()), delegate
                 { 
