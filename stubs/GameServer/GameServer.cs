@@ -134,6 +134,7 @@ public class GameServer
     {
         lock( actions )
         {
+            ServerTime.InitServerDateTime( ServerClock.now );
             return actions.SpringTraps();
         }
     }

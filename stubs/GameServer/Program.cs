@@ -18,6 +18,8 @@ public static class Program
         Uri serverUrl = new Uri( config.GetString( serverPrefix + "_server_url" ) );
 
         Middleware.InitSpreadsheetSystem();
+        // the server draws nothing: commands that show effects (a trap rearmed) make none here
+        RenderObjectManager.enabled = false;
         UIText.Init( Spreadsheet.FromResourceName( "Spreadsheets/Text/GameText" ), () => "en" );
 
         Thread commands = new Thread( ReadCommands );

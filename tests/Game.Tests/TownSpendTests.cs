@@ -54,25 +54,15 @@ public class TownSpendTests
 	// the control of a shop page whose lower text starts with the name
 	static void ClickShopButton( GameProcess game, string name )
 	{
+		game.WaitForScreen( l => Is( l, "lowerText", name ) );
 		string[] screen = game.Screen();
 		int text = Array.FindIndex( screen, l => Is( l, "lowerText", name ) );
-		if( text < 0 )
-		{
-			screen = new[] { game.WaitForScreen( l => Is( l, "lowerText", name ) ) };
-			screen = game.Screen();
-			text = Array.FindIndex( screen, l => Is( l, "lowerText", name ) );
-		}
 		game.ClickLine( screen.Take( text ).Last( l => l.StartsWith( "imageButton " ) ) );
 	}
 
 	static void OpenShopPage( GameProcess game, string page )
 	{
 		game.Click( l => Is( l, "lowerText", "Market" ) );
-		game.WaitForScreen( l => Is( l, "gameWindowTitle", "Market" ) );
-		if( !game.Screen().Any( l => Is( l, "lowerText", "Structures" ) ) )
-		{
-			game.Click( l => l.StartsWith( "backButton " ) );
-		}
 		game.WaitForScreen( l => Is( l, "lowerText", "Structures" ) );
 		ClickShopButton( game, page );
 	}
@@ -100,8 +90,10 @@ public class TownSpendTests
 		game.Send( "quit" );
 		game.WaitForExit();
 		game.Dispose();
+		Func<string, bool> done = l => l.StartsWith( "GameServer: server time" ) || l.StartsWith( "GameServer: sprang" );
+		int before = server.Count( done );
 		server.Send( serverCommand );
-		server.WaitFor( l => l.StartsWith( "GameServer: server time" ) || l.StartsWith( "GameServer: sprang" ) );
+		server.WaitFor( l => server.Count( done ) > before );
 		GameProcess next = GameProcess.Game( dir );
 		next.WaitForScreen( l => l.StartsWith( "playerName " ) );
 		return next;
@@ -171,7 +163,6 @@ public class TownSpendTests
 			}
 			finally
 			{
-				System.IO.File.WriteAllLines( "/tmp/t3/" + game.GetHashCode() + ".log", game.Printed().Concat( server.Printed() ) );
 				game.Dispose();
 			}
 		}
@@ -201,14 +192,14 @@ public class TownSpendTests
 				Assert.Equal( 900, Silver( game ) );
 				int crystals = Crystals( game );
 
-				// the builder takes it away, and may find a crystal
-				string found = game.WaitForScreen( l => Is( l, "text", "Removing Rubble you found 1 crystal" ) || Is( l, "text", "Object removed" ), 90 );
+				// the builder takes it away, and may find crystals
+				string found = game.WaitForScreen( l => Is( l, "text", "Removing Rubble you found " ) || Is( l, "text", "Object removed" ), 90 );
 				Assert.Equal( 1, game.Screen().Count( l => l.StartsWith( "removable " ) ) );
-				Assert.Equal( crystals + ( found.Contains( "found" ) ? 1 : 0 ), Crystals( game ) );
+				int foundCrystals = found.Contains( "found" ) ? int.Parse( found.Split( "found " )[ 1 ].Split( ' ' )[ 0 ] ) : 0;
+				Assert.Equal( crystals + foundCrystals, Crystals( game ) );
 			}
 			finally
 			{
-				System.IO.File.WriteAllLines( "/tmp/t3/" + game.GetHashCode() + ".log", game.Printed().Concat( server.Printed() ) );
 				game.Dispose();
 			}
 		}
@@ -328,7 +319,8 @@ public class TownSpendTests
 				game.WaitForScreen( l => Is( l, "value", "800" ) );
 				game.WaitFor( l => game.Count( m => m == "UserMessage: Jaws Trap is built!" ) == 2 );
 
-				// an attack springs them (the server's stored world)
+				// an attack springs them (the server's stored world; a minute on, the server has built them too)
+				server.Send( "advance 00:01:00" );
 				game = Restart( game, server, dir, "spring_traps" );
 				Assert.Contains( server.Printed(), l => l == "GameServer: sprang 2 traps" );
 				string[] traps = game.Screen().Where( l => l.StartsWith( "trap_jaws " ) ).ToArray();
@@ -349,7 +341,6 @@ public class TownSpendTests
 			}
 			finally
 			{
-				System.IO.File.WriteAllLines( "/tmp/t3/" + game.GetHashCode() + ".log", game.Printed().Concat( server.Printed() ) );
 				game.Dispose();
 			}
 		}
