@@ -20,10 +20,7 @@ public class ExtrasTests
 		string dir = GameProcess.NewDataDir();
 		File.WriteAllLines( Path.Combine( dir, "PlayerPrefs.txt" ), prefs );
 		GameProcess game = GameProcess.Game( dir );
-		game.WaitForScreen( l => l.StartsWith( "caption " ) && l.EndsWith( "\"Enter name\"" ) );
-		game.Send( "type Tester" );
-		game.Click( l => l.StartsWith( "text " ) && l.EndsWith( "\"Continue\"" ) );
-		game.WaitForScreen( l => l.StartsWith( "playerName " ) && l.EndsWith( "\"Tester\"" ) );
+		game.EnterName( "Tester" );
 		game.WaitForScreen( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_settings]" ) );
 		return game;
 	}
