@@ -15,37 +15,37 @@ public class BattleTests
 
 	// ---- in the player ----
 
-	static bool Text( string line, string id, string text )
+	internal static bool Text( string line, string id, string text )
 	{
 		return line.StartsWith( id + " " ) && line.EndsWith( "\"" + text + "\"" );
 	}
 
-	static bool Sprite( string line, string sprite )
+	internal static bool Sprite( string line, string sprite )
 	{
 		return line.StartsWith( "sprite " ) && line.EndsWith( "[" + sprite + "]" );
 	}
 
-	static Vector2 Centre( string line )
+	internal static Vector2 Centre( string line )
 	{
 		float[] r = GameProcess.Control( line );
 		return new Vector2( r[ 0 ] + r[ 2 ] / 2, r[ 1 ] + r[ 3 ] / 2 );
 	}
 
-	static void Tap( GameProcess game, Vector2 at )
+	internal static void Tap( GameProcess game, Vector2 at )
 	{
 		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", at.x, at.y ) );
 		game.Send( "wait 20" );
 	}
 
 	// Clicks a control after the UI button's short real-time guard since the last click.
-	static void Tap( GameProcess game, Func<string, bool> match )
+	internal static void Tap( GameProcess game, Func<string, bool> match )
 	{
 		System.Threading.Thread.Sleep( 300 );
 		game.Click( match );
 	}
 
 	// A new player in its town, once the server has its name.
-	static GameProcess Player( GameProcess server, string name, string dataDir = null )
+	internal static GameProcess Player( GameProcess server, string name, string dataDir = null )
 	{
 		int named = server.Count( l => l.StartsWith( "GameServer: command setPlayerName" ) );
 		GameProcess game = GameProcess.Game( dataDir ?? GameProcess.NewDataDir() );
@@ -57,7 +57,7 @@ public class BattleTests
 
 	// Buys the structure in the market, drags it from the screen centre by (tilesX, tilesY) of its sprite, builds it and waits for it.
 	// The server starts building when the command queue reaches it, seconds after the player: its clock moves on by the build time.
-	static void Build( GameProcess server, GameProcess game, string name, string objectTypeId, float tilesX, float tilesY )
+	internal static void Build( GameProcess server, GameProcess game, string name, string objectTypeId, float tilesX, float tilesY )
 	{
 		int built = game.Count( l => l == "UserMessage: " + name + " is built!" );
 		int created = server.Count( l => l.StartsWith( "GameServer: command create" ) );
@@ -84,7 +84,7 @@ public class BattleTests
 	}
 
 	// The army: barracks and a training camp, and soldiers trained at once for crystals.
-	static void Army( GameProcess server, GameProcess game, int soldiers )
+	internal static void Army( GameProcess server, GameProcess game, int soldiers )
 	{
 		Build( server, game, "Barracks", "barracks", 1.5f, -1.33f );
 		Build( server, game, "Training Camp", "trainingCamp", 1.5f, 1f );
@@ -99,13 +99,13 @@ public class BattleTests
 		game.Click( l => Text( l, "lowerText", "Finish Training" ) );
 	}
 
-	static void ClickBattle( GameProcess game )
+	internal static void ClickBattle( GameProcess game )
 	{
 		Tap( game, l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_battle]" ) );
 	}
 
 	// Attacks from home with a small army: the warning asks first.
-	static void ClickBattleWithSmallArmy( GameProcess game )
+	internal static void ClickBattleWithSmallArmy( GameProcess game )
 	{
 		ClickBattle( game );
 		game.WaitForScreen( l => l.EndsWith( "\"Your army is small confirm attack\"" ) );
@@ -113,7 +113,7 @@ public class BattleTests
 	}
 
 	// A target (Bob) and an attacker (Alice) with soldiers, scouting Bob's town.
-	static GameProcess Attack( GameProcess server, int soldiers )
+	internal static GameProcess Attack( GameProcess server, int soldiers )
 	{
 		using( Player( server, "Bob" ) )
 		{
@@ -126,7 +126,7 @@ public class BattleTests
 	}
 
 	// Chooses the soldier in the units panel and deploys soldiers one by one at a free place beside the high command.
-	static void Deploy( GameProcess game, int count, int of )
+	internal static void Deploy( GameProcess game, int count, int of )
 	{
 		game.Click( l => Sprite( l, "icon_soldier" ) );
 		string hq = game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) );
@@ -295,7 +295,7 @@ public class BattleTests
 
 	// ---- the rules ----
 
-	static DEGameState Town( int worldId )
+	internal static DEGameState Town( int worldId )
 	{
 		DEGameState world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
 		world.worldId = worldId;

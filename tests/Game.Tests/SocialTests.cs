@@ -15,7 +15,7 @@ public class SocialTests
 	// ---- in the player ----
 
 	// A new player in the town, once the server has the name.
-	static GameProcess Town( GameProcess server, string name )
+	internal static GameProcess Town( GameProcess server, string name )
 	{
 		int named = server.Count( l => l.StartsWith( "GameServer: command setPlayerName " ) );
 		GameProcess game = GameProcess.Game( GameProcess.NewDataDir() );
@@ -26,7 +26,7 @@ public class SocialTests
 	}
 
 	// The player's name line once it is shown anew (it is written when shown: opening and closing the chat hides and shows it).
-	static string PlayerInfo( GameProcess game )
+	internal static string PlayerInfo( GameProcess game )
 	{
 		OpenChat( game );
 		Tap( game, l => l.StartsWith( "openCloseButton " ) );
@@ -34,7 +34,7 @@ public class SocialTests
 	}
 
 	// Waits until the player's town is in the group (its group chat is polled) and shows it.
-	static void WaitForGroup( GameProcess server, GameProcess game, int worldId, string groupName )
+	internal static void WaitForGroup( GameProcess server, GameProcess game, int worldId, string groupName )
 	{
 		int before = Posts( server, "get_group_messages", worldId );
 		server.WaitFor( l => Posts( server, "get_group_messages", worldId ) > before );
@@ -42,36 +42,36 @@ public class SocialTests
 	}
 
 	// Clicks the control once the UI button's guard against quick clicks (a quarter second of real time) has passed.
-	static void Tap( GameProcess game, Func<string, bool> match )
+	internal static void Tap( GameProcess game, Func<string, bool> match )
 	{
 		System.Threading.Thread.Sleep( 300 );
 		game.Click( match );
 	}
 
-	static bool Text( string line, string id, string text )
+	internal static bool Text( string line, string id, string text )
 	{
 		return line.StartsWith( id + " " ) && line.EndsWith( "\"" + text + "\"" );
 	}
 
-	static int Posts( GameProcess server, string action, int worldId )
+	internal static int Posts( GameProcess server, string action, int worldId )
 	{
 		return server.Count( l => l.StartsWith( "GameServer: POST " + action + " world " + worldId + " " ) );
 	}
 
 	// Waits until the player has asked the server for an action twice more than it had (so one answer came after now).
-	static void WaitForPolls( GameProcess server, string action, int worldId )
+	internal static void WaitForPolls( GameProcess server, string action, int worldId )
 	{
 		int before = Posts( server, action, worldId );
 		server.WaitFor( l => Posts( server, action, worldId ) >= before + 2, 60 );
 	}
 
-	static void OpenChat( GameProcess game )
+	internal static void OpenChat( GameProcess game )
 	{
 		Tap( game, l => l.StartsWith( "openCloseButton " ) );
 		game.WaitForScreen( l => l.StartsWith( "chat_input " ) );
 	}
 
-	static void Say( GameProcess game, string text )
+	internal static void Say( GameProcess game, string text )
 	{
 		Tap( game, l => l.StartsWith( "chat_input " ) );
 		game.Send( "type " + text );
@@ -81,7 +81,7 @@ public class SocialTests
 	}
 
 	// The player joins the group that world 1 (leader) leads: a join request from the leaderboard's alliance view, accepted in chat.
-	static void JoinTheLeadersAlliance( GameProcess server, GameProcess leader, string leaderName, GameProcess player, string groupName )
+	internal static void JoinTheLeadersAlliance( GameProcess server, GameProcess leader, string leaderName, GameProcess player, string groupName )
 	{
 		Tap( player, l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_medal]" ) );
 		Tap( player, l => Text( l, "playerName", leaderName ) );
