@@ -40,6 +40,18 @@ public abstract class DEObject_Unit : DEObject {
         stateMachine.Add( StateId.DeployLose, new UnitState_DeployLose( this ) );
     }
 
+    /// <summary>
+    /// The states of a close combat unit, idle with its own way of finding targets.
+    /// </summary>
+    protected void AddMeleeStates( UnitState_Idle idle ) {
+        stateMachine.Add( StateId.Idle, idle );
+        AddCommonStates();
+        stateMachine.Add( StateId.IdleSheltered, new UnitState_IdleSheltered( this, FindTarget_ClosestEnemyUnit ) );
+        stateMachine.Add( StateId.Pursue, new UnitState_Pursue_Melee( this ) );
+        stateMachine.Add( StateId.Attack, new UnitState_Attack_Melee( this ) );
+        SetState( StateId.Idle );
+    }
+
     public bool isRangedAttackUnit {
         get {
             return _isRangedAttackUnit;

@@ -4,12 +4,7 @@
 public class DEObject_Unit_Thief : DEObject_Unit {
 
     public DEObject_Unit_Thief() {
-        stateMachine.Add( StateId.Idle, new UnitState_Idle( this, FindTarget_Thief, FindTarget_FavorStructure ) );
-        AddCommonStates();
-        stateMachine.Add( StateId.IdleSheltered, new UnitState_IdleSheltered( this, FindTarget_ClosestEnemyUnit ) );
-        stateMachine.Add( StateId.Pursue, new UnitState_Pursue_Melee( this ) );
-        stateMachine.Add( StateId.Attack, new UnitState_Attack_Melee( this ) );
-        SetState( StateId.Idle );
+        AddMeleeStates( new UnitState_Idle( this, FindTarget_Thief, FindTarget_FavorStructure ) );
     }
 
     public override string objectTypeId {
