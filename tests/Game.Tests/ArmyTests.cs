@@ -36,7 +36,7 @@ public class ArmyTests
 	}
 
 	// Buys the structure in the market, drags it from the screen centre by (tilesX, tilesY) of its own sprite, and starts building it.
-	static void Place( GameProcess game, string name, string objectTypeId, float tilesX, float tilesY )
+	internal static void Place( GameProcess game, string name, string objectTypeId, float tilesX, float tilesY )
 	{
 		game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
 		game.Click( l => Text( l, "lowerText", "Structures" ) );

@@ -62,21 +62,7 @@ public class BattleTests
 		int built = game.Count( l => l == "UserMessage: " + name + " is built!" );
 		int created = server.Count( l => l.StartsWith( "GameServer: command create" ) );
 		int advanced = server.Count( l => l.StartsWith( "GameServer: server time" ) );
-		game.Click( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );
-		game.Click( l => Text( l, "lowerText", "Structures" ) );
-		game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"" + name ) );
-		game.WaitForScreen( l => Text( l, "structureName", name ) );
-		string[] screen = game.Screen();
-		while( screen.Any( l => l.StartsWith( "game_window " ) ) )
-		{
-			screen = game.Screen();
-		}
-		string sprite = screen.Last( l => Sprite( l, objectTypeId + "_L_1" ) );
-		Vector2 from = Centre( sprite );
-		float[] r = GameProcess.Control( sprite );
-		game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 10", from.x, from.y, from.x + tilesX * r[ 2 ], from.y + tilesY * r[ 3 ] ) );
-		game.Send( "wait 20" );
-		game.Click( l => Text( l, "lowerText", "Build" ) );
+		ArmyTests.Place( game, name, objectTypeId, tilesX, tilesY );
 		server.WaitFor( l => server.Count( m => m.StartsWith( "GameServer: command create" ) ) > created );
 		server.Send( "advance 00:00:10" );
 		server.WaitFor( l => server.Count( m => m.StartsWith( "GameServer: server time" ) ) > advanced );
