@@ -1,6 +1,7 @@
 // The game server stand-in (a plain server that lets the client run, not the product's server): the HTTP side.
 // GET /game.aspx?lb_cmd=get names this server; POST /game.aspx carries DEObjectData bytes: the ClientSession handshake
 // (the client's RSA key, then its RC4 secret under the server's RSA key) and then the requests, RC4 both ways.
+// GET /buildinfo answers the latest build's number ("build=N;", the command "buildinfo N"), not found while none is set.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +24,9 @@ public class GameServer
     Dictionary<string, Session> sessions = new Dictionary<string, Session>();
     GameActions actions = new GameActions();
 
+    // The latest build's number that GET /buildinfo answers; 0 while none is set.
+    public int latestBuild;
+
     public GameServer( int port )
     {
         this.port = port;
@@ -39,7 +43,12 @@ public class GameServer
         while( true )
         {
             HttpListenerContext context = listener.GetContext();
-            if( context.Request.Url.AbsolutePath != "/game.aspx" )
+            if( context.Request.Url.AbsolutePath == "/buildinfo" && latestBuild > 0 )
+            {
+                Answer( context, 200, Encoding.UTF8.GetBytes( "build=" + latestBuild + ";" ) );
+                Console.WriteLine( "GameServer: GET /buildinfo -> 200 build " + latestBuild );
+            }
+            else if( context.Request.Url.AbsolutePath != "/game.aspx" )
             {
                 Answer( context, 404, Encoding.UTF8.GetBytes( "not found" ) );
                 Console.WriteLine( "GameServer: " + context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " -> 404" );

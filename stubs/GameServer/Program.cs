@@ -3,6 +3,7 @@
 //   advance [d.]hh:mm:ss    move the server's clock forward
 //   spring_traps            spring the traps of every stored world, as an attack would
 //   group <worldId> <name>  a new group led by the world, as if it had paid for it at its embassy
+//   buildinfo <N>           the latest build's number that GET /buildinfo answers (Config's buildinfo_url_*)
 using System;
 using System.Threading;
 using Priralin;
@@ -22,11 +23,10 @@ public static class Program
         RenderObjectManager.enabled = false;
         UIText.Init( Spreadsheet.FromResourceName( "Spreadsheets/Text/GameText" ), () => "en" );
 
+        server = new GameServer( serverUrl.Port );
         Thread commands = new Thread( ReadCommands );
         commands.IsBackground = true;
         commands.Start();
-
-        server = new GameServer( serverUrl.Port );
         server.Run();
         return 0;
     }
@@ -50,6 +50,11 @@ public static class Program
             else if( words.Length == 3 && words[ 0 ] == "group" )
             {
                 Console.WriteLine( "GameServer: group " + server.CreateGroup( int.Parse( words[ 1 ] ), words[ 2 ] ) + " " + words[ 2 ] );
+            }
+            else if( words.Length == 2 && words[ 0 ] == "buildinfo" )
+            {
+                server.latestBuild = int.Parse( words[ 1 ] );
+                Console.WriteLine( "GameServer: latest build " + server.latestBuild );
             }
             else if( words.Length > 0 )
             {

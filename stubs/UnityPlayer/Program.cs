@@ -1,10 +1,11 @@
 // Stand-in for the Unity player (UnityPlayer): the command line of the player.
 //
-//   UnityPlayer [--script FILE|-] [--frames N] [--size WxH]
+//   UnityPlayer [--script FILE|-] [--frames N] [--size WxH] [--build N]
 //
 // --script  the input script, one command a line (see Player.cs); "-" reads it from standard input.
 // --frames  stop after N frames (OnApplicationQuit is called); without it the player runs until the script's quit.
 // --size    the screen size in pixels, 1024x768 when not given.
+// --build   the number a development build carries (BuildInfo.localVersion, set by the build machine); 0, a release build, when not given.
 using System;
 using System.IO;
 
@@ -31,8 +32,11 @@ public static class Program
                     width = int.Parse( size[ 0 ] );
                     height = int.Parse( size[ 1 ] );
                     break;
+                case "--build":
+                    Priralin.BuildInfo.localVersion = int.Parse( args[ ++i ] );
+                    break;
                 default:
-                    Console.Error.WriteLine( "usage: UnityPlayer [--script FILE|-] [--frames N] [--size WxH]" );
+                    Console.Error.WriteLine( "usage: UnityPlayer [--script FILE|-] [--frames N] [--size WxH] [--build N]" );
                     return 2;
             }
         }

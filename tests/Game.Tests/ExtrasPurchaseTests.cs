@@ -12,8 +12,9 @@ public class ExtrasPurchaseTests
 	public void CrystalPageShowsStorePricesAnOrderStaysUnpaidAndOnlyATestsApprovalIsDelivered()
 	{
 		using( GameProcess server = GameProcess.Server() )
-		using( GameProcess game = GameProcess.NewPlayer( GameProcess.NewDataDir(), "Buyer" ) )
+		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
 		{
+			game.EnterName( "Buyer" );
 			game.Click( l => l.StartsWith( "premiumCurrencyButton " ) );
 			game.WaitForScreen( l => l.StartsWith( "upperText " ) && l.EndsWith( "\"4.99\"" ) );
 			string[] page = game.Screen();

@@ -261,4 +261,33 @@ public class ExtrasTests
 			Assert.NotNull( GuiButton( game, "Audio OFF" ) );
 		}
 	}
+
+	[Fact]
+	public void ADevelopmentBuildIsToldOfANewerBuildAndAReleaseBuildAsksNothing()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		{
+			server.Send( "buildinfo 154" );
+			server.WaitFor( l => l == "GameServer: latest build 154" );
+
+			// a release build (0): at the name window, connected, and the build info never asked for
+			using( GameProcess release = GameProcess.Game( GameProcess.NewDataDir() ) )
+			{
+				release.WaitForScreen( l => l.StartsWith( "dataEntryPage " ) );
+				server.WaitFor( l => l.StartsWith( "GameServer: POST new_game " ) );
+			}
+			Assert.Equal( 0, server.Count( l => l.StartsWith( "GameServer: GET /buildinfo" ) ) );
+
+			// development build R153 against the latest R154: the good news, and its button opens the latest build's address
+			using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir(), "--build 153" ) )
+			{
+				game.WaitForScreen( l => l.StartsWith( "popup_title " ) && l.EndsWith( "\"Good news!\"" ) );
+				string[] popup = game.Screen().SkipWhile( l => !l.StartsWith( "popup_title " ) ).ToArray();
+				Assert.Contains( popup, l => l.StartsWith( "body " ) && l.Contains( "development build R153 while the latest available version is R154" ) );
+				game.ClickLine( popup.SkipWhile( l => !l.StartsWith( "confirm_button " ) ).First( l => l.StartsWith( "text " ) ) );
+				game.WaitFor( l => l == "Application.OpenURL: http://127.0.0.1:8090/latest_build" );
+				Assert.Equal( 1, server.Count( l => l == "GameServer: GET /buildinfo -> 200 build 154" ) );
+			}
+		}
+	}
 }

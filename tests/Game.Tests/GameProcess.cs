@@ -41,40 +41,17 @@ public sealed class GameProcess : IDisposable
 		return server;
 	}
 
-	// The game in the player, fed its script through standard input; dataDir keeps its PlayerPrefs between starts.
-	public static GameProcess Game( string dataDir )
+	// The game in the player, fed its script through standard input; dataDir keeps its PlayerPrefs between starts;
+	// options: more of the player's command line (e.g. "--build 153").
+	public static GameProcess Game( string dataDir, string options = "" )
 	{
-		return new GameProcess( "UnityPlayer", "--script -", dataDir );
+		return new GameProcess( "UnityPlayer", ( "--script - " + options ).Trim(), dataDir );
 	}
 
 	// The stand-alone stress tester (StressTester.Main) as the README starts it; its settings are the PlayerPrefs of dataDir.
 	public static GameProcess StressTest( string dataDir )
 	{
 		return new GameProcess( "StressTester", "", dataDir );
-	}
-
-	// The game of a new player (the server must run): types the name into the name window, continues, and waits for the town.
-	public static GameProcess NewPlayer( string dataDir, string name )
-	{
-		GameProcess game = Game( dataDir );
-		game.WaitForScreen( l => l.StartsWith( "dataEntryPage " ) );
-		game.Send( "wait 30" );
-		game.Send( "type " + name );
-		game.Send( "wait 5" );
-		game.Send( "key Return" );
-		game.Send( "wait 60" );
-		game.Click( l => l.StartsWith( "text " ) && l.EndsWith( "\"Continue\"" ) );
-		game.WaitFor( l => l == "UserMessage: Your name is now " + name + "." );
-		Stopwatch clock = Stopwatch.StartNew();
-		while( game.Screen().Any( l => l.StartsWith( "dataEntryPage " ) ) )
-		{
-			if( clock.Elapsed.TotalSeconds > 60 )
-			{
-				throw new TimeoutException( "The name window stayed; it printed:\n" + string.Join( "\n", game.Printed().TakeLast( 60 ) ) );
-			}
-			Thread.Sleep( 200 );
-		}
-		return game;
 	}
 
 	public static string NewDataDir()

@@ -34,8 +34,9 @@ public class TownLookMoveNameTests
 	{
 		using( GameProcess server = GameProcess.Server() )
 		{
-			using( GameProcess first = GameProcess.NewPlayer( GameProcess.NewDataDir(), "Alice" ) )
+			using( GameProcess first = GameProcess.Game( GameProcess.NewDataDir() ) )
 			{
+				first.EnterName( "Alice" );
 				server.WaitFor( l => l == "GameServer: command setPlayerName world 1" );
 			}
 			string dir = GameProcess.NewDataDir();
@@ -83,11 +84,21 @@ public class TownLookMoveNameTests
 		return string.Format( System.Globalization.CultureInfo.InvariantCulture, format, args );
 	}
 
+	static float Seconds( string line )
+	{
+		return float.Parse( line.Split( '"' )[ 1 ].TrimEnd( 's' ), System.Globalization.CultureInfo.InvariantCulture );
+	}
+
+	static bool TimeLeft( string line )
+	{
+		return System.Text.RegularExpressions.Regex.IsMatch( line, "^text .* \"\\d+s\"$" );
+	}
+
 	[Fact]
-	public void TheTownShowsItsStructuresAndMetersAndPansAndZooms()
+	public void TheTownShowsItsStructuresMetersAndBuildingSitesAndPansAndZooms()
 	{
 		using( GameProcess server = GameProcess.Server() )
-		using( GameProcess game = GameProcess.NewPlayer( GameProcess.NewDataDir(), "Looker" ) )
+		using( GameProcess game = BattleTests.Player( server, "Looker" ) )
 		{
 			string hq = Sprite( game, "highCommand_L_1" );
 			Sprite( game, "hutch_L_1" );
@@ -97,6 +108,31 @@ public class TownLookMoveNameTests
 			Assert.Contains( screen, l => l.StartsWith( "maxCurrencyAText " ) && l.EndsWith( "\"Max: 5,000\"" ) );
 			Assert.Contains( screen, l => l.StartsWith( "maxCurrencyBText " ) && l.EndsWith( "\"Max: 5,000\"" ) );
 			Assert.Contains( screen, l => l.StartsWith( "value " ) && l.EndsWith( "\"1,000\"" ) );
+
+			// a hutch placed from the market stands as a site under a scaffold, with a filling bar and the time left over it
+			ArmyTests.Place( game, "Builder's Hutch", "hutch", 1.5f, -1.33f );
+			float[] site = GameProcess.Control( Sprite( game, "hutch_L_0" ) );
+			string[] building = game.Screen();
+			float[] scaffold = Centre( building.First( l => l.EndsWith( "[scaffold0]" ) ) );
+			Assert.InRange( scaffold[ 0 ], site[ 0 ], site[ 0 ] + site[ 2 ] );
+			Assert.InRange( scaffold[ 1 ], site[ 1 ], site[ 1 ] + site[ 3 ] );
+			float[] bar = GameProcess.Control( building.First( l => l.StartsWith( "progressBarDrawCall " ) ) );
+			Assert.InRange( bar[ 0 ] + bar[ 2 ] / 2, site[ 0 ], site[ 0 ] + site[ 2 ] );
+			Assert.InRange( bar[ 1 ], site[ 1 ] - bar[ 3 ] * 2, site[ 1 ] + site[ 3 ] / 2 );
+			float filled = GameProcess.Control( building.First( l => l.StartsWith( "progressBar_inner " ) ) )[ 2 ];
+			float left = Seconds( building.First( TimeLeft ) );
+			Assert.InRange( left, 1, 10 );
+			game.WaitForScreen( l => l.StartsWith( "progressBar_inner " ) && GameProcess.Control( l )[ 2 ] > filled );
+			game.WaitForScreen( l => TimeLeft( l ) && Seconds( l ) < left );
+
+			// built: the hutch at its level, and the scaffold, bar and time gone
+			game.WaitFor( l => l == "UserMessage: Builder's Hutch is built!", 30 );
+			game.WaitForScreen( l => l.StartsWith( "sprite " ) && l.EndsWith( "[hutch_L_1]" ) && GameProcess.Control( l ).SequenceEqual( site ) );
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			while( game.Screen().Any( l => l.EndsWith( "[scaffold0]" ) || l.StartsWith( "progressBarDrawCall " ) || TimeLeft( l ) ) )
+			{
+				Assert.True( clock.Elapsed.TotalSeconds < 10 );
+			}
 
 			// a drag on the ground pans the map with it
 			float[] at = Centre( hq );
@@ -120,8 +156,9 @@ public class TownLookMoveNameTests
 	public void AStructureIsSelectedShownAndMovedToAFreePlaceOnly()
 	{
 		using( GameProcess server = GameProcess.Server() )
-		using( GameProcess game = GameProcess.NewPlayer( GameProcess.NewDataDir(), "Mover" ) )
+		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
 		{
+			game.EnterName( "Mover" );
 			game.ClickLine( Sprite( game, "highCommand_L_1" ) );
 			game.WaitForScreen( l => l.StartsWith( "structureName " ) && l.EndsWith( "\"High Command (Level 1)\"" ) );
 			game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"Info\"" ) );
