@@ -51,7 +51,7 @@ public static class DEExplosion
             float points = damage;
             if (relationalDamageReduction)
             {
-                float distance = (obj.shape.ClosestPoint(centre) - centre).magnitude;
+                float distance = ((unit != null ? unit.position2D : obj.shape.ClosestPoint(centre)) - centre).magnitude;
                 points *= DE.Clamp01(1f - distance / radius);
             }
             obj.TakeHit(points, obj.position2D - centre, owner);

@@ -26,6 +26,10 @@ public class GameActions
         public int attackerId;
         public int targetId;
         public List<DEObjectData> commands = new List<DEObjectData>();
+        public DEObjectData targetData;     // both worlds as the attack began, for its replay
+        public DEObjectData attackerData;
+        public bool revenge;                // the target's revenge for an earlier battle
+        public DEBattleSummary summary;     // once battle_commands ends it: both sides' battle logs ("battleSummaries")
     }
 
     // The answer to the request, or null for an action this server doesn't know; status says how it went.
@@ -51,7 +55,7 @@ public class GameActions
 
             case "timecheck":
                 response.SetDate( "serverDateTime", ServerTime.now );
-                response.SetData( "gameSettings", DEObjectData.ToData( new DEGameSettings() ) );
+                response.SetData( "gameSettings", DEObjectData.ToData( new DEGameSettings { enableIndividualRaids = true } ) );
                 break;
 
             case "retrieve_for_editing":
@@ -76,6 +80,10 @@ public class GameActions
                 // the commands' new objects join the world at its next update, as on the client
                 world.Update();
                 worlds[ worldId ] = world.ToData();
+                for( int i = 0; status == "ok" && request.GetData( "data" ).ContainsKey( i.ToString() ); i++ )
+                {
+                    TroopRequest( world, request.GetData( "data" ).GetData( i.ToString() ) );
+                }
                 break;
 
             case "player_name_available":
@@ -107,6 +115,22 @@ public class GameActions
                     }
                     response.SetData( "0", ogsm );
                     worldMessages.Remove( playerWorldId );
+                }
+                // the battles of the player (either side) ended since fromTime, newest first
+                DEBattleSummaryList summaries = new DEBattleSummaryList();
+                foreach( Battle ended in battles.Values )
+                {
+                    if( ended.summary != null && ( ended.attackerId == playerWorldId || ended.targetId == playerWorldId )
+                        && ended.summary.lastCommandTime >= request.GetDate( "fromTime" ) )
+                    {
+                        summaries.InsertOrdered( ended.summary );
+                    }
+                }
+                if( summaries.count > 0 )
+                {
+                    DEObjectData battleSummaries = summaries.ToData();
+                    battleSummaries.SetString( "messageType", "battleSummaries" );
+                    response.SetData( response.ContainsKey( "0" ) ? "1" : "0", battleSummaries );
                 }
                 break;
 
@@ -199,9 +223,11 @@ public class GameActions
                 response.SetTimeSpan( "shieldLeft", shielded.shieldTimeLeft );
                 break;
 
+            case "battle_revenge":
+            case "battle_direct":
             case "new_battle":
                 int attackerId = request.GetInt( "attackerId" );
-                int targetId = Target( attackerId );
+                int targetId = action == "new_battle" ? Target( attackerId ) : action == "battle_direct" ? request.GetInt( "targetId" ) : Revenge( attackerId, request.GetInt( "battleId" ) );
                 if( targetId < 0 )
                 {
                     response.SetBool( "noValidTarget", true );
@@ -214,12 +240,23 @@ public class GameActions
                 Battle battle = new Battle();
                 battle.attackerId = attackerId;
                 battle.targetId = targetId;
+                battle.revenge = action == "battle_revenge";
                 int battleId = battles.Count + 1;
                 battles[ battleId ] = battle;
                 response.SetInt( "battleId", battleId );
                 response.SetData( "targetWorld", target.ToData() );
                 DEGameState attacker = Now( attackerId );
+                // an attack ends the attacker's protection, as the client's confirm says
+                attacker.shieldExpiresOn = DateTime.MinValue;
+                if( action == "battle_direct" )
+                {
+                    // the crystals the client took for choosing its target
+                    attacker.DeductRunes( attacker.ComputeCostToAttackPlayerWithPoints( target.totalPoints ) );
+                }
+                worlds[ attackerId ] = attacker.ToData();
                 response.SetData( "attackerWorld", attacker.ToData() );
+                battle.targetData = response.GetData( "targetWorld" );
+                battle.attackerData = response.GetData( "attackerWorld" );
                 Console.WriteLine( "GameServer: battle " + battleId + ": world " + attackerId + " with " + attacker.ListAvailableUnits( true ).Count
                     + " units attacks world " + targetId );
                 break;
@@ -232,9 +269,30 @@ public class GameActions
                     fought.commands.Add( command );
                     if( command.ContainsKey( "battleSummary" ) )
                     {
-                        ApplyBattleSummary( fought, DEBattleSummary.FromData( command.GetData( "battleSummary" ) ) );
+                        fought.summary = DEBattleSummary.FromData( command.GetData( "battleSummary" ) );
+                        fought.summary.lastCommandTime = ServerTime.now;
+                        fought.summary.isRevenge = fought.revenge;
+                        fought.summary.replayAvailable = true;
+                        ApplyBattleSummary( fought, fought.summary );
                     }
                 }
+                break;
+
+            case "retrieve_replay":
+                Replay( response, request.GetInt( "battleId" ) );
+                break;
+
+            case "retrieve_last_replay":
+                // the last battle the world fought as the attacker (attackerId) or as the target (targetId)
+                int lastBattleId = -1;
+                foreach( KeyValuePair<int, Battle> pair in battles )
+                {
+                    if( pair.Value.attackerId == request.GetInt( "attackerId", -1 ) || pair.Value.targetId == request.GetInt( "targetId", -1 ) )
+                    {
+                        lastBattleId = Math.Max( lastBattleId, pair.Key );
+                    }
+                }
+                Replay( response, lastBattleId );
                 break;
 
             default:
@@ -262,6 +320,53 @@ public class GameActions
         return groupId;
     }
 
+    // A troop request is posted to the group chat; a donation to it is handed to the requester as "receive_troops" and counted
+    // on the request, which the group chat updates.
+    void TroopRequest( DEGameState world, DEObjectData command )
+    {
+        if( command.GetString( "id" ) == "request_troops" )
+        {
+            DEChatMessage message = DEChatMessage.Create( world.playerName, command.GetString( "requestText" ), null, world.worldId, world.groupId, world.groupName,
+                world.totalPoints, ServerTime.now, DEChatMessage.ChatMessageType.TroopRequest, world.groupStatus, world.shieldExpiresOn );
+            message.troopRequestData = new DETroopRequestData();
+            message.troopRequestData.troopRequestId = (int)lastMessageId + 1;
+            message.troopRequestData.housingSpace = world.RetrieveFirst<DEObject_Embassy>().GetHousingSpaceLeft();
+            Post( world.groupId, message );
+            Console.WriteLine( "GameServer: troop request " + message.troopRequestData.troopRequestId + " of world " + world.worldId + " for " + message.troopRequestData.housingSpace );
+        }
+        else if( command.GetString( "id" ) == "dispatch_units" && chats.ContainsKey( world.groupId ) )
+        {
+            DEChatMessage request = chats[ world.groupId ].Find( m => m.chatMessageType == DEChatMessage.ChatMessageType.TroopRequest
+                && m.troopRequestData.troopRequestId == command.GetInt( "troopRequestId" ) );
+            DEObjectData receive = new DEObjectData();
+            receive.SetString( "id", "receive_troops" );
+            receive.SetString( "sender", world.playerName );
+            for( int i = 0; command.ContainsKey( i.ToString() ); i++ )
+            {
+                receive.SetData( i.ToString(), command.GetData( i.ToString() ) );
+                request.troopRequestData.totalTroopsDonated += UnitDescriptor.FromData( command.GetData( i.ToString() ) ).Instantiate().spreadsheet.housingSpace;
+            }
+            Tell( request.gameStateId, receive );
+            Console.WriteLine( "GameServer: world " + world.worldId + " has " + world.ListAvailableUnits( false ).Count + " units left, the embassy of world " + request.gameStateId
+                + " houses " + DEGameState.FromData( World( request.gameStateId ) ).RetrieveFirst<DEObject_Embassy>().usedHousingSpace );
+            DEChatMessage update = DEChatMessage.FromData( request.ToData() );
+            update.chatMessageType = DEChatMessage.ChatMessageType.TroopRequestUpdate;
+            update.timeStamp = ServerTime.now;
+            Post( world.groupId, update );
+        }
+    }
+
+    // Adds the message to the chat under the next message id.
+    void Post( int chat, DEChatMessage message )
+    {
+        message.id = ++lastMessageId;
+        if( !chats.ContainsKey( chat ) )
+        {
+            chats[ chat ] = new List<DEChatMessage>();
+        }
+        chats[ chat ].Add( message );
+    }
+
     // Applies a world message to the stored world and keeps it for the player's next request_messages ("ogsm").
     void Tell( int worldId, DEObjectData message )
     {
@@ -287,6 +392,18 @@ public class GameActions
         world.Update();
         worlds[ worldId ] = world.ToData();
         return world;
+    }
+
+    // The attacker of the battle in which the world was the target, once per battle; -1 when its revenge was taken.
+    int Revenge( int worldId, int battleId )
+    {
+        DEBattleSummary summary = battles[ battleId ].summary;
+        if( summary.defenderId != worldId || summary.revengeTaken )
+        {
+            return -1;
+        }
+        summary.revengeTaken = true;
+        return summary.attackerId;
     }
 
     // A stored world for the attacker to fight, not its own; "next" gives another one than the last when there is one; -1 for none.
@@ -338,6 +455,22 @@ public class GameActions
         Console.WriteLine( "GameServer: battle " + summary.id + " " + ( summary.attackerWon ? "won" : "lost" ) + " by world " + battle.attackerId
             + " against world " + battle.targetId + ", loot " + summary.currencyATaken + "/" + summary.currencyBTaken + ", points " + summary.attackersPointChange
             + ", " + attacker.ListAvailableUnits( true ).Count + " units left" );
+    }
+
+    // A battle's replay as the replay screen reads it: both worlds as the attack began, and the commands sent merged into one
+    // battleData ("preBattleUpdates", "<cycle>_<n>", "lastCycleCommandSent", "battleSummary").
+    void Replay( DEObjectData response, int battleId )
+    {
+        Battle battle = battles[ battleId ];
+        DEObjectData battleData = new DEObjectData();
+        foreach( DEObjectData command in battle.commands )
+        {
+            battleData.MergeWith( command, false );
+        }
+        response.SetData( "attackerData", battle.attackerData );
+        response.SetData( "targetData", battle.targetData );
+        response.SetData( "battleData", battleData );
+        Console.WriteLine( "GameServer: replay of battle " + battleId + ", " + battle.commands.Count + " commands" );
     }
 
     // Springs the traps of every stored world, as an attack that walked over them would; returns how many.

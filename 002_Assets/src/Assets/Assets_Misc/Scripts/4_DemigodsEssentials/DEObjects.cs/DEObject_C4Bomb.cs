@@ -28,6 +28,11 @@ public class DEObject_C4Bomb : DEObject
 		get { return false; }
 	}
 
+	public override bool isTargetable
+	{
+		get { return false; }
+	}
+
 	public override FShape_Rect outerBounds
 	{
 		get { return shape as FShape_Rect; }
