@@ -201,11 +201,16 @@ public class BattleTests
 		using( GameProcess server = GameProcess.Server() )
 		using( GameProcess game = Attack( server, 2 ) )
 		{
-			Assert.Contains( game.Screen(), l => Text( l, "percentageOperational", "100% operational" ) );
+			string[] before = game.Screen();
+			Assert.Contains( before, l => Text( l, "percentageOperational", "100% operational" ) );
+			Assert.DoesNotContain( before, l => l.StartsWith( "progressBarDrawCall " ) );
 			Deploy( game, 1, 2 );
 			Vector2 hq = Centre( game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) ) );
 			Vector2 deployed = Centre( game.WaitForScreen( l => l.StartsWith( "spriteAnimTemplate " ) ) );
 			game.WaitForScreen( l => l.StartsWith( "spriteAnimTemplate " ) && ( Centre( l ) - hq ).magnitude < ( deployed - hq ).magnitude - 50 );
+
+			// hit, the high command shows its health bar
+			game.WaitForScreen( l => l.StartsWith( "progressBarDrawCall " ) && Math.Abs( Centre( l ).x - hq.x ) < 80 );
 
 			// the high command falls: half the town destroyed, its silver and life force taken
 			game.WaitForScreen( l => Text( l, "percentageOperational", "50% operational" ), 60 );
