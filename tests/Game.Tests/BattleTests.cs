@@ -179,16 +179,24 @@ public class BattleTests
 	public void DeployingRefusesTheNoDeployAreaAndCountsTheArmyDown()
 	{
 		using( GameProcess server = GameProcess.Server() )
-		using( GameProcess game = Attack( server, 2 ) )
+		using( GameProcess game = Attack( server, 3 ) )
 		{
 			// on the high command: refused, the red area shows where
 			game.Click( l => Sprite( l, "icon_soldier" ) );
 			game.ClickLine( game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) ) );
 			game.WaitFor( l => l == "UserMessage: Cant deploy here" );
 			game.WaitForScreen( l => l.StartsWith( "deployableArea " ) );
-			game.WaitForScreen( l => Text( l, "lowerText", "2/2" ) );
+			game.WaitForScreen( l => Text( l, "lowerText", "3/3" ) );
+			Deploy( game, 1, 3 );
 
-			Deploy( game, 2, 2 );
+			// held down beside it: the two left go one after the other, and the panel with them
+			float[] hq = GameProcess.Control( game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) ) );
+			game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {0} {1} 40", hq[ 0 ] + 2 * hq[ 2 ], hq[ 1 ] ) );
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			while( game.Screen().Any( l => l.StartsWith( "unit_selection_panel " ) ) )
+			{
+				Assert.True( clock.Elapsed.TotalSeconds < 30 );
+			}
 			game.WaitForScreen( l => l.StartsWith( "mediumText " ) && l.Contains( "\"02:" ) );
 			Assert.DoesNotContain( game.Screen(), l => Text( l, "upperText", "Next" ) );
 			server.WaitFor( l => l.StartsWith( "GameServer: POST battle_commands" ) );
