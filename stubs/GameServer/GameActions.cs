@@ -473,27 +473,6 @@ public class GameActions
         Console.WriteLine( "GameServer: replay of battle " + battleId + ", " + battle.commands.Count + " commands" );
     }
 
-    // Springs the traps of every stored world, as an attack that walked over them would; returns how many.
-    public int SpringTraps()
-    {
-        int sprung = 0;
-        foreach( int worldId in new List<int>( worlds.Keys ) )
-        {
-            DEGameState world = DEGameState.FromData( worlds[ worldId ] );
-            world.Update();
-            foreach( DEObject_Trap trap in world.GetObjects<DEObject_Trap>( null ) )
-            {
-                if( trap != null && trap.hitPoints > 0 )
-                {
-                    trap.hitPoints = 0;
-                    sprung++;
-                }
-            }
-            worlds[ worldId ] = world.ToData();
-        }
-        return sprung;
-    }
-
     // The stored world; a world id this server hasn't made (the client keeps its id from an earlier server) gets a new town.
     DEObjectData World( int worldId )
     {

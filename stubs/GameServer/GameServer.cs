@@ -138,16 +138,6 @@ public class GameServer
         Console.WriteLine( "GameServer: POST " + action + " world " + worldId + " -> " + status );
     }
 
-    // Springs the traps of the stored worlds between requests (the command "spring_traps").
-    public int SpringTraps()
-    {
-        lock( actions )
-        {
-            ServerTime.InitServerDateTime( ServerClock.now );
-            return actions.SpringTraps();
-        }
-    }
-
     // A new group led by the world, between requests (the command "group").
     public int CreateGroup( int leaderWorldId, string groupName )
     {

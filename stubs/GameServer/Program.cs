@@ -1,7 +1,6 @@
 // The game server stand-in (a plain server that lets the client run, not the product's server): the command line.
 // It serves the port that Config/Config names, and reads commands from standard input:
 //   advance [d.]hh:mm:ss    move the server's clock forward
-//   spring_traps            spring the traps of every stored world, as an attack would
 //   group <worldId> <name>  a new group led by the world, as if it had paid for it at its embassy
 //   buildinfo <N>           the latest build's number that GET /buildinfo answers (Config's buildinfo_url_*)
 using System;
@@ -42,10 +41,6 @@ public static class Program
             {
                 ServerClock.Advance( time );
                 Console.WriteLine( "GameServer: server time " + ServerClock.now.ToString( "u" ) );
-            }
-            else if( words.Length == 1 && words[ 0 ] == "spring_traps" )
-            {
-                Console.WriteLine( "GameServer: sprang " + server.SpringTraps() + " traps" );
             }
             else if( words.Length == 3 && words[ 0 ] == "group" )
             {

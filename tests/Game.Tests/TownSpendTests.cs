@@ -90,7 +90,7 @@ public class TownSpendTests
 		game.Send( "quit" );
 		game.WaitForExit();
 		game.Dispose();
-		Func<string, bool> done = l => l.StartsWith( "GameServer: server time" ) || l.StartsWith( "GameServer: sprang" );
+		Func<string, bool> done = l => l.StartsWith( "GameServer: server time" );
 		int before = server.Count( done );
 		server.Send( serverCommand );
 		server.WaitFor( l => server.Count( done ) > before );
@@ -304,27 +304,61 @@ public class TownSpendTests
 		}
 	}
 
+	// Bob's two mines, from his high command: the map point of each (a map control's x,y) less the high command's centre
+	static UnityEngine.Vector2[] Mines( string[] town )
+	{
+		UnityEngine.Vector2 hq = BattleTests.Centre( town.First( l => BattleTests.Sprite( l, "highCommand_L_1" ) ) );
+		return town.Where( l => l.StartsWith( "trap_mine " ) ).Select( l => new UnityEngine.Vector2( GameProcess.Control( l )[ 0 ], GameProcess.Control( l )[ 1 ] ) - hq ).ToArray();
+	}
+
+	// Bob's two mines are sprung by Alice's attack; on his next start he rearms one, then all
 	[Fact]
 	public void SprungTrapsAreRearmedOneAndAll()
 	{
 		string dir = GameProcess.NewDataDir();
 		using( GameProcess server = GameProcess.Server() )
 		{
-			GameProcess game = GameProcess.Game( dir );
-			try
+			UnityEngine.Vector2[] mines;
+			using( GameProcess bob = BattleTests.Player( server, "Bob", dir ) )
 			{
-				game.EnterName( "Trapper" );
-				Build( game, server, "Jaws Trap", "trap_jaws", 144, 88 );
-				Build( game, server, "Jaws Trap", "trap_jaws", 208, 120 );
-				game.WaitForScreen( l => Is( l, "value", "800" ) );
-				game.WaitFor( l => game.Count( m => m == "UserMessage: Jaws Trap is built!" ) == 2 );
+				BattleTests.Build( server, bob, "Mine", "trap_mine", -1.5f, -2f );
+				BattleTests.Build( server, bob, "Mine", "trap_mine", 1.5f, -0.5f );
 
-				// an attack springs them (the server's stored world; a minute on, the server has built them too)
-				server.Send( "advance 00:01:00" );
-				game = Restart( game, server, dir, "spring_traps" );
-				Assert.Contains( server.Printed(), l => l == "GameServer: sprang 2 traps" );
-				string[] traps = game.Screen().Where( l => l.StartsWith( "trap_jaws " ) ).ToArray();
+				// no third one: the next mine offered is cancelled
+				BattleTests.Tap( bob, l => BattleTests.Text( l, "lowerText", "Cancel" ) );
+				WaitForScreenWithout( bob, l => l.StartsWith( "structureOptionsPanel " ) );
+				mines = Mines( bob.Screen() );
+			}
+			Assert.Equal( 2, mines.Length );
+
+			// Alice's two soldiers, one deployed onto each hidden mine: both blown up, the battle ends by itself, lost
+			using( GameProcess alice = BattleTests.Player( server, "Alice" ) )
+			{
+				BattleTests.Army( server, alice, 2 );
+				BattleTests.ClickBattleWithSmallArmy( alice );
+				alice.WaitForScreen( l => BattleTests.Text( l, "playerNames", "Alice vs Bob" ) );
+				foreach( UnityEngine.Vector2 mine in mines )
+				{
+					BattleTests.Tap( alice, l => BattleTests.Sprite( l, "icon_soldier" ) );
+					BattleTests.Tap( alice, BattleTests.Centre( alice.WaitForScreen( l => BattleTests.Sprite( l, "highCommand_L_1" ) ) ) + mine );
+					alice.WaitForScreen( l => l.StartsWith( "spriteAnimTemplate " ) );
+					WaitForScreenWithout( alice, l => l.StartsWith( "spriteAnimTemplate " ) );
+				}
+				alice.WaitForScreen( l => BattleTests.Text( l, "heading", "Battle lost" ), 30 );
+				server.WaitFor( l => l.StartsWith( "GameServer: battle 1 lost by world" ) && l.EndsWith( ", loot 0/0, points -20, 0 units left" ) );
+			}
+
+			// Bob's next start, minutes later (no longer the attack of the moment): both sprung
+			int advanced = server.Count( l => l.StartsWith( "GameServer: server time" ) );
+			server.Send( "advance 00:03:00" );
+			server.WaitFor( l => server.Count( m => m.StartsWith( "GameServer: server time" ) ) > advanced );
+			using( GameProcess game = GameProcess.Game( dir ) )
+			{
+				game.WaitForScreen( l => Is( l, "value", "800" ) );
+				WaitForScreenWithout( game, l => l.StartsWith( "splashScreen " ) );
+				string[] traps = game.Screen().Where( l => l.StartsWith( "trap_mine " ) ).ToArray();
 				Assert.Equal( 2, traps.Length );
+				Assert.Equal( 2, game.Screen().Count( l => BattleTests.Sprite( l, "floor_destroyed" ) ) );
 
 				Select( game, traps[ 0 ] );
 				game.WaitForScreen( l => Is( l, "lowerText", "Rearm all" ) );
@@ -338,10 +372,6 @@ public class TownSpendTests
 				// armed again: nothing left to rearm
 				Select( game, traps[ 0 ] );
 				WaitForScreenWithout( game, l => l.StartsWith( "lowerText " ) && l.Contains( "\"Rearm" ) );
-			}
-			finally
-			{
-				game.Dispose();
 			}
 		}
 	}
