@@ -30,7 +30,12 @@ public class BattleDefenceTests
 				BattleTests.Build( server, bob, "Mine", "trap_mine", -1.5f, -2f );
 
 				// the mine's place (a control's x,y is its map point) beside the next one offered, from the high command
+				System.Diagnostics.Stopwatch shown = System.Diagnostics.Stopwatch.StartNew();
 				string[] town = bob.Screen();
+				while( town.Count( l => l.StartsWith( "trap_mine " ) ) < 2 && shown.Elapsed.TotalSeconds < 30 )
+				{
+					town = bob.Screen();
+				}
 				Vector2[] mines = town.Where( l => l.StartsWith( "trap_mine " ) ).Select( l => new Vector2( GameProcess.Control( l )[ 0 ], GameProcess.Control( l )[ 1 ] ) ).ToArray();
 				Assert.Equal( 2, mines.Length );
 				mine = ( mines[ 0 ] + mines[ 1 ] ) / 2 - BattleTests.Centre( town.First( l => BattleTests.Sprite( l, "highCommand_L_1" ) ) );

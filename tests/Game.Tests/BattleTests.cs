@@ -222,7 +222,7 @@ public class BattleTests
 
 			// the high command falls: half the town destroyed, its silver and life force taken
 			game.WaitForScreen( l => Text( l, "percentageOperational", "50% operational" ), 60 );
-			Assert.Contains( game.Screen(), l => Text( l, "value", "0" ) );
+			game.WaitForScreen( l => Text( l, "value", "0" ) );
 		}
 	}
 
