@@ -108,12 +108,7 @@ public class BattleDirectTests
 			string alice = GameProcess.NewDataDir();
 			using( GameProcess game = BattleTests.Player( server, "Alice", alice ) )
 			{
-				BattleTests.Army( server, game, 2 );
-				BattleTests.ClickBattleWithSmallArmy( game );
-				game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
-				BattleTests.Deploy( game, 1, 2 );
-				BattleTests.Tap( game, l => Text( l, "lowerText", "End" ) );
-				BattleTests.Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
+				BattleLogTests.AliceAttacksBob( server, game );
 				server.WaitFor( l => l.StartsWith( "GameServer: battle 1 lost by world" ) && l.Contains( ", 1 units left" ) );
 				BattleTests.Tap( game, l => Text( l, "lowerText", "Home" ) );
 				game.WaitForScreen( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ) );

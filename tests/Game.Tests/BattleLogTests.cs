@@ -12,7 +12,7 @@ public class BattleLogTests
 	}
 
 	// Alice attacks Bob with one of her two soldiers and ends the battle at once: lost, Bob wins 20 points.
-	static void AliceAttacksBob( GameProcess server, GameProcess alice )
+	internal static void AliceAttacksBob( GameProcess server, GameProcess alice )
 	{
 		BattleTests.Army( server, alice, 2 );
 		BattleTests.ClickBattleWithSmallArmy( alice );
