@@ -153,13 +153,7 @@ public class GameActions
             case "post_public_message":
             case "post_group_message":
                 DEChatMessage message = DEChatMessage.FromData( request.GetData( "message" ) );
-                message.id = ++lastMessageId;
-                int chat = action == "post_public_message" ? PublicChat : message.groupId;
-                if( !chats.ContainsKey( chat ) )
-                {
-                    chats[ chat ] = new List<DEChatMessage>();
-                }
-                chats[ chat ].Add( message );
+                Post( action == "post_public_message" ? PublicChat : message.groupId, message );
                 if( message.chatMessageType == DEChatMessage.ChatMessageType.RequestToJoinUpdate && message.messageData.GetBool( "accepted" ) )
                 {
                     DEObjectData join = new DEObjectData();
