@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 // Issue 9, jobs 3 and 9: buying crystals from the shop against the billing stand-in, and the stand-alone stress tester
@@ -9,7 +10,7 @@ using Xunit;
 public class ExtrasPurchaseTests
 {
 	[Fact]
-	public void CrystalPageShowsStorePricesAnOrderStaysUnpaidAndOnlyATestsApprovalIsDelivered()
+	public void CrystalPageShowsStorePricesAnOrderStaysUnpaidAndAPurchaseTheStoreDidNotSignIsRefused()
 	{
 		using( GameProcess server = GameProcess.Server() )
 		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
@@ -34,28 +35,35 @@ public class ExtrasPurchaseTests
 			Assert.Equal( 0, server.Count( l => l.Contains( "inAppPurchase" ) ) );
 		}
 
-		// a purchase this test approves on the stand-in is sent once as "inAppPurchase"; the validator refuses a forged product
+		// behind the check: a paid purchase that this test makes itself (the stand-in never pays), signed by a key that is not
+		// the store's, is delivered once as "inAppPurchase", and the town refuses it as it refuses a forged product
 		Middleware.InitSpreadsheetSystem();
 		Priralin.UIText.Init( Priralin.Spreadsheet.FromResourceName( "Spreadsheets/Text/GameText" ), DELanguageSetting.CurrentLanguageId );
 		DEGameState world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
 		int runes = world.runes;
-		List<DEObjectData> sent = new List<DEObjectData>();
 		GameInAppPurchaseManager.Init();
-		StoreBilling.ApproveNextPurchase();
-		GameInAppPurchaseManager.OrderPurchase( "com.renroza.dark.iap_1" );
-		GameInAppPurchaseManager.Update();
+		StorePurchase paid = new StorePurchase();
+		paid.productId = "com.renroza.dark.iap_1";
+		paid.orderId = "GPA.1234";
+		string purchaseData = "{\"orderId\":\"GPA.1234\",\"productId\":\"com.renroza.dark.iap_1\"}";
+		using( System.Security.Cryptography.RSA key = System.Security.Cryptography.RSA.Create( 2048 ) )
+		{
+			string signature = Convert.ToBase64String( key.SignData( System.Text.Encoding.UTF8.GetBytes( purchaseData ), System.Security.Cryptography.HashAlgorithmName.SHA1, System.Security.Cryptography.RSASignaturePadding.Pkcs1 ) );
+			paid.receipt = Convert.ToBase64String( System.Text.Encoding.UTF8.GetBytes( System.Text.Json.JsonSerializer.Serialize( new { purchaseData, signature } ) ) );
+		}
+		object billing = typeof( InAppPurchaseManager_Store ).GetField( "billing", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( InAppPurchaseManager.Get() );
+		( (Action<StorePurchase>)typeof( StoreBilling ).GetField( "purchaseSucceededEvent", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( billing ) )( paid );
+
+		List<DEObjectData> sent = new List<DEObjectData>();
 		GameInAppPurchaseManager.UpdateDeliverItems( world, ( m, flush ) => { sent.Add( m ); return true; } );
 		DEObjectData purchase = Assert.Single( sent );
 		Assert.Equal( "inAppPurchase", purchase.GetString( "id" ) );
-
+		Assert.Equal( "GPA.1234", purchase.GetString( "orderId" ) );
 		DEObjectData forged = purchase.GetCopy();
 		forged.SetString( "productId", "com.renroza.dark.iap_4" );
 		Assert.False( world.ProcessMessage( forged ) );
-		Assert.True( world.ProcessMessage( purchase ) );
-		Assert.Equal( runes + 1200, world.runes );
-		sent.Clear();
-		GameInAppPurchaseManager.UpdateDeliverItems( world, ( m, flush ) => { sent.Add( m ); return true; } );
-		Assert.Empty( sent );
+		Assert.False( world.ProcessMessage( purchase ) );
+		Assert.Equal( runes, world.runes );
 	}
 
 	[Fact]
