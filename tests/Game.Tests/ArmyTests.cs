@@ -321,6 +321,12 @@ public class ArmyTests
 		Assert.Equal( 20, barracks.usedHousingSpace );
 		Assert.Equal( 7, camp.capacityUsed );
 		Assert.False( camp.IsTrainingComplete() );
+
+		// no room: finishing now costs nothing (no button) and is refused, the crystals kept
+		int runes = world.runes;
+		Assert.Equal( 0, camp.CalcRunesToFinishTrainingNow() );
+		Assert.False( Send( world, "finishTrainingNow", camp ) );
+		Assert.Equal( runes, world.runes );
 	}
 
 	[Fact]

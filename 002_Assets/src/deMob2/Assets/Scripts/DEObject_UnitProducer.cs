@@ -39,7 +39,8 @@ public abstract class DEObject_UnitProducer : DEObject_Structure
 
     public int CalcRunesToFinishTrainingNow()
     {
-        return DECurrencyCalculator.TimeToPremiumCurrency(trainingQueue.CalcTimeLeftForAllQueuedUnits(world).TotalHours);
+        // nothing to pay (and no button) while no barracks has room for the next unit
+        return trainingQueue.WorldHasSpaceForNextUnit(world) ? DECurrencyCalculator.TimeToPremiumCurrency(trainingQueue.CalcTimeLeftForAllQueuedUnits(world).TotalHours) : 0;
     }
 
     // units are trained at the level the workshop has researched
@@ -115,7 +116,7 @@ public abstract class DEObject_UnitProducer : DEObject_Structure
 
     bool ProcessMessage_FinishTrainingNow()
     {
-        if (trainingQueue.Size() == 0 || !world.DeductRunes(CalcRunesToFinishTrainingNow()))
+        if (trainingQueue.Size() == 0 || !trainingQueue.WorldHasSpaceForNextUnit(world) || !world.DeductRunes(CalcRunesToFinishTrainingNow()))
         {
             return false;
         }
