@@ -249,6 +249,14 @@ public class ExtrasTests
 			ClickGui( game, GuiButton( game, "Camera Info Off" ) );
 			Assert.NotNull( GuiButton( game, "Camera Info On" ) );
 			Assert.Contains( game.Printed(), l => l.StartsWith( "GUI.Label \"focus=" ) );
+
+			// the overlays on the map: the navigation grid's tiles, a marker per structure (the high command and the hutch)
+			ClickGui( game, GuiButton( game, "GridMarkers Off" ) );
+			ClickGui( game, GuiButton( game, "Strct.Pos Off" ) );
+			game.WaitForScreen( l => l.EndsWith( "[debug_marker]" ) );
+			string[] map = game.Screen();
+			Assert.Equal( 2, map.Count( l => l.EndsWith( "[debug_marker]" ) ) );
+			Assert.Contains( map, l => l.EndsWith( "[debug_tile]" ) );
 			ClickGui( game, GuiButton( game, "Back" ) );
 
 			ClickGui( game, GuiButton( game, "Game" ) );

@@ -54,6 +54,36 @@ public class GameScreen_Town : GameScreen
 
 		DebugRender.FrameStart();
 
+		// the debug menu's DebugRender overlays that are on
+		if (PlayerPrefs.GetInt("DebugRender.GridMarkers", 0) == 1)
+		{
+			DebugRender.DebugNavigationGrid(world);
+		}
+		for (int i = 0; i < world.ObjectCount(); i++)
+		{
+			DEObject o = world.GetObjectByIndex(i) as DEObject;
+			if ((o is DEObject_Structure && PlayerPrefs.GetInt("DebugRender.StructurePositions", 0) == 1)
+			    || (o is DEObject_Unit && PlayerPrefs.GetInt("DebugRender.UnitPositions", 0) == 1))
+			{
+				DebugRender.DrawMarker(o.position3D);
+			}
+			if (o is DEObject_RangeDefenseStructure && PlayerPrefs.GetInt("DebugRender.Ranges", 0) == 1)
+			{
+				DebugRender.DrawCircle(o.position3D, o.spreadsheet.attackRange, Color.red);
+			}
+		}
+		if (PlayerPrefs.GetInt("DebugRender.Touches", 0) == 1)
+		{
+			foreach (Touch touch in Input.touches)
+			{
+				DebugRender.DrawMarker(Map.TouchPosToMap(touch.position));
+			}
+			if (Input.touchCount == 0 && Input.GetMouseButton(0))
+			{
+				DebugRender.DrawMarker(Map.TouchPosToMap(Input.mousePosition));
+			}
+		}
+
 		collectBubbleInputConsumed = RenderObject_CollectBubble.ProcessInput();
 
 		uiGroupManager.Update();
