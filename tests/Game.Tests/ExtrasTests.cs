@@ -202,9 +202,16 @@ public class ExtrasTests
 		Assert.Equal( 4, LocalNotifications.pending.Count );
 		Assert.Equal( 1, LocalNotifications.pending.Count( n => n.message.EndsWith( " is built!" ) ) );
 
-		// rescheduling replaces what was scheduled
+		// rescheduling replaces what was scheduled; the high command's upgrade from level 1 is told as reaching level 2
+		world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		world.DepositCurrency( DECurrencyType.Currency0, 1000 );
+		DEObjectData upgrade = new DEObjectData();
+		upgrade.SetString( "id", "upgrade" );
+		upgrade.SetInt( "objectId", world.RetrieveFirst<DEObject_HighCommand>().id );
+		Assert.True( world.ProcessMessage( upgrade ) );
 		DELocalNotificationScheduler.RescheduleNotifications( world );
 		Assert.Equal( 4, LocalNotifications.pending.Count );
+		Assert.Contains( LocalNotifications.pending, n => n.message == "High Command reached level 2!" );
 	}
 
 	[Fact]

@@ -54,7 +54,7 @@ public static class DELocalNotificationScheduler
 			}
 			else
 			{
-				message = Priralin.UIText.Get( "upgrade_complete", structure.spreadsheet.niceName, structure.level.ToString() );
+				message = Priralin.UIText.Get( "upgrade_complete", structure.spreadsheet.niceName, ( structure.level + 1 ).ToString() );
 			}
 			completionDate = DateTime.Now.Add( structure.timeLeftToUpgrade );
 			LocalNotifications.Schedule( completionDate, message, Game.gameName, Game.gameName + " update" );
