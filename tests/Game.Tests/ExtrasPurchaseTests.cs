@@ -64,6 +64,14 @@ public class ExtrasPurchaseTests
 		string dir = GameProcess.NewDataDir();
 		File.WriteAllLines( Path.Combine( dir, "PlayerPrefs.txt" ), new[] {
 			"StressTester_sessionLength\ti\t1", "StressTester_maxActiveDevices\ti\t1", "StressTester_intervalToCreateNewDevice\tf\t0.5" } );
+
+		// started before the server: its device reports that the server can't be reached, and the tester goes on
+		using( GameProcess early = GameProcess.StressTest( GameProcess.NewDataDir() ) )
+		{
+			early.WaitFor( l => l.EndsWith( "Stress test client error: error: unable_to_reach_server" ) );
+			int summaries = early.Count( l => l.StartsWith( "Live=" ) );
+			early.WaitFor( l => early.Count( m => m.StartsWith( "Live=" ) ) > summaries + 1 );
+		}
 		using( GameProcess server = GameProcess.Server() )
 		using( GameProcess tester = GameProcess.StressTest( dir ) )
 		{

@@ -53,7 +53,7 @@ namespace Priralin
 
 		private static string Find(string textId)
 		{
-			if (textId == null)
+			if (textId == null || sheets.Count == 0)
 			{
 				return null;
 			}
