@@ -202,9 +202,16 @@ public class ExtrasTests
 		Assert.Equal( 4, LocalNotifications.pending.Count );
 		Assert.Equal( 1, LocalNotifications.pending.Count( n => n.message.EndsWith( " is built!" ) ) );
 
-		// rescheduling replaces what was scheduled
+		// rescheduling replaces what was scheduled; the high command's upgrade from level 1 is told as reaching level 2
+		world = DEGameState.FromData( DEDefaultGameState.Create().ToData() );
+		world.DepositCurrency( DECurrencyType.Currency0, 1000 );
+		DEObjectData upgrade = new DEObjectData();
+		upgrade.SetString( "id", "upgrade" );
+		upgrade.SetInt( "objectId", world.RetrieveFirst<DEObject_HighCommand>().id );
+		Assert.True( world.ProcessMessage( upgrade ) );
 		DELocalNotificationScheduler.RescheduleNotifications( world );
 		Assert.Equal( 4, LocalNotifications.pending.Count );
+		Assert.Contains( LocalNotifications.pending, n => n.message == "High Command reached level 2!" );
 	}
 
 	[Fact]
@@ -249,6 +256,14 @@ public class ExtrasTests
 			ClickGui( game, GuiButton( game, "Camera Info Off" ) );
 			Assert.NotNull( GuiButton( game, "Camera Info On" ) );
 			Assert.Contains( game.Printed(), l => l.StartsWith( "GUI.Label \"focus=" ) );
+
+			// the overlays on the map: the navigation grid's tiles, a marker per structure (the high command and the hutch)
+			ClickGui( game, GuiButton( game, "GridMarkers Off" ) );
+			ClickGui( game, GuiButton( game, "Strct.Pos Off" ) );
+			game.WaitForScreen( l => l.EndsWith( "[debug_marker]" ) );
+			string[] map = game.Screen();
+			Assert.Equal( 2, map.Count( l => l.EndsWith( "[debug_marker]" ) ) );
+			Assert.Contains( map, l => l.EndsWith( "[debug_tile]" ) );
 			ClickGui( game, GuiButton( game, "Back" ) );
 
 			ClickGui( game, GuiButton( game, "Game" ) );
