@@ -20,6 +20,11 @@ public class GameActions
     Dictionary<int, Battle> battles = new Dictionary<int, Battle>();
     Dictionary<int, int> lastTargets = new Dictionary<int, int>();
 
+    // What server_status answers; the commands "maintenance on|off" and "version N URL" set it.
+    public static bool maintenance;
+    public static string version = "20";
+    public static string versionUrl;
+
     // A battle: who attacks whom, and the commands the attacker sent ("battle_commands"), in order.
     class Battle
     {
@@ -49,8 +54,9 @@ public class GameActions
                 break;
 
             case "server_status":
-                response.SetBool( "maintenance", false );
-                response.SetString( "version", "20" );
+                response.SetBool( "maintenance", maintenance );
+                response.SetString( "version", version );
+                response.SetString( "url_android", versionUrl );
                 break;
 
             case "timecheck":
@@ -90,7 +96,7 @@ public class GameActions
                 bool available = true;
                 foreach( KeyValuePair<int, DEObjectData> pair in worlds )
                 {
-                    if( pair.Key != playerWorldId && pair.Value.GetString( "playerName" ) == request.GetString( "playerName" ) )
+                    if( pair.Key != playerWorldId && pair.Value.GetString( "playerName" ) == request.GetString( "playerName" ).Trim() )
                     {
                         available = false;
                     }
@@ -212,9 +218,8 @@ public class GameActions
                 break;
 
             case "gamestate_has_active_shield":
-                DEGameState shielded = DEGameState.FromData( World( request.GetInt( "gameStateId" ) ) );
-                response.SetBool( "hasShield", shielded.shieldTimeLeft.TotalMinutes > 0 );
-                response.SetTimeSpan( "shieldLeft", shielded.shieldTimeLeft );
+                response.SetBool( "hasShield", Shielded( request.GetInt( "gameStateId" ) ) );
+                response.SetTimeSpan( "shieldLeft", DEGameState.FromData( World( request.GetInt( "gameStateId" ) ) ).shieldTimeLeft );
                 break;
 
             case "battle_revenge":
@@ -222,6 +227,10 @@ public class GameActions
             case "new_battle":
                 int attackerId = request.GetInt( "attackerId" );
                 int targetId = action == "new_battle" ? Target( attackerId ) : action == "battle_direct" ? request.GetInt( "targetId" ) : Revenge( attackerId, request.GetInt( "battleId" ) );
+                if( action == "battle_direct" && Shielded( targetId ) )
+                {
+                    targetId = -1;
+                }
                 if( targetId < 0 )
                 {
                     response.SetBool( "noValidTarget", true );
@@ -400,19 +409,26 @@ public class GameActions
         return summary.attackerId;
     }
 
-    // A stored world for the attacker to fight, not its own; "next" gives another one than the last when there is one; -1 for none.
+    // A stored world for the attacker to fight, not its own nor a shielded one; "next" gives another one than the last when there is one;
+    // -1 for none.
     int Target( int attackerId )
     {
         int target = -1;
         foreach( int worldId in worlds.Keys )
         {
-            if( worldId != attackerId && ( target < 0 || !lastTargets.ContainsKey( attackerId ) || target == lastTargets[ attackerId ] ) )
+            if( worldId != attackerId && !Shielded( worldId ) && ( target < 0 || !lastTargets.ContainsKey( attackerId ) || target == lastTargets[ attackerId ] ) )
             {
                 target = worldId;
             }
         }
         lastTargets[ attackerId ] = target;
         return target;
+    }
+
+    // Whether the world's shield has not yet expired at the server's time.
+    bool Shielded( int worldId )
+    {
+        return DEGameState.FromData( World( worldId ) ).shieldTimeLeft.TotalMinutes > 0;
     }
 
     // The battle's end as the game's summary says: the target loses the loot, its killed housed units and the points the

@@ -2,7 +2,8 @@ using System;
 using System.Linq;
 using Xunit;
 
-// Direct attacks (issue 7 job 5): a player chosen in the leaderboard's player popup, for crystals; a shielded one refused.
+// Direct attacks (issue 7 job 5): a player chosen in the leaderboard's player popup, for crystals; a shielded one refused, and
+// never found by the battle button (issue 14).
 // And a second attack after a battle that left units at home. In the player against the server stand-in.
 public class BattleDirectTests
 {
@@ -49,7 +50,7 @@ public class BattleDirectTests
 	}
 
 	[Fact]
-	public void ADirectAttackPaysItsCrystalsAndAttacksTheChosenPlayerButNotAShieldedOne()
+	public void ADirectAttackPaysItsCrystalsForTheChosenPlayerAndNoAttackFindsAShieldedOne()
 	{
 		using( GameProcess server = GameProcess.Server() )
 		{
@@ -93,6 +94,13 @@ public class BattleDirectTests
 				// no unit deployed: home when the scouting time is up, the crystals paid on the server too
 				game.WaitForScreen( l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_shop]" ), 90 );
 				Assert.Equal( crystals - cost, Crystals( game ) );
+
+				// the battle button finds Bob, and "next" Bob again: never Carol (world 1)
+				BattleTests.ClickBattleWithSmallArmy( game );
+				game.WaitForScreen( l => Text( l, "playerNames", "Alice vs Bob" ) );
+				BattleTests.Tap( game, l => Text( l, "upperText", "Next" ) );
+				server.WaitFor( l => l.StartsWith( "GameServer: battle 3: world" ) );
+				Assert.Equal( 0, server.Count( l => l.EndsWith( " attacks world 1" ) ) );
 			}
 		}
 	}

@@ -265,11 +265,8 @@ public class ExtrasTests
 	[Fact]
 	public void ADevelopmentBuildIsToldOfANewerBuildAndAReleaseBuildAsksNothing()
 	{
-		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess server = GameProcess.Server( "buildinfo 154" ) )
 		{
-			server.Send( "buildinfo 154" );
-			server.WaitFor( l => l == "GameServer: latest build 154" );
-
 			// a release build (0): at the name window, connected, and the build info never asked for
 			using( GameProcess release = GameProcess.Game( GameProcess.NewDataDir() ) )
 			{

@@ -33,11 +33,17 @@ public sealed class GameProcess : IDisposable
 		process.BeginErrorReadLine();
 	}
 
-	// The server stand-in, once it listens.
-	public static GameProcess Server()
+	// The server stand-in, once it listens and has answered each command typed on its input (e.g. "buildinfo 154").
+	public static GameProcess Server( params string[] commands )
 	{
 		GameProcess server = new GameProcess( "GameServer", "", null );
 		server.WaitFor( l => l.StartsWith( "GameServer: listening" ) );
+		foreach( string command in commands )
+		{
+			int answers = server.Count( l => l.StartsWith( "GameServer: " ) );
+			server.Send( command );
+			server.WaitFor( l => server.Count( m => m.StartsWith( "GameServer: " ) ) > answers );
+		}
 		return server;
 	}
 

@@ -75,6 +75,27 @@ public class GameStartTests
 	}
 
 	[Fact]
+	public void TheBootStopsAtTheServersMaintenancePopupAndAtItsNewVersionPopupWhichOpensItsAddress()
+	{
+		using( GameProcess server = GameProcess.Server( "maintenance on" ) )
+		using( GameProcess game = GameProcess.Game( GameProcess.NewDataDir() ) )
+		{
+			game.WaitForScreen( l => l.StartsWith( "popup_title " ) && l.EndsWith( "\"Maintenance\"" ) );
+
+			// maintenance over, a new version out: Okay boots again, into the new version's popup; its Okay opens the address and boots again
+			server.Send( "maintenance off" );
+			server.Send( "version 21 http://127.0.0.1:8090/store" );
+			server.WaitFor( l => l.StartsWith( "GameServer: version 21" ) );
+			game.Click( l => l.StartsWith( "confirm_button " ) );
+			game.WaitForScreen( l => l.StartsWith( "popup_title " ) && l.EndsWith( "\"New version\"" ) );
+			game.Click( l => l.StartsWith( "confirm_button " ) );
+			game.WaitFor( l => l == "Application.OpenURL: http://127.0.0.1:8090/store" );
+			server.WaitFor( l => server.Count( m => Posted( m, "server_status" ) ) == 3 );
+			Assert.DoesNotContain( server.Printed(), l => Posted( l, "retrieve_for_editing" ) );
+		}
+	}
+
+	[Fact]
 	public void OfflineModeStartsIntoATownBuiltLocally()
 	{
 		string dir = GameProcess.NewDataDir();

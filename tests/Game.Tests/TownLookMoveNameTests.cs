@@ -42,8 +42,8 @@ public class TownLookMoveNameTests
 			string dir = GameProcess.NewDataDir();
 			using( GameProcess game = GameProcess.Game( dir ) )
 			{
-				// a name another player holds: asked, refused, and the window comes back
-				Enter( game, "Alice", false );
+				// a name another player holds, with a space in front: asked, refused, and the window comes back
+				Enter( game, " Alice", false );
 				game.Click( Continue );
 				server.WaitFor( l => l == "GameServer: POST player_name_available world 2 -> ok" );
 				game.WaitFor( l => l == "UserMessage: Player name taken" );
