@@ -153,6 +153,11 @@ public class GameActions
             case "post_public_message":
             case "post_group_message":
                 DEChatMessage message = DEChatMessage.FromData( request.GetData( "message" ) );
+                if( action == "post_group_message" && message.groupId < 0 )
+                {
+                    status = "not in a group";
+                    break;
+                }
                 Post( action == "post_public_message" ? PublicChat : message.groupId, message );
                 if( message.chatMessageType == DEChatMessage.ChatMessageType.RequestToJoinUpdate && message.messageData.GetBool( "accepted" ) )
                 {

@@ -108,13 +108,19 @@ public class SocialTests
 		using( GameProcess alice = Town( server, "Alice" ) )
 		using( GameProcess bob = Town( server, "Bob" ) )
 		{
+			// a group line of Alice, in no alliance, is refused; only her public line reaches Bob's public chat
 			OpenChat( alice );
+			Tap( alice, l => Text( l, "text", "Group chat" ) );
+			Say( alice, "wolves only" );
+			server.WaitFor( l => l == "GameServer: POST post_group_message world 1 -> not in a group" );
+			Tap( alice, l => Text( l, "text", "Public chat" ) );
 			Say( alice, "hello damn world" );
 			server.WaitFor( l => l.StartsWith( "GameServer: POST post_public_message world 1 " ) );
 			alice.WaitForScreen( l => Text( l, "message", "hello **** world" ) );
 
 			OpenChat( bob );
 			bob.WaitForScreen( l => Text( l, "message", "hello **** world" ) );
+			Assert.DoesNotContain( bob.Screen(), l => Text( l, "message", "wolves only" ) );
 			Assert.Contains( bob.Screen(), l => Text( l, "playerName", "Alice" ) );
 
 			// Bob mutes Alice from her name: her next message doesn't reach him, though it reaches the server
@@ -156,7 +162,7 @@ public class SocialTests
 			Tap( alice, l => Text( l, "name", "Wolves" ) );
 			Tap( alice, l => Text( l, "playerName", "Bob" ) );
 			Tap( alice, l => Text( l, "text", "Kick" ) );
-			bob.WaitFor( l => l.StartsWith( "UserMessage: You were kicked from Wolves" ) );
+			bob.WaitFor( l => l == "UserMessage: You were kicked from your alliance." );
 			if( !bob.Screen().Any( l => l.StartsWith( "chat_input " ) ) )
 			{
 				OpenChat( bob );
@@ -230,6 +236,53 @@ public class SocialTests
 			bob.WaitForScreen( l => Text( l, "text", "Create alliance" ) );
 			Tap( bob, l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_close]" ) );
 			Assert.DoesNotContain( "[Wolves]", PlayerInfo( bob ) );
+		}
+	}
+
+	// Upgrades the structure that shows the sprite, paying what it lacks with crystals when asked, and finishes it at once for a crystal.
+	static void Upgrade( GameProcess game, string sprite )
+	{
+		Tap( game, l => BattleTests.Sprite( l, sprite ) );
+		Tap( game, l => l.EndsWith( "[icon_upgrade]" ) );
+		Tap( game, l => l.StartsWith( "upgrade_button " ) );
+		int done = game.Count( l => l.StartsWith( "UserMessage: " ) && l.Contains( " reached level " ) );
+		if( game.WaitForScreen( l => l.StartsWith( "confirm_button " ) || Text( l, "lowerText", "Finish" ) ).StartsWith( "confirm_button " ) )
+		{
+			Tap( game, l => l.StartsWith( "confirm_button " ) );
+		}
+		Tap( game, l => Text( l, "lowerText", "Finish" ) );
+		game.WaitFor( l => game.Count( m => m.StartsWith( "UserMessage: " ) && m.Contains( " reached level " ) ) > done );
+	}
+
+	[Fact]
+	public void AnAllianceCreatedRightAfterASilverFillIsPaidOnTheServer()
+	{
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Town( server, "Founder" ) )
+		{
+			// an alliance takes an embassy and 40,000 silver, which the high command and two silver storages hold at level 3;
+			// crystals (with First Steps' reward) buy what is short and finish the upgrades
+			Tap( game, l => l.EndsWith( "[icon_achievements]" ) );
+			game.WaitForScreen( l => l.EndsWith( "\"First Steps\"" ) );
+			game.ClickLine( game.Screen().SkipWhile( l => !l.EndsWith( "\"First Steps\"" ) ).First( l => l.StartsWith( "button_background " ) ) );
+			Tap( game, l => l.EndsWith( "[icon_close]" ) );
+			BattleTests.Build( server, game, "Embassy", "embassy", -1.5f, -1.33f );
+			BattleTests.Build( server, game, "Silver Storage", "storageSilver", 1.5f, -1.33f );
+			BattleTests.Build( server, game, "Silver Storage", "storageSilver", 1.5f, 1f );
+			foreach( string sprite in new[] { "highCommand_L_1", "highCommand_L_2", "storageSilver_L_1", "storageSilver_L_1", "storageSilver_L_2", "storageSilver_L_2" } )
+			{
+				Upgrade( game, sprite );
+			}
+
+			// the fill still waits in the town's command queue when the alliance is created
+			TownBuildTests.OpenMarketPage( game, "icon_resources" );
+			game.Click( l => l.Contains( "[icon_silver_fill_100pc]" ) );
+			game.Click( l => l.Contains( "[icon_close]" ) );
+			game.Click( l => BattleTests.Sprite( l, "embassy_L_1" ) );
+			game.Click( l => Text( l, "lowerText", "Alliance" ) );
+			game.Send( "type Wolves" );
+			game.Click( l => l.StartsWith( "createButton " ) );
+			game.WaitForScreen( l => Text( l, "gameWindowTitle", "Wolves" ) );
 		}
 	}
 

@@ -150,7 +150,7 @@ public class TownBuildTests
 		game.Send( "wait 20" );
 	}
 
-	static void OpenMarketPage( GameProcess game, string icon )
+	internal static void OpenMarketPage( GameProcess game, string icon )
 	{
 		game.Click( l => Is( l, "lowerText", "Market" ) );
 		game.Click( l => l.Contains( "[" + icon + "]" ) );

@@ -5,7 +5,7 @@ public class GameScreen_Town_Home : GameScreen_Town
 {
 	public static GameScreen.SendMessageFunc sendMessageFunc = null;
 
-	private DECommandQueue messageQueue;
+	public static DECommandQueue messageQueue;
 
 	public static void GoTo()
 	{

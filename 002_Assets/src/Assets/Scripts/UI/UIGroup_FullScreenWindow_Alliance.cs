@@ -188,6 +188,7 @@ public class UIGroup_FullScreenWindow_Alliance : UIGroup_FullScreenWindow
             SendJoinGroupMessage(responseData.GetInt("groupId"), groupName, PlayerSummary.GroupStatus.Leader);
             AudioManager.Play("ui_created_alliance");
         });
+        GameScreen_Town_Home.messageQueue.Flush();
         Game.serverConnection.Enqueue(request);
     }
 
