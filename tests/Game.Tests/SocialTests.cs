@@ -162,7 +162,7 @@ public class SocialTests
 			Tap( alice, l => Text( l, "name", "Wolves" ) );
 			Tap( alice, l => Text( l, "playerName", "Bob" ) );
 			Tap( alice, l => Text( l, "text", "Kick" ) );
-			bob.WaitFor( l => l == "UserMessage: You were kicked from your alliance." );
+			bob.WaitFor( l => l == "UserMessage: You were kicked from Wolves." );
 			if( !bob.Screen().Any( l => l.StartsWith( "chat_input " ) ) )
 			{
 				OpenChat( bob );
