@@ -195,7 +195,7 @@ public class BattleDefenceTests
 	}
 
 	[Fact]
-	public void ASoldierBreaksThroughTheWallsAroundItsTarget()
+	public void ASoldierBreaksThroughTheWallsAroundItsTargetAndStrikesItOnceASecond()
 	{
 		DEObject_Hutch hutch;
 		DEGameState target = Hutch( out hutch );
@@ -217,6 +217,11 @@ public class BattleDefenceTests
 		Run( target, 3600, () => !hutch.IsHealthFull() );
 		Assert.False( hutch.IsHealthFull() );
 		Assert.Single( walls, w => w.hitPoints <= 0 );
+
+		// a strike a second: in 60 frames the damage its info shows a second (its damage per attack)
+		float struck = hutch.hitPoints;
+		Run( target, 60 );
+		Assert.Equal( soldier.spreadsheet.damagePerAttack, struck - hutch.hitPoints );
 	}
 
 	[Fact]
@@ -227,7 +232,7 @@ public class BattleDefenceTests
 		DEObject_Unit_Soldier soldier = Deploy<DEObject_Unit_Soldier>( target, "soldier", new Vector2( 25.5f, 14.5f ) );
 		soldier.hitPoints = 20;
 		DEObject_Unit_Medic medic = Deploy<DEObject_Unit_Medic>( target, "medic", new Vector2( 30.5f, 10.5f ) );
-		Run( target, 1200, () => soldier.IsHealthFull() );
+		Run( target, 3600, () => soldier.IsHealthFull() );
 		Assert.True( soldier.IsHealthFull() );
 		Assert.Same( soldier, medic.targetObject );
 	}

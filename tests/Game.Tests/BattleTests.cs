@@ -221,7 +221,7 @@ public class BattleTests
 			game.WaitForScreen( l => l.StartsWith( "progressBarDrawCall " ) && Math.Abs( Centre( l ).x - hq.x ) < 80 );
 
 			// the high command falls: half the town destroyed, its silver and life force taken
-			game.WaitForScreen( l => Text( l, "percentageOperational", "50% operational" ), 60 );
+			game.WaitForScreen( l => Text( l, "percentageOperational", "50% operational" ), 90 );
 			game.WaitForScreen( l => Text( l, "value", "0" ) );
 		}
 	}

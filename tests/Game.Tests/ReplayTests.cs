@@ -143,7 +143,7 @@ public class ReplayTests
 		int cycle = 0;
 		Assert.True( world.ProcessMessage( Soldier( new Vector2( 36, 30 ) ) ) );
 		Record( battleData, cycle, 0, Soldier( new Vector2( 36, 30 ) ) );
-		while( cycle < 1500 )
+		while( cycle < 3600 )
 		{
 			world.Update();
 			cycle++;

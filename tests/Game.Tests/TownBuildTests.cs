@@ -165,12 +165,17 @@ public class TownBuildTests
 		return printed[ at + 1 ].TrimEnd( '"' );
 	}
 
+	// the last control of a shop button before its name that matches: its cost, its "i"
+	static string ShopButtonPart( GameProcess game, string name, Func<string, bool> part )
+	{
+		string[] screen = game.Screen();
+		return screen.Take( Array.FindIndex( screen, l => Is( l, "lowerText", name ) ) ).Last( part );
+	}
+
 	// the cost a shop button shows over the name
 	static string ShopButtonCost( GameProcess game, string name )
 	{
-		string[] screen = game.Screen();
-		int at = Array.FindIndex( screen, l => Is( l, "lowerText", name ) );
-		string cost = screen.Take( at ).Last( l => l.StartsWith( "upperText " ) );
+		string cost = ShopButtonPart( game, name, l => l.StartsWith( "upperText " ) );
 		return cost.Substring( cost.IndexOf( '"' ) ).Trim( '"' );
 	}
 
@@ -197,6 +202,11 @@ public class TownBuildTests
 				Assert.Equal( "250", ShopButtonCost( game, "Builder's Hutch" ) );
 				Assert.Equal( "1/2", ShopButtonCount( game, "Builder's Hutch" ) );
 				Assert.Equal( "50", ShopButtonCost( game, "Wall" ) );
+
+				// the "i" at a button's corner (this one in the second row) tells of its structure, over the market
+				game.ClickLine( ShopButtonPart( game, "Guard Tower", l => l.EndsWith( "[icon_info]" ) ) );
+				game.WaitForScreen( l => Is( l, "popup_title", "Guard Tower" ) );
+				game.ClickLine( game.Screen().Last( l => l.Contains( "[icon_close]" ) ) );
 				game.Click( l => Is( l, "lowerText", "Builder's Hutch" ) );
 				game.WaitForScreen( l => Is( l, "structureName", "Builder's Hutch" ) );
 				int edits = Edits( server );
