@@ -43,7 +43,7 @@ public class BattleDirectTests
 		BattleTests.Tap( game, l => l.StartsWith( "textCurrencyButton " ) );
 		game.WaitForScreen( l => l.Contains( name + "#FFFFFFFF?" ) );
 		BattleTests.Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
-		game.WaitForScreen( l => l.EndsWith( "\"Your army is small confirm attack\"" ) );
+		game.WaitForScreen( l => l.EndsWith( "\"Your army is small. Attack anyway?\"" ) );
 		BattleTests.Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
 		return cost;
 	}

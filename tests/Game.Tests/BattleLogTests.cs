@@ -57,7 +57,7 @@ public class BattleLogTests
 				// shared to the public chat; a second share within 20 minutes is refused
 				BattleTests.Tap( alice, l => Text( l, "text", "Share" ) );
 				BattleTests.Tap( alice, l => Text( l, "text", "Public chat" ) );
-				alice.WaitFor( l => l == "UserMessage: Replay shared global chat" );
+				alice.WaitFor( l => l == "UserMessage: Replay shared in the public chat." );
 				server.WaitFor( l => l.StartsWith( "GameServer: POST post_public_message world 2 " ) );
 				BattleTests.Tap( alice, l => Text( l, "text", "Share" ) );
 				BattleTests.Tap( alice, l => Text( l, "text", "Public chat" ) );
@@ -106,7 +106,7 @@ public class BattleLogTests
 				BattleTests.Army( server, game, 2 );
 				OpenBattleLog( game );
 				BattleTests.Tap( game, l => Text( l, "text", "Revenge" ) );
-				game.WaitForScreen( l => l.EndsWith( "\"Your army is small confirm attack\"" ) );
+				game.WaitForScreen( l => l.EndsWith( "\"Your army is small. Attack anyway?\"" ) );
 				BattleTests.Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
 
 				// Alice's town is the target, with no "next"

@@ -94,7 +94,7 @@ public class BattleTests
 	internal static void ClickBattleWithSmallArmy( GameProcess game )
 	{
 		ClickBattle( game );
-		game.WaitForScreen( l => l.EndsWith( "\"Your army is small confirm attack\"" ) );
+		game.WaitForScreen( l => l.EndsWith( "\"Your army is small. Attack anyway?\"" ) );
 		Tap( game, l => l.EndsWith( "\"Okay!\"" ) );
 	}
 
@@ -184,7 +184,7 @@ public class BattleTests
 			// on the high command: refused, the red area shows where
 			game.Click( l => Sprite( l, "icon_soldier" ) );
 			game.ClickLine( game.WaitForScreen( l => Sprite( l, "highCommand_L_1" ) ) );
-			game.WaitFor( l => l == "UserMessage: Cant deploy here" );
+			game.WaitFor( l => l == "UserMessage: You can't deploy units here." );
 			game.WaitForScreen( l => l.StartsWith( "deployableArea " ) );
 			game.WaitForScreen( l => Text( l, "lowerText", "3/3" ) );
 			Deploy( game, 1, 3 );

@@ -55,9 +55,17 @@ public class ExtrasTests
 			Assert.Contains( popup.Skip( video ).Take( firstSteps - video ), l => l.StartsWith( "achievement_progress_text " ) && l.EndsWith( "\"0/1\"" ) );
 			Assert.DoesNotContain( popup.Skip( video ).Take( firstSteps - video ), l => l.StartsWith( "achievement_reward_button " ) );
 			Assert.Contains( popup.Skip( firstSteps ), l => l.StartsWith( "reward_text " ) && l.EndsWith( "\"10 x\"" ) );
+			Assert.Contains( popup, l => l.StartsWith( "achievement_description " ) && l.EndsWith( "\"Spend 100 crystals.\"" ) );
 
+			// claimed: the next step says what it asks, and the lit trophy fills a seventh of the trophy's place
 			game.ClickLine( popup.Skip( firstSteps ).First( l => l.StartsWith( "button_background " ) ) );
-			game.WaitForScreen( l => l.StartsWith( "achievement_description " ) && l.EndsWith( "\"First steps, step 2.\"" ) );
+			game.WaitForScreen( l => l.StartsWith( "achievement_description " ) && l.EndsWith( "\"Build a Barracks.\"" ) );
+			popup = game.Screen();
+			firstSteps = Array.FindIndex( popup, l => l.EndsWith( "\"First Steps\"" ) );
+			float[] off = GameProcess.Control( popup.Take( firstSteps ).Last( l => l.StartsWith( "trophy_icon_off " ) ) );
+			float[] on = GameProcess.Control( popup.Take( firstSteps ).Last( l => l.StartsWith( "trophy_icon_on " ) ) );
+			Assert.Equal( off[ 2 ], on[ 2 ] );
+			Assert.Equal( off[ 3 ] / 7, on[ 3 ], 1f );
 			Assert.Equal( "510", Crystals( game ) );
 			game.WaitFor( l => l.StartsWith( "Analytics.LogEvent(Claim_First Steps,label=\"Achievements\"" ) );
 			server.WaitFor( l => l.StartsWith( "GameServer: POST edit_action" ) );
@@ -105,6 +113,11 @@ public class ExtrasTests
 			Func<string, string> button = id => popup.SkipWhile( l => !l.StartsWith( id + " " ) ).First( l => l.StartsWith( "text " ) );
 			Assert.EndsWith( "\"On\"", button( "btn_music" ) );
 			Assert.EndsWith( "\"English\"", button( "btn_language" ) );
+			Func<string, string> caption = id => popup.SkipWhile( l => !l.StartsWith( id + " " ) ).First( l => l.StartsWith( "caption " ) );
+			Assert.EndsWith( "\"Music\"", caption( "btn_music" ) );
+			Assert.EndsWith( "\"Sound effects\"", caption( "btn_sfx" ) );
+			Assert.EndsWith( "\"More apps\"", caption( "btn_more_apps" ) );
+			Assert.EndsWith( "\"Open\"", button( "btn_more_apps" ) );
 			Assert.EndsWith( "\"Logged out\"", button( "btn_facebook" ) );
 
 			game.ClickLine( button( "btn_music" ) );

@@ -152,7 +152,7 @@ public class SocialTests
 			// Alice kicks Bob from the alliance's member list: Bob's group chat is emptied
 			Tap( alice, l => l.StartsWith( "openCloseButton " ) );
 			Tap( alice, l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_medal]" ) );
-			Tap( alice, l => Text( l, "text", "Top alliances button" ) );
+			Tap( alice, l => Text( l, "text", "Top alliances" ) );
 			Tap( alice, l => Text( l, "name", "Wolves" ) );
 			Tap( alice, l => Text( l, "playerName", "Bob" ) );
 			Tap( alice, l => Text( l, "text", "Kick" ) );
@@ -194,7 +194,7 @@ public class SocialTests
 			bob.WaitForScreen( l => Text( l, "gameWindowTitle", "Top players" ) );
 			bob.WaitForScreen( l => Text( l, "playerName", "Alice" ) );
 			Assert.Equal( 2, bob.Screen().Count( l => l.StartsWith( "leaderboard_item " ) ) );
-			Assert.Contains( bob.Screen(), l => Text( l, "text", "Top alliances button" ) );
+			Assert.Contains( bob.Screen(), l => Text( l, "text", "Top alliances" ) );
 		}
 	}
 
@@ -211,7 +211,7 @@ public class SocialTests
 
 			// the top alliances list Wolves; its members are Alice and Bob; the leader promotes Bob
 			Tap( alice, l => l.StartsWith( "icon " ) && l.EndsWith( "[icon_medal]" ) );
-			Tap( alice, l => Text( l, "text", "Top alliances button" ) );
+			Tap( alice, l => Text( l, "text", "Top alliances" ) );
 			alice.WaitForScreen( l => Text( l, "leaderName", "Alice" ) );
 			Tap( alice, l => Text( l, "name", "Wolves" ) );
 			alice.WaitForScreen( l => Text( l, "playerName", "Bob" ) );
@@ -225,6 +225,7 @@ public class SocialTests
 			Tap( bob, l => Text( l, "playerName", "Alice" ) );
 			Tap( bob, l => Text( l, "text", "View alliance" ) );
 			Tap( bob, l => Text( l, "text", "Leave alliance" ) );
+			bob.WaitForScreen( l => Text( l, "body", "Leave Wolves?" ) );
 			Tap( bob, l => l.StartsWith( "text " ) && l.EndsWith( "\"Okay!\"" ) );
 			server.WaitFor( l => l == "GameServer: command join_group world 2" );
 			bob.WaitForScreen( l => Text( l, "text", "Create alliance" ) );

@@ -38,8 +38,8 @@ public class TroopRequestTests
 			// Bob donates a soldier from the request in his group chat
 			SocialTests.OpenChat( bob );
 			SocialTests.Tap( bob, l => SocialTests.Text( l, "text", "Group chat" ) );
-			bob.WaitForScreen( l => SocialTests.Text( l, "message", "Request troops default text" ) );
-			SocialTests.Tap( bob, l => SocialTests.Text( l, "text", "Request troops dispatch troops" ) );
+			bob.WaitForScreen( l => SocialTests.Text( l, "message", "Please send me troops!" ) );
+			SocialTests.Tap( bob, l => SocialTests.Text( l, "text", "Send troops" ) );
 			bob.WaitForScreen( l => SocialTests.Text( l, "donate_text", "Select troops to send to Alice." ) );
 			SocialTests.Tap( bob, l => l.StartsWith( "soldier " ) );
 			server.WaitFor( l => l == "GameServer: command dispatch_units world 2" );
@@ -62,7 +62,7 @@ public class TroopRequestTests
 			SocialTests.Tap( alice, l => SocialTests.Text( l, "lowerText", "Request troops" ) );
 			alice.WaitForScreen( l => l.EndsWith( "\"Request troops now for 18 crystals?\"" ) );
 			SocialTests.Tap( alice, l => l.StartsWith( "text " ) && l.EndsWith( "\"Okay!\"" ) );
-			alice.WaitForScreen( l => l.EndsWith( "\"Request troops text\"" ) );
+			alice.WaitForScreen( l => l.EndsWith( "\"Tell your alliance what you need:\"" ) );
 			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 			while( alice.Screen().Any( l => l.EndsWith( "\"Request troops now for 18 crystals?\"" ) ) )
 			{
