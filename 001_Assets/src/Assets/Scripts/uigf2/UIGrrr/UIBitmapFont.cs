@@ -69,10 +69,14 @@ namespace Priralin
 			return font;
 		}
 
-		// Finds the glyph sheet in the atlas, so glyph cells can be turned into atlas UVs.
+		// Finds the glyph sheet in the atlas, so glyph cells can be turned into atlas UVs. A label is measured before it is in a
+		// draw call too (a template's text set at its Init, an info grid filled before it joins its popup): it has no atlas yet,
+		// and reads the sheet when it is added to its draw call.
 		public void ReadTextureRect(UITextureAtlas atlas)
 		{
-			UISprite sprite = atlas != null ? atlas.FindSprite(info.spriteId) : null;
+			if(atlas == null)
+				return;
+			UISprite sprite = atlas.FindSprite(info.spriteId);
 			if(sprite == null)
 			{
 				Debug.LogError("Unable to find font sprite " + info.spriteId);
