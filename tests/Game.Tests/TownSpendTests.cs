@@ -153,7 +153,7 @@ public class TownSpendTests
 				game = Restart( game, server, dir, "advance 03:00:00" );
 				OpenShopPage( game, "Resources" );
 				edits = Edits( server );
-				ClickShopButton( game, "Silver fill 100" );
+				ClickShopButton( game, "Silver: fill 100%" );
 				WaitForEdit( server, edits );
 				game.Click( l => l.Contains( "[icon_close]" ) );
 				game.WaitForScreen( l => Is( l, "value", "5,000" ) );
@@ -188,12 +188,14 @@ public class TownSpendTests
 
 				string removable = BringIntoView( game, removables[ 0 ] );
 				Select( game, removable );
+				game.WaitForScreen( l => Is( l, "lowerText", "Remove" ) );
+				Assert.DoesNotContain( game.Screen(), l => l.Contains( "[icon_upgrade]" ) );
 				ClickPanelButton( game, server, "Remove" );
 				Assert.Equal( 900, Silver( game ) );
 				int crystals = Crystals( game );
 
 				// the builder takes it away, and may find crystals
-				string found = game.WaitForScreen( l => Is( l, "text", "Removing Rubble you found " ) || Is( l, "text", "Object removed" ), 90 );
+				string found = game.WaitForScreen( l => Is( l, "text", "Removing Rubble you found " ) || Is( l, "text", "Rubble removed." ), 90 );
 				Assert.Equal( 1, game.Screen().Count( l => l.StartsWith( "removable " ) ) );
 				int foundCrystals = found.Contains( "found" ) ? int.Parse( found.Split( "found " )[ 1 ].Split( ' ' )[ 0 ] ) : 0;
 				Assert.Equal( crystals + foundCrystals, Crystals( game ) );
@@ -238,7 +240,7 @@ public class TownSpendTests
 				// a tenth of the free silver storage (440 of 4,400) for 5 crystals
 				OpenShopPage( game, "Resources" );
 				edits = Edits( server );
-				ClickShopButton( game, "Silver fill 10" );
+				ClickShopButton( game, "Silver: fill 10%" );
 				WaitForEdit( server, edits );
 				game.Click( l => l.Contains( "[icon_close]" ) );
 				game.WaitForScreen( l => Is( l, "value", "1,040" ) );
@@ -260,7 +262,7 @@ public class TownSpendTests
 				Confirm( game );
 				game.WaitForScreen( l => l.Contains( "\"You need 2 more crystals" ) );
 				Confirm( game );
-				game.WaitForScreen( l => Is( l, "lowerText", "Silver fill 10" ) );
+				game.WaitForScreen( l => Is( l, "lowerText", "Silver: fill 10%" ) );
 			}
 		}
 	}
