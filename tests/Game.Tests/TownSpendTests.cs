@@ -153,7 +153,7 @@ public class TownSpendTests
 				game = Restart( game, server, dir, "advance 03:00:00" );
 				OpenShopPage( game, "Resources" );
 				edits = Edits( server );
-				ClickShopButton( game, "Silver: fill 100%" );
+				game.Click( l => l.Contains( "[icon_silver_fill_100pc]" ) );
 				WaitForEdit( server, edits );
 				game.Click( l => l.Contains( "[icon_close]" ) );
 				game.WaitForScreen( l => Is( l, "value", "5,000" ) );
@@ -240,7 +240,7 @@ public class TownSpendTests
 				// a tenth of the free silver storage (440 of 4,400) for 5 crystals
 				OpenShopPage( game, "Resources" );
 				edits = Edits( server );
-				ClickShopButton( game, "Silver: fill 10%" );
+				game.Click( l => l.Contains( "[icon_silver_fill_10pc]" ) );
 				WaitForEdit( server, edits );
 				game.Click( l => l.Contains( "[icon_close]" ) );
 				game.WaitForScreen( l => Is( l, "value", "1,040" ) );
@@ -262,7 +262,7 @@ public class TownSpendTests
 				Confirm( game );
 				game.WaitForScreen( l => l.Contains( "\"You need 2 more crystals" ) );
 				Confirm( game );
-				game.WaitForScreen( l => Is( l, "lowerText", "Silver: fill 10%" ) );
+				game.WaitForScreen( l => l.Contains( "[icon_silver_fill_10pc]" ) );
 			}
 		}
 	}
