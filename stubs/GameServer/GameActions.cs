@@ -223,8 +223,9 @@ public class GameActions
                 break;
 
             case "gamestate_has_active_shield":
-                response.SetBool( "hasShield", Shielded( request.GetInt( "gameStateId" ) ) );
-                response.SetTimeSpan( "shieldLeft", DEGameState.FromData( World( request.GetInt( "gameStateId" ) ) ).shieldTimeLeft );
+                DEGameState shielded = DEGameState.FromData( World( request.GetInt( "gameStateId" ) ) );
+                response.SetBool( "hasShield", Shielded( shielded ) );
+                response.SetTimeSpan( "shieldLeft", shielded.shieldTimeLeft );
                 break;
 
             case "battle_revenge":
@@ -232,7 +233,7 @@ public class GameActions
             case "new_battle":
                 int attackerId = request.GetInt( "attackerId" );
                 int targetId = action == "new_battle" ? Target( attackerId ) : action == "battle_direct" ? request.GetInt( "targetId" ) : Revenge( attackerId, request.GetInt( "battleId" ) );
-                if( action == "battle_direct" && Shielded( targetId ) )
+                if( action == "battle_direct" && Shielded( DEGameState.FromData( World( targetId ) ) ) )
                 {
                     targetId = -1;
                 }
@@ -421,7 +422,8 @@ public class GameActions
         int target = -1;
         foreach( int worldId in worlds.Keys )
         {
-            if( worldId != attackerId && !Shielded( worldId ) && ( target < 0 || !lastTargets.ContainsKey( attackerId ) || target == lastTargets[ attackerId ] ) )
+            if( worldId != attackerId && ( target < 0 || !lastTargets.ContainsKey( attackerId ) || target == lastTargets[ attackerId ] )
+                && !Shielded( DEGameState.FromData( World( worldId ) ) ) )
             {
                 target = worldId;
             }
@@ -431,9 +433,9 @@ public class GameActions
     }
 
     // Whether the world's shield has not yet expired at the server's time.
-    bool Shielded( int worldId )
+    static bool Shielded( DEGameState world )
     {
-        return DEGameState.FromData( World( worldId ) ).shieldTimeLeft.TotalMinutes > 0;
+        return world.shieldTimeLeft.TotalMinutes > 0;
     }
 
     // The battle's end as the game's summary says: the target loses the loot, its killed housed units and the points the

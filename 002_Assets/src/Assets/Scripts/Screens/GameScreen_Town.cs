@@ -59,15 +59,17 @@ public class GameScreen_Town : GameScreen
 		{
 			DebugRender.DebugNavigationGrid(world);
 		}
-		for (int i = 0; i < world.ObjectCount(); i++)
+		bool structurePositions = PlayerPrefs.GetInt("DebugRender.StructurePositions", 0) == 1;
+		bool unitPositions = PlayerPrefs.GetInt("DebugRender.UnitPositions", 0) == 1;
+		bool ranges = PlayerPrefs.GetInt("DebugRender.Ranges", 0) == 1;
+		for (int i = 0; (structurePositions || unitPositions || ranges) && i < world.ObjectCount(); i++)
 		{
 			DEObject o = world.GetObjectByIndex(i) as DEObject;
-			if ((o is DEObject_Structure && PlayerPrefs.GetInt("DebugRender.StructurePositions", 0) == 1)
-			    || (o is DEObject_Unit && PlayerPrefs.GetInt("DebugRender.UnitPositions", 0) == 1))
+			if ((o is DEObject_Structure && structurePositions) || (o is DEObject_Unit && unitPositions))
 			{
 				DebugRender.DrawMarker(o.position3D);
 			}
-			if (o is DEObject_RangeDefenseStructure && PlayerPrefs.GetInt("DebugRender.Ranges", 0) == 1)
+			if (o is DEObject_RangeDefenseStructure && ranges)
 			{
 				DebugRender.DrawCircle(o.position3D, o.spreadsheet.attackRange, Color.red);
 			}
