@@ -56,6 +56,7 @@ public class ExtrasTests
 			Assert.DoesNotContain( popup.Skip( video ).Take( firstSteps - video ), l => l.StartsWith( "achievement_reward_button " ) );
 			Assert.Contains( popup.Skip( firstSteps ), l => l.StartsWith( "reward_text " ) && l.EndsWith( "\"10 x\"" ) );
 			Assert.Contains( popup, l => l.StartsWith( "achievement_description " ) && l.EndsWith( "\"Spend 100 crystals.\"" ) );
+			RewardsAtTheRowsRight( popup );
 
 			// claimed: the next step says what it asks, and the lit trophy fills a seventh of the trophy's place
 			game.ClickLine( popup.Skip( firstSteps ).First( l => l.StartsWith( "button_background " ) ) );
@@ -67,8 +68,25 @@ public class ExtrasTests
 			Assert.Equal( off[ 2 ], on[ 2 ] );
 			Assert.Equal( off[ 3 ] / 7, on[ 3 ], 1f );
 			Assert.Equal( "510", Crystals( game ) );
+			RewardsAtTheRowsRight( popup );
 			game.WaitFor( l => l.StartsWith( "Analytics.LogEvent(Claim_First Steps,label=\"Achievements\"" ) );
 			server.WaitFor( l => l.StartsWith( "GameServer: POST edit_action" ) );
+		}
+	}
+
+	// in each row the reward and its claim button stand within the row's right end, right of the title
+	static void RewardsAtTheRowsRight( string[] popup )
+	{
+		float[] row = null, title = null;
+		foreach( string line in popup )
+		{
+			if( line.StartsWith( "achievement_item " ) ) row = GameProcess.Control( line );
+			if( line.StartsWith( "achievement_title " ) ) title = GameProcess.Control( line );
+			if( line.StartsWith( "reward_text " ) || line.StartsWith( "achievement_reward_button " ) )
+			{
+				float[] reward = GameProcess.Control( line );
+				Assert.True( reward[ 0 ] > title[ 0 ] + title[ 2 ] && reward[ 0 ] + reward[ 2 ] <= row[ 0 ] + row[ 2 ] + 1, line );
+			}
 		}
 	}
 
@@ -119,6 +137,8 @@ public class ExtrasTests
 			Assert.EndsWith( "\"More apps\"", caption( "btn_more_apps" ) );
 			Assert.EndsWith( "\"Open\"", button( "btn_more_apps" ) );
 			Assert.EndsWith( "\"Logged out\"", button( "btn_facebook" ) );
+			float[] contents = GameProcess.Control( popup[ 0 ] ), row = GameProcess.Control( popup.First( l => l.StartsWith( "btn_music " ) ) );
+			Assert.Equal( contents[ 0 ] + contents[ 2 ] / 2, row[ 0 ] + row[ 2 ] / 2, 1f );
 
 			game.ClickLine( button( "btn_music" ) );
 			game.ClickLine( button( "btn_sfx" ) );

@@ -41,6 +41,9 @@ public class TroopRequestTests
 			bob.WaitForScreen( l => SocialTests.Text( l, "message", "Please send me troops!" ) );
 			SocialTests.Tap( bob, l => SocialTests.Text( l, "text", "Send troops" ) );
 			bob.WaitForScreen( l => SocialTests.Text( l, "donate_text", "Select troops to send to Alice." ) );
+			string[] popup = bob.Screen().SkipWhile( l => !l.StartsWith( "popup_contents_donate " ) ).ToArray();
+			float[] bar = GameProcess.Control( popup.First( l => l.StartsWith( "troops " ) ) );
+			Assert.True( GameProcess.Control( popup.First( l => l.StartsWith( "imageButton " ) ) )[ 1 ] >= bar[ 1 ] + bar[ 3 ] );
 			SocialTests.Tap( bob, l => l.StartsWith( "soldier " ) );
 			server.WaitFor( l => l == "GameServer: command dispatch_units world 2" );
 			server.WaitFor( l => l == "GameServer: world message receive_troops for world 1" );
