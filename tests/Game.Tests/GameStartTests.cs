@@ -116,9 +116,10 @@ public class GameStartTests
 			using( GameProcess game = GameProcess.Game( dir ) )
 			{
 				game.EnterName( "Quincy" );
+				game.WaitFor( l => l == "UserMessage: Your name is now Quincy." );
 				game.Send( "quit" );
 				Assert.True( game.WaitForExit() );
-				Assert.Contains( server.Printed(), l => Posted( l, "edit_action" ) );
+				server.WaitFor( l => Posted( l, "edit_action" ) );
 			}
 			using( GameProcess game = GameProcess.Game( dir ) )
 			{
