@@ -108,7 +108,7 @@ public class GameScreen_Town_Battle_Replay : GameScreen_Town_Battle
 
 		if (!HasBattleEnded())
 		{
-			for (int i = replaySpeed; i > 0; --i)
+			for (int i = replaySpeed; i > 0 && !HasBattleEnded(); --i)
 			{
 				Profiler.StartSection("world.Update()");
 				world.Update();
