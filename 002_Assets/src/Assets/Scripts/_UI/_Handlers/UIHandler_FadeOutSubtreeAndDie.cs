@@ -316,7 +316,7 @@ public class UIHandler_Rotator : UIControlHandler
 		}
 		if (drawCall != null && drawCall.GetGameObject() != null){
 			
-			drawCall.GetGameObject().transform.Rotate(axis, 4f);
+			drawCall.GetGameObject().transform.Rotate(axis, speed * Time.deltaTime);
 		}
 		return base.Update ();
 	}
