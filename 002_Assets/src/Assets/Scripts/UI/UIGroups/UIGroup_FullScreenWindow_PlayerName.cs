@@ -34,7 +34,7 @@ public class UIGroup_FullScreenWindow_PlayerName : UIGroup_FullScreenWindow
 
 		if (inputLabel != null)
 		{
-			if (inputLabel.text == null || inputLabel.text.Length < 2 || inputLabel.text.Length > 20)
+			if (inputLabel.text == null || inputLabel.text.Trim().Length < 2 || inputLabel.text.Trim().Length > 20)
 			{
 				UserMessages.ReportId("invalid_name");
 				return;
@@ -47,15 +47,20 @@ public class UIGroup_FullScreenWindow_PlayerName : UIGroup_FullScreenWindow
 
 		DEServerRequest request = new DEServerRequest();
 		request.SetString("action", "player_name_available");
-		request.SetString("playerName", inputLabel.text);
+		request.SetString("playerName", inputLabel.text.Trim());
 		request.SetResponseCallback(NameAvailableResponse);
 		Game.serverConnection.Enqueue(request);
 
-		(Game.currentScreen as GameScreen_Town_Home).world.playerName = inputLabel.text;
+		(Game.currentScreen as GameScreen_Town_Home).world.playerName = inputLabel.text.Trim();
 	}
 
 	public void NameAvailableResponse(DEObjectData data)
 	{
+		if (!(Game.currentScreen is GameScreen_Town_Home))
+		{
+			return;
+		}
+
 		if (data == null || !data.GetBool("available", false))
 		{
 			UserMessages.ReportId("player_name_taken");
