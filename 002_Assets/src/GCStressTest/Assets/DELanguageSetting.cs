@@ -57,7 +57,7 @@ public static class DELanguageSetting
 		}
 
 		DEDebug.LogError( "Invalid language index." );
-		return DESupportedLanguages.GetByIndex( 0 ).languageId;
+		return Priralin.UIText.Get( DESupportedLanguages.GetByIndex( 0 ).niceNameId );
 
 	}
 
