@@ -14,7 +14,7 @@ public class RenderObject_SelectionArrows : RenderObject
 
     protected void CreateDrawCall()
     {
-        if (drawCall == null)
+        if (drawCall == null && Map.mapRoot != null)
         {
             drawCall = UISystem.CreateControl<UIControl_DrawCall>("selectionArrows");
             if (drawCall != null && Map.mapRoot != null)

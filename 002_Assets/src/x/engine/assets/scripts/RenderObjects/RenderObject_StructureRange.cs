@@ -27,7 +27,7 @@ public class RenderObject_StructureRange : RenderObject
 
 	protected void CreateDrawCall()
 	{
-		if (this.drawCall == null)
+		if (this.drawCall == null && Map.mapRoot != null)
 		{
 			this.drawCall = Priralin.UISystem.CreateControl<Priralin.UIControl_DrawCall>(this.controlName);
 			if (this.drawCall != null && Map.mapRoot != null)
