@@ -48,7 +48,7 @@ public class UIHandler_TextInput : UIControlHandler
 					.Replace("\f",string.Empty)
 					.Replace("\v",string.Empty)
 					.Replace("{"  ,string.Empty)
-					.Replace("{"  ,string.Empty);
+					.Replace("}"  ,string.Empty);
 	}
 
 	public override bool Update()
