@@ -111,10 +111,11 @@ public class UIGroup_FullScreenWindow_Alliance : UIGroup_FullScreenWindow
         DEServerRequest request = new DEServerRequest();
         request.SetString("action", "group_members");
         request.SetInt("groupId", groupId);
+        UIControl_Container requestWindow = window;
         request.SetResponseCallback(delegate(DEObjectData responseData)
         {
             DataItemList<PlayerSummary> members = DataItemList<PlayerSummary>.FromData(responseData);
-            if (window == null || members == null || members.count == 0)
+            if (window != requestWindow || members == null || members.count == 0)
             {
                 return;
             }
