@@ -264,7 +264,7 @@ public class AStarSolver
 					cameFrom[neighbor] = shiftedNode;
 					g_score[neighbor] = tentativeScore;
 					f_score[neighbor] = g_score[neighbor] + Heuristic(neighbor, goal);
-					if (!inOpenSet)
+					if (!inOpenSet || openSet.Remove(neighbor))
 					{
 						int j = 0;
 						
