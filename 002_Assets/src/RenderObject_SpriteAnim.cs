@@ -188,7 +188,7 @@ public abstract class RenderObject_SpriteAnim : RenderObject
 	{
 		UISprite cf = currentFrame;
 
-		if (lastRenderedSprite != cf)
+		if (lastRenderedSprite != cf && cf != null && drawCall != null && drawCall.uniqueMaterial != null)
 		{
 			Material mat = drawCall.uniqueMaterial;
 			
