@@ -113,7 +113,10 @@ public class RenderObject_Sprite : RenderObject
         {
             drawCall = CreateDrawCallControl();
             UpdatePosition();
-            ((RenderObject_Sprite_Structure)parent).GetDrawCall().Add(drawCall, true);
+            if (drawCall != null)
+            {
+                ((RenderObject_Sprite_Structure)parent).GetDrawCall().Add(drawCall, true);
+            }
             UpdateDrawOrder();
         }
     }
