@@ -6,6 +6,7 @@ using UnityEngine;
 public class RenderObject_Storage_Fill_Silver : RenderObject_Storage_Fill
 {
 	private Priralin.UIControl_Sprite fill;
+	private Priralin.UIControl_Container container;
 	private bool hasSprites;
 
 	private string fillPrefix;
@@ -46,7 +47,7 @@ public class RenderObject_Storage_Fill_Silver : RenderObject_Storage_Fill
 			return;
 		}
 
-		Priralin.UIControl_Container container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("storage_fill_template");
+		container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("storage_fill_template");
 		drawCall.Add(container, true, 0);
 
 		float percentageFull = this.PercentageFull();
@@ -69,6 +70,12 @@ public class RenderObject_Storage_Fill_Silver : RenderObject_Storage_Fill
 		{
 			fill.RemoveFromTree();
 			fill = null;
+		}
+
+		if (container != null)
+		{
+			container.RemoveFromTree();
+			container = null;
 		}
 
 		hasSprites = false;
