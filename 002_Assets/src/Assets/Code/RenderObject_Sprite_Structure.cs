@@ -205,7 +205,6 @@ public class RenderObject_Sprite_Structure : RenderObject
 
 		if (previousHitpoints > deObject.hitPoints)
 		{
-			previousHitpoints = deObject.hitPoints;
 			//This object just took a hit, worth rendering an effect
 			if (GetDrawCall() != null)
 			{
@@ -218,6 +217,7 @@ public class RenderObject_Sprite_Structure : RenderObject
 				handler.Start();
 			}
 		}
+		previousHitpoints = deObject.hitPoints;
 	}
 	
 	public override void Shutdown ()
