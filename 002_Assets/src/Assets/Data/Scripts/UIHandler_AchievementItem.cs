@@ -53,7 +53,7 @@ public class UIHandler_AchievementItem : UIControlHandler
 
 		float percentageComplete = Mathf.Clamp01( (float)achievement.currentLevel / (float)achievement.maxLevel );
 		
-		trophy.MakeInfoUnique().size = "100%," + (percentageComplete * 100f).ToString() + "%";
+		trophy.MakeInfoUnique().size = "100%," + ((int)(percentageComplete * 100f)).ToString() + "%";
 		trophy.info.innerUVs = new Vector4( 0f, 0f, 1f, percentageComplete );
 
 		trophy.Realign();
