@@ -43,7 +43,7 @@ public class UIHandler_ButtonScaler : UIControlHandler
 			{
 				if( button.IsPressed() )
 				{
-					if( scale > smallScale ) scale = Mathf.Max( smallScale, amt );
+					if( scale > smallScale ) scale = Mathf.Max( smallScale, scale - amt );
 				}
 				else
 				{
