@@ -36,7 +36,7 @@ public class UIGroupManager
 			groups.Remove(found);
 		}
 
-		return null;
+		return found;
 	}
 
 	public void Add(UIGroup g)
