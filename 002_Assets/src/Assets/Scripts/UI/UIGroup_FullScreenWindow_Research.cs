@@ -61,10 +61,10 @@ public class UIGroup_FullScreenWindow_Research : UIGroup_FullScreenWindow
                 text = Priralin.UIText.Get("research_complete");
             else
             {
-                TimeSpan timeElapsed = workshop.researchTimeLeft;
+                TimeSpan timeElapsed = researchingWorkshop.researchTimeLeft;
                 
-                string objectTypeName = DEObject.FindNiceName(workshop.currentlyResearchingTech);
-                var level = workshop.GetCurrentTechLevelForObjectType(workshop.currentlyResearchingTech) + 1;
+                string objectTypeName = DEObject.FindNiceName(researchingWorkshop.currentlyResearchingTech);
+                var level = researchingWorkshop.GetCurrentTechLevelForObjectType(researchingWorkshop.currentlyResearchingTech) + 1;
 
                 text = Priralin.UIText.Get("research_in_progress") + "\n" + objectTypeName + " " + Priralin.UIText.Get("level_lower").Trim() + " " + level + "\n" + Priralin.UIText.Get("time_left") + ": " +
                        RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(timeElapsed, true);
