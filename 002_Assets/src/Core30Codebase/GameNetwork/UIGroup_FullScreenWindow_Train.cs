@@ -143,7 +143,7 @@ public class UIGroup_FullScreenWindow_Train : UIGroup_FullScreenWindow
 	private void DisableButtonIfNecessary(UIControl_Container button, string objectTypeId)
 	{
 		DEObject_TrainingCamp trainingCamp = ((Input_StructureMovement.GetSelectedStructures().Count <= 0) ? null : (Input_StructureMovement.GetSelectedStructures()[0] as DEObject_TrainingCamp));
-		if (!trainingCamp.CanTrainUnit(objectTypeId))
+		if (trainingCamp == null || !trainingCamp.CanTrainUnit(objectTypeId))
 		{
 			DisableButton(button);
 		}
