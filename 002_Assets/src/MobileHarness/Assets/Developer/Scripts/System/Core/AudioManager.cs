@@ -49,7 +49,7 @@ public static class AudioManager
     {
         gameObject = new GameObject("AudioManager");
 
-        AudioConfig config = AudioConfig.Create("Audio/AudioConfig");
+        AudioConfig config = AudioConfig.Create(configFileName);
 
         if (config == null)
         {
