@@ -38,7 +38,7 @@ public static class AudioManager
 
         if (enabled)
         {
-            for (int i = 0; i < channelGroups.Count; i++)
+            for (int i = 0; (channelGroups != null) && i < channelGroups.Count; i++)
             {
                 channelGroups[i].Update();
             }
@@ -189,7 +189,7 @@ public static class AudioManager
     {
         if (enabled)
         {
-            for (int i = 0; i < channelGroups.Count; i++)
+            for (int i = 0; (channelGroups != null) && i < channelGroups.Count; i++)
             {
                 channelGroups[i].StopAll();
             }
