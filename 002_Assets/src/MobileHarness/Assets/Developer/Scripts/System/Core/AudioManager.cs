@@ -10,6 +10,7 @@ public static class AudioManager
     static GameObject gameObject = null;
     static List<AudioChannelGroup> channelGroups = null;
     static AudioClipInfo[] audioClips = null;
+    static Texture2D texture = null;
 
     public static int audioClipCount
     {
@@ -242,7 +243,10 @@ public static class AudioManager
 
     static void DrawQuad(Rect position, Color color)
     {
-        Texture2D texture = new Texture2D(1, 1);
+        if (texture == null)
+        {
+            texture = new Texture2D(1, 1);
+        }
         texture.SetPixel(0, 0, color);
         texture.Apply();
         GUI.skin.box.normal.background = texture;
