@@ -66,7 +66,7 @@ public class AudioChannel {
       if (fadeOutTime - fadeOutTimeElapsed > time) {
         float currentVolume = FadeOutVolume();
         fadeOutTime = time;
-        fadeOutTimeElapsed = currentVolume * fadeOutTime;
+        fadeOutTimeElapsed = (1f - currentVolume) * fadeOutTime;
       }
     }
     else {
