@@ -197,7 +197,9 @@ public class AudioChannelGroup {
       int instanceCount = CountPlayingInstances(info);
       if (instanceCount >= info.maxInstances) {
         if (info.replaceOldestInstance == true) {
-          StopOldestInstanceWithMinimumAgeAndLower3DMultiplier(info, (float) info.replaceOldestInstanceMinAge, positionalFunc);
+          if (!StopOldestInstanceWithMinimumAgeAndLower3DMultiplier(info, (float) info.replaceOldestInstanceMinAge, positionalFunc)) {
+            return -1;
+          }
         }
         else {
           return -1;
