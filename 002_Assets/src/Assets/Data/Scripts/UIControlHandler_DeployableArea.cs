@@ -92,7 +92,7 @@ public class UIControlHandler_DeployableArea : UIControlHandler
 		{
 			if (timer > 1f)
 			{
-				timer	= DE.Clamp( timer - 1f - (0.3f - timer), 0f, 1f+0.3f );
+				timer	= DE.Clamp( 0.3f - (timer - 1f), 0f, 1f+0.3f );
 			}
 			else
 			{
