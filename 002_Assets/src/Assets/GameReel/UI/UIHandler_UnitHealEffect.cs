@@ -21,8 +21,6 @@ public class UIHandler_UnitHealEffect : UIControlHandler
 			timer = 0;
 		}
 
-		timer += Time.deltaTime;
-
         if (drawCall != null)
         {
 			timer += Time.deltaTime;
