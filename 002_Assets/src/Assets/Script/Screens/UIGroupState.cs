@@ -67,6 +67,7 @@ static public class UIGroupState
 		shopWindowGoToRunes = false;
 		shopWindowGoToProtection = false;
 		trainWindow = false;
+		populateBuildingPanelOpen = false;
 		structureOptionsPanelButtonCount = 0;
 		hasBattleEnded = false;
 		willRestart = false;
