@@ -751,7 +751,7 @@ public class DEObjectData : ISerializable
 			MemoryStream stream = new MemoryStream(bytes);
 			
 			BinaryFormatter bFormatter = new BinaryFormatter();
-			bFormatter.Binder = new DeserializationBinder();
+			bFormatter.Binder = new DeserializationBinder(typeof(T));
 			T obj = (T)bFormatter.Deserialize(stream);
 			
 			return obj;
@@ -768,6 +768,16 @@ public class DEObjectData : ISerializable
 	
     sealed class DeserializationBinder: SerializationBinder 
     {
+		// Only the types that make up the requested type are bound; any other type named in the bytes is refused before it is made.
+		private readonly HashSet<Type> allowedTypes = new HashSet<Type>();
+		
+		
+		public DeserializationBinder(Type requestedType)
+		{
+			AllowType(requestedType);
+		}
+		
+		
         public override Type BindToType(string assemblyName, string typeName)
         {
             Type typeToDeserialize = null;
@@ -779,8 +789,29 @@ public class DEObjectData : ISerializable
 			// Get the assembly that contains this type
 			if(typeToDeserialize == null)
 				typeToDeserialize = Type.GetType(String.Format("{0}, {1}", typeName, GetAssemblyNameContainingType(typeName)));
+			if(typeToDeserialize == null || !allowedTypes.Contains(typeToDeserialize))
+				throw new SerializationException("Type not expected in the serialized data: " + typeName);
             return typeToDeserialize;
         }
+		
+		
+		private void AllowType(Type type)
+		{
+			if(!allowedTypes.Add(type))
+				return;
+			if(type.HasElementType)
+				AllowType(type.GetElementType());
+			foreach(Type argument in type.GetGenericArguments())
+				AllowType(argument);
+			for(Type declaringType = type; declaringType != null && declaringType.IsSerializable; declaringType = declaringType.BaseType)
+			{
+				foreach(FieldInfo field in declaringType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if(!field.IsNotSerialized)
+						AllowType(field.FieldType);
+				}
+			}
+		}
 		
 		
 		private static string GetAssemblyNameContainingType(string typeName)
