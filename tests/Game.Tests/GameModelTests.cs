@@ -39,6 +39,31 @@ public class GameModelTests
 		}
 	}
 
+	// the high command of the 6x6 footprint, as the GC build has it
+	class HighCommand6x6 : DEObject_HighCommand
+	{
+		public override UnityEngine.Vector2 gridArea
+		{
+			get { return new UnityEngine.Vector2( 6, 6 ); }
+		}
+	}
+
+	[Fact]
+	public void HighCommandMarksItsPatternOnTheNavigationGridOfEitherFootprint()
+	{
+		foreach( DEObject_HighCommand hq in new DEObject_HighCommand[] { new DEObject_HighCommand(), new HighCommand6x6() } )
+		{
+			DEGameState world = new DEGameState();
+			hq.world = world;
+			hq.SetPosition( new UnityEngine.Vector2( 25, 25 ) );
+			hq.AlignToGrid();
+			hq.UpdateNavigationGrid( true );
+
+			// the pattern's 3x3 middle and the cell below it
+			Assert.Equal( 10, Array.FindAll( world.navigationGrid, s => s == hq ).Length );
+		}
+	}
+
 	[Fact]
 	public void CurrencyIsDepositedWithdrawnAndLootedThroughTheStorages()
 	{

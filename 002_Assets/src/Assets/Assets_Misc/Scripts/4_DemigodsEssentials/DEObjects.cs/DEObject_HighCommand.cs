@@ -50,9 +50,7 @@ public class DEObject_HighCommand : DEObject_Storage
 			0, 1, 1, 1, 0,
 			0, 1, 1, 1, 0,
 			0, 0, 1, 0, 0
-		}; //Declaring pattern to enable non rect shapes for the nav grid. It works on a 5x5 pattern grid, walked row by row over the footprint of the hc.
-
-		var currentPatternIndex = 0;
+		}; //Declaring pattern to enable non rect shapes for the nav grid. It works on a 5x5 pattern grid, laid proportionally over the footprint of the hc (cell by cell on a 5x5 one).
 
         for (int y = minY; y < maxY; ++y)
         {
@@ -66,13 +64,12 @@ public class DEObject_HighCommand : DEObject_Storage
                 }
 					if(valueToSet != null)
 					{
-						world.navigationGrid[idx] = t[currentPatternIndex] == 1 ? valueToSet : null;
+						world.navigationGrid[idx] = t[(y - minY) * 5 / (maxY - minY) * 5 + (x - minX) * 5 / (maxX - minX)] == 1 ? valueToSet : null;
 					}
 					else
 					{
                 world.navigationGrid[idx] = valueToSet;
 					}
-				currentPatternIndex+=1;
 				}
 			}
         _navigationGridNeedsUpdate = false;
