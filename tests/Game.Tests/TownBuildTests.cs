@@ -128,6 +128,10 @@ public class TownBuildTests
 		Assert.Equal( 500 - crystals, world.runes );
 		Assert.Equal( 2, hq.level );
 		Assert.False( hq.upgrading );
+
+		// finished already: a second finish (say, sent as the time ran out) takes no crystals
+		Assert.False( world.ProcessMessage( Command( "finishUpgrade", hq ) ) );
+		Assert.Equal( 500 - crystals, world.runes );
 	}
 
 	// ---- in the player, against the server stand-in

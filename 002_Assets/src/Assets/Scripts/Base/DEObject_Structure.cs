@@ -266,7 +266,7 @@ public abstract class DEObject_Structure : DEObject {
                 this.SetPosition(oldPosition);
                 return false;
             }
-        } else if(message.GetString("id") == "finishUpgrade") {
+        } else if(message.GetString("id") == "finishUpgrade" && this.upgrading) {
             if(this.CanFinishUpgradeNow() && world.DeductRunes(this.ComputeRunesForFinishingUpgradeNow())) {
                 this.FinishUpgrade();
                 return true;
