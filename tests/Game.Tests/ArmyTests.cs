@@ -308,6 +308,7 @@ public class ArmyTests
 		world.forcedTime = world.forcedTime.AddSeconds( 12 );
 		world.Update();
 		Assert.Equal( 2, barracks.usedHousingSpace );
+		Assert.Equal( 18, world.housingSpaceAvailable );
 		Assert.Equal( 8, camp.capacityUsed );
 		Assert.Equal( TimeSpan.FromSeconds( 3 ), camp.timeLeftNextItem );
 

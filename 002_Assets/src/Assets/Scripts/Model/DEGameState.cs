@@ -1731,7 +1731,7 @@ public class DEGameState {
 		get {
 			DEObject_Barracks[] barracks = GetObjects<DEObject_Barracks>( null );
 			int housingSpace = 0;
-			for( int i = 0; barracks != null && i < barracks.Length; i++ ) {
+			for( int i = 0; barracks != null && i < barracks.Length && barracks[ i ] != null; i++ ) {
 				housingSpace += barracks[ i ].GetHousingSpaceLeft();
 			}
 			return housingSpace;
