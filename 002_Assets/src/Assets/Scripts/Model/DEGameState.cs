@@ -1240,6 +1240,8 @@ public class DEGameState {
 		}
 		if( structure.spreadsheet.currencyACost > 0 ) {
 			if( !DeductCurrency( DECurrencyType.Currency0, structure.spreadsheet.currencyACost ) ) {
+				DepositCurrency( DECurrencyType.LifeForce, structure.spreadsheet.currencyBCost );
+				gameStats.totalCurrencyBSpend -= structure.spreadsheet.currencyBCost;
 				UserMessages.Report( Priralin.UIText.Get( "cannot_afford_structure_silver", structure.spreadsheet.currencyACost.ToString() ) );
 				DEDebug.LogError( "Error: not enough currency B" );
 				return false;
@@ -1247,6 +1249,10 @@ public class DEGameState {
 		}
 		if( structure.spreadsheet.currencyPCost > 0 ) {
 			if( !DeductRunes( structure.spreadsheet.currencyPCost ) ) {
+				DepositCurrency( DECurrencyType.LifeForce, structure.spreadsheet.currencyBCost );
+				gameStats.totalCurrencyBSpend -= structure.spreadsheet.currencyBCost;
+				DepositCurrency( DECurrencyType.Currency0, structure.spreadsheet.currencyACost );
+				gameStats.totalCurrencyASpend -= structure.spreadsheet.currencyACost;
 				DEDebug.LogError( "Error: not enough currency P" );
 				return false;
 			}
