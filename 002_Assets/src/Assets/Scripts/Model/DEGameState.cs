@@ -833,6 +833,9 @@ public class DEGameState {
 		DEGameState initialGameState = DEDefaultGameState.Create();
 		this.Shutdown();
 		this.objects = initialGameState.objects;
+		for( int i = 0; i < objects.Count; i++ ) {
+			objects[ i ].world = this;
+		}
 		return true;
 	}
 
