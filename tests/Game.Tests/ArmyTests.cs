@@ -331,6 +331,24 @@ public class ArmyTests
 	}
 
 	[Fact]
+	public void TheQueuesTimeLeftCountsFromTheFirstUnitsStart()
+	{
+		DEGameState world = NewTown( new DateTime( 2026, 1, 1 ) );
+		TrainingQueue queue = new TrainingQueue();
+		for( int i = 0; i < 2; i++ )
+		{
+			TrainingQueueItem item = new TrainingQueueItem();
+			item.objectTypeId = "soldier";
+			item.level = 1;
+			item.dateTimeStarted = world.now.AddSeconds( -2 );
+			queue.Add( item );
+		}
+
+		// 5 s a soldier, the first 2 s along
+		Assert.Equal( TimeSpan.FromSeconds( 8 ), queue.CalcTimeLeftForAllQueuedUnits( world ) );
+	}
+
+	[Fact]
 	public void ResearchNeedsTheWorkshopLevelAndTrainsUnitsAtTheResearchedLevel()
 	{
 		DEGameState world = NewTown( new DateTime( 2026, 1, 1 ) );

@@ -120,7 +120,7 @@ public abstract class DEObject_UnitProducer : DEObject_Structure
         {
             return false;
         }
-        trainingQueue.GetAt(0).dateTimeStarted = world.now.Subtract(trainingQueue.CalcTimeLeftForAllQueuedUnits(world));
+        trainingQueue.GetAt(0).dateTimeStarted = trainingQueue.GetAt(0).dateTimeStarted.Subtract(trainingQueue.CalcTimeLeftForAllQueuedUnits(world));
         trainingQueue.Update(world, position2D);
         return true;
     }

@@ -160,6 +160,9 @@ public class TrainingQueue : UnitDescriptorList<TrainingQueueItem> {
             SpreadsheetHelper_Int spreadsheetFinder = new SpreadsheetHelper_Int( trainItem.objectTypeId, trainItem.level );
             delta = delta.Add( spreadsheetFinder.timeToTrain );
         }
+        if( Size() > 0 ) {
+            delta = delta.Subtract( world.now.Subtract( GetAt( 0 ).dateTimeStarted ) );
+        }
         return delta;
     }
 }
