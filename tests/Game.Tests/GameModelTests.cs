@@ -39,6 +39,22 @@ public class GameModelTests
 		}
 	}
 
+	[Fact]
+	public void NewsTextAndDatesRoundTripThroughTheirSerializers()
+	{
+		DELocalizedString text = new DELocalizedString();
+		text.Set( "en", "Season two" );
+		System.IO.MemoryStream stream = new System.IO.MemoryStream();
+		ProtoBuf.Serializer.Serialize( stream, new DENewsItem( text, "news.png", 40 ) );
+		stream.Position = 0;
+		Assert.Equal( "Season two", ProtoBuf.Serializer.Deserialize<DENewsItem>( stream ).text.Get( "en" ) );
+
+		DateTime when = new DateTime( 2026, 12, 3, 10, 30, 0, 250, DateTimeKind.Utc );
+		DateTime back = DEBitConverter.FromBytes<DateTime>( DEBitConverter.ToBytes( when ) );
+		Assert.Equal( when, back );
+		Assert.Equal( DateTimeKind.Utc, back.Kind );
+	}
+
 	// the high command of the 6x6 footprint, as the GC build has it
 	class HighCommand6x6 : DEObject_HighCommand
 	{

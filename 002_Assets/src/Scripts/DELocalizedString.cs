@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 [Serializable]
-[ProtoBuf.ProtoContract(ImplicitFields = ProtoBuf.ImplicitFields.AllPublic)]
+[ProtoBuf.ProtoContract(ImplicitFields = ProtoBuf.ImplicitFields.AllFields)]
 public class DELocalizedString {
 	private DEObjectData data = new DEObjectData();
 	

@@ -69,7 +69,7 @@ public static class DEBitConverter
 
     public static byte[] ConvertToByteArray(DateTime dt) {
 
-        return DEBitConverter.ConvertToByteArray(dt.ToString());
+        return DEBitConverter.ConvertToByteArray(dt.ToString("o", System.Globalization.CultureInfo.InvariantCulture));
 
     }
 
@@ -77,7 +77,7 @@ public static class DEBitConverter
 
         string s = DEBitConverter.ConvertFromByteArray(bytes);
         DateTime dt;
-        if (DateTime.TryParse(s, out dt)) {
+        if (DateTime.TryParseExact(s, "o", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out dt) || DateTime.TryParse(s, out dt)) {
             return dt;
         } else {
             DEDebug.LogError("Unable to convert date time: " + s);

@@ -53,6 +53,7 @@ public class DEObjectData : ISerializable
 	
 	// Property:
 	
+	[ProtoBuf.ProtoIgnore]
 	public bool isEmpty
 	{
 		get
