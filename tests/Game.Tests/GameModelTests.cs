@@ -55,6 +55,25 @@ public class GameModelTests
 		Assert.Equal( DateTimeKind.Utc, back.Kind );
 	}
 
+	[Fact]
+	public void DispatchMessagesInARowAreJoinedWithAllTheirUnits()
+	{
+		DEObjectData messages = new DEObjectData();
+		for( int i = 0; i < 2; i++ )
+		{
+			DEObjectData dispatch = new DEObjectData();
+			dispatch.SetString( "id", "dispatch_units" );
+			for( int unit = 0; unit <= i; unit++ )
+			{
+				dispatch.SetData( unit.ToString(), new UnitDescriptor { objectTypeId = "soldier", level = unit + 1 }.ToData() );
+			}
+			messages.SetData( i.ToString(), dispatch );
+		}
+		DEObject_Embassy.GroupDispatchUnitsMessages( messages, 0 );
+		Assert.False( messages.ContainsKey( "1" ) );
+		Assert.Equal( 2, messages.GetData( "0" ).GetData( "2" ).GetInt( "level" ) );
+	}
+
 	// the high command of the 6x6 footprint, as the GC build has it
 	class HighCommand6x6 : DEObject_HighCommand
 	{

@@ -169,7 +169,10 @@ public class DEObject_Embassy : DEObject_Bunker
 				{
 					index++;
 				}
-				m1.SetData(index.ToString(), m2.GetData("0"));
+				for (var k = 0; m2.ContainsKey(k.ToString()); k++, index++)
+				{
+					m1.SetData(index.ToString(), m2.GetData(k.ToString()));
+				}
 				messages.SetData(i.ToString(), m1);
 				messages.RemoveKey((i + 1).ToString());
 				var j = i + 2;
