@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public static class DEAttackBonusSystem
 {
-	private static Dictionary<int, float> cachedResults = new Dictionary<int, float>();
+	private static Dictionary<string, float> cachedResults = new Dictionary<string, float>();
 	public static float ApplyMultiplier(float attackPoints, DEObject attacker, DEObject target)
 	{
 
@@ -21,15 +21,15 @@ public static class DEAttackBonusSystem
 
 	private static float GetCachedResult(DEObject attacker, DEObject target)
 	{
-		int hash = attacker.objectTypeId.GetHashCode() + attacker.level + target.objectTypeId.GetHashCode() + attacker.level;
-		if (cachedResults.ContainsKey(hash) == false)
+		string key = attacker.objectTypeId + "_" + attacker.level + ">" + target.objectTypeId + "_" + target.level;
+		if (cachedResults.ContainsKey(key) == false)
 		{
 			lock (cachedResults)
 			{
-				cachedResults.Add(hash, CalcAttackMultiplier(attacker, target));
+				cachedResults.Add(key, CalcAttackMultiplier(attacker, target));
 			}
 		}
-		return cachedResults[hash];
+		return cachedResults[key];
 	}
 
 	static float CalcAttackMultiplier(DEObject attacker, DEObject target)
