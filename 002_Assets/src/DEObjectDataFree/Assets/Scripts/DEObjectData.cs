@@ -366,7 +366,11 @@ public class DEObjectData : ISerializable
 		if(byteArrays == null)
 			byteArrays = new Dictionary<int, byte[]>();
 		
-		byteArrays[hash] = bytes;
+		// To remove bytes, just set the bytes parameter to null or call RemoveKey().
+		if(bytes != null)
+			byteArrays[hash] = bytes;
+		else
+			byteArrays.Remove(hash);
 	}
 	
 	
