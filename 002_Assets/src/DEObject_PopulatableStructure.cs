@@ -123,7 +123,7 @@ public abstract class DEObject_PopulatableStructure : DEObject_UnitStorage
             // If no unit found
             if (candidate == null || candidate.obj == null)
             {
-                UserMessages.ReportId("ranged_attack_unit_required");
+                UserMessages.ReportId("no_unit_available");
                 return false;
             }
             
