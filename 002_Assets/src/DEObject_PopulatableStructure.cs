@@ -234,7 +234,7 @@ public abstract class DEObject_PopulatableStructure : DEObject_UnitStorage
         if (intendedSprite != null && intendedSprite.geometryData != null &&
             intendedSprite.geometryData.pointCount > 0)
         {
-            // default to last known null point
+            // default to first known null point
             bool hasNullPoint = false;
             Vector3 nullPoint = Vector3.zero;
 
@@ -267,17 +267,17 @@ public abstract class DEObject_PopulatableStructure : DEObject_UnitStorage
                     }
                 }
 
-                // convenience: always return null pt if no units are there
-                if (!isPointTaken)
+                // convenience: always return the first null pt if no units are there
+                if (!isPointTaken && !hasNullPoint)
                 {
                     hasNullPoint = true;
                     nullPoint = pt;
                 }
-
-                // done if last point was null
-                if (hasNullPoint)
-                        return nullPoint;
             }
+
+            // done if a point was null and none holds the unit
+            if (hasNullPoint)
+                    return nullPoint;
         }
 
         // return base implementation for assuming there are no slots to pick from
