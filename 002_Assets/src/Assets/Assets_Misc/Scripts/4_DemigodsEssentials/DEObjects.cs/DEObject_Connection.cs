@@ -118,7 +118,7 @@ public class DEObject_Connection : DEObject_Structure
 	private void FindNetworkNodesAtPosition(List<DEObject_Connection> networkNodes, Vector2 position)
 	{
 		int tileIndex = Map.PositionToTileIndex(position);
-		if (tileIndex <= 0 || tileIndex >= world.navigationGrid.Length)
+		if (tileIndex < 0 || tileIndex >= world.navigationGrid.Length)
 		{
 			return;
 		}
