@@ -308,6 +308,7 @@ public class ArmyTests
 		world.forcedTime = world.forcedTime.AddSeconds( 12 );
 		world.Update();
 		Assert.Equal( 2, barracks.usedHousingSpace );
+		Assert.Equal( 18, world.housingSpaceAvailable );
 		Assert.Equal( 8, camp.capacityUsed );
 		Assert.Equal( TimeSpan.FromSeconds( 3 ), camp.timeLeftNextItem );
 
@@ -327,6 +328,24 @@ public class ArmyTests
 		Assert.Equal( 0, camp.CalcRunesToFinishTrainingNow() );
 		Assert.False( Send( world, "finishTrainingNow", camp ) );
 		Assert.Equal( runes, world.runes );
+	}
+
+	[Fact]
+	public void TheQueuesTimeLeftCountsFromTheFirstUnitsStart()
+	{
+		DEGameState world = NewTown( new DateTime( 2026, 1, 1 ) );
+		TrainingQueue queue = new TrainingQueue();
+		for( int i = 0; i < 2; i++ )
+		{
+			TrainingQueueItem item = new TrainingQueueItem();
+			item.objectTypeId = "soldier";
+			item.level = 1;
+			item.dateTimeStarted = world.now.AddSeconds( -2 );
+			queue.Add( item );
+		}
+
+		// 5 s a soldier, the first 2 s along
+		Assert.Equal( TimeSpan.FromSeconds( 8 ), queue.CalcTimeLeftForAllQueuedUnits( world ) );
 	}
 
 	[Fact]

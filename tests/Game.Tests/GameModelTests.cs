@@ -40,6 +40,66 @@ public class GameModelTests
 	}
 
 	[Fact]
+	public void NewsTextAndDatesRoundTripThroughTheirSerializers()
+	{
+		DELocalizedString text = new DELocalizedString();
+		text.Set( "en", "Season two" );
+		System.IO.MemoryStream stream = new System.IO.MemoryStream();
+		ProtoBuf.Serializer.Serialize( stream, new DENewsItem( text, "news.png", 40 ) );
+		stream.Position = 0;
+		Assert.Equal( "Season two", ProtoBuf.Serializer.Deserialize<DENewsItem>( stream ).text.Get( "en" ) );
+
+		DateTime when = new DateTime( 2026, 12, 3, 10, 30, 0, 250, DateTimeKind.Utc );
+		DateTime back = DEBitConverter.FromBytes<DateTime>( DEBitConverter.ToBytes( when ) );
+		Assert.Equal( when, back );
+		Assert.Equal( DateTimeKind.Utc, back.Kind );
+	}
+
+	[Fact]
+	public void DispatchMessagesInARowAreJoinedWithAllTheirUnits()
+	{
+		DEObjectData messages = new DEObjectData();
+		for( int i = 0; i < 2; i++ )
+		{
+			DEObjectData dispatch = new DEObjectData();
+			dispatch.SetString( "id", "dispatch_units" );
+			for( int unit = 0; unit <= i; unit++ )
+			{
+				dispatch.SetData( unit.ToString(), new UnitDescriptor { objectTypeId = "soldier", level = unit + 1 }.ToData() );
+			}
+			messages.SetData( i.ToString(), dispatch );
+		}
+		DEObject_Embassy.GroupDispatchUnitsMessages( messages, 0 );
+		Assert.False( messages.ContainsKey( "1" ) );
+		Assert.Equal( 2, messages.GetData( "0" ).GetData( "2" ).GetInt( "level" ) );
+	}
+
+	// the high command of the 6x6 footprint, as the GC build has it
+	class HighCommand6x6 : DEObject_HighCommand
+	{
+		public override UnityEngine.Vector2 gridArea
+		{
+			get { return new UnityEngine.Vector2( 6, 6 ); }
+		}
+	}
+
+	[Fact]
+	public void HighCommandMarksItsPatternOnTheNavigationGridOfEitherFootprint()
+	{
+		foreach( DEObject_HighCommand hq in new DEObject_HighCommand[] { new DEObject_HighCommand(), new HighCommand6x6() } )
+		{
+			DEGameState world = new DEGameState();
+			hq.world = world;
+			hq.SetPosition( new UnityEngine.Vector2( 25, 25 ) );
+			hq.AlignToGrid();
+			hq.UpdateNavigationGrid( true );
+
+			// the pattern's 3x3 middle and the cell below it
+			Assert.Equal( 10, Array.FindAll( world.navigationGrid, s => s == hq ).Length );
+		}
+	}
+
+	[Fact]
 	public void CurrencyIsDepositedWithdrawnAndLootedThroughTheStorages()
 	{
 		DEGameState home = DEDefaultGameState.Create();

@@ -833,6 +833,9 @@ public class DEGameState {
 		DEGameState initialGameState = DEDefaultGameState.Create();
 		this.Shutdown();
 		this.objects = initialGameState.objects;
+		for( int i = 0; i < objects.Count; i++ ) {
+			objects[ i ].world = this;
+		}
 		return true;
 	}
 
@@ -1240,6 +1243,8 @@ public class DEGameState {
 		}
 		if( structure.spreadsheet.currencyACost > 0 ) {
 			if( !DeductCurrency( DECurrencyType.Currency0, structure.spreadsheet.currencyACost ) ) {
+				DepositCurrency( DECurrencyType.LifeForce, structure.spreadsheet.currencyBCost );
+				gameStats.totalCurrencyBSpend -= structure.spreadsheet.currencyBCost;
 				UserMessages.Report( Priralin.UIText.Get( "cannot_afford_structure_silver", structure.spreadsheet.currencyACost.ToString() ) );
 				DEDebug.LogError( "Error: not enough currency B" );
 				return false;
@@ -1247,6 +1252,10 @@ public class DEGameState {
 		}
 		if( structure.spreadsheet.currencyPCost > 0 ) {
 			if( !DeductRunes( structure.spreadsheet.currencyPCost ) ) {
+				DepositCurrency( DECurrencyType.LifeForce, structure.spreadsheet.currencyBCost );
+				gameStats.totalCurrencyBSpend -= structure.spreadsheet.currencyBCost;
+				DepositCurrency( DECurrencyType.Currency0, structure.spreadsheet.currencyACost );
+				gameStats.totalCurrencyASpend -= structure.spreadsheet.currencyACost;
 				DEDebug.LogError( "Error: not enough currency P" );
 				return false;
 			}
@@ -1731,7 +1740,7 @@ public class DEGameState {
 		get {
 			DEObject_Barracks[] barracks = GetObjects<DEObject_Barracks>( null );
 			int housingSpace = 0;
-			for( int i = 0; barracks != null && i < barracks.Length; i++ ) {
+			for( int i = 0; barracks != null && i < barracks.Length && barracks[ i ] != null; i++ ) {
 				housingSpace += barracks[ i ].GetHousingSpaceLeft();
 			}
 			return housingSpace;
