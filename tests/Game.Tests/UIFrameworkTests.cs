@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Priralin;
 using UnityEngine;
@@ -160,6 +161,25 @@ public class UIFrameworkTests : IDisposable
 		}
 		Assert.Equal( 0, content.position.x );
 		Assert.Equal( 0, content.position.y, 1 );
+	}
+
+	[Fact]
+	public void ConfigWithAnXmlDeclarationReadsDecimalPointsInACommaCulture()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo( "de-DE" );
+		try
+		{
+			UIConfig config = UIConfigXMLReader.Load( "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ui><controls><sprite id=\"half\" zOffset=\"0.5\" innerUVs=\"0.25,0,0.75,1\"/></controls></ui>" );
+			Assert.Equal( 0.5f, config.controls[ 0 ].zOffset );
+			Assert.Equal( new Vector4( 0.25f, 0, 0.75f, 1 ), config.controls[ 0 ].innerUVs );
+			// and the sizes: 12.5% of the 800 px screen
+			Assert.Equal( 100, drawCall.Add( UISystem.CreateControl<UIControl_Container>( "strip" ) ).width );
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

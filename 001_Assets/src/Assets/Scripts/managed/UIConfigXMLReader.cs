@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -25,7 +26,7 @@ namespace Priralin
 				XmlDocument doc = new XmlDocument();
 				doc.Load(xmlReader);
 
-				XmlNode node = doc.FirstChild;
+				XmlNode node = doc.DocumentElement;
 				if (node.Name != "ui")
 				{
 					Debug.LogError("Invalid XML: should start with <ui> tag.");
@@ -40,9 +41,9 @@ namespace Priralin
 				
 				return config;
 			}
-			catch
+			catch (Exception exception)
 			{
-				Debug.Log("An error happened parsing xml");
+				Debug.Log("An error happened parsing xml: " + exception.Message);
 			}
 			finally
 			{
@@ -255,7 +256,7 @@ namespace Priralin
 			else if( propertyType == typeof( float ) )
 			{
 				float v = 0;
-				if( float.TryParse( xmlAttribute.Value, out v ) )
+				if( float.TryParse( xmlAttribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v ) )
 				{
 					try
 					{
@@ -300,10 +301,10 @@ namespace Priralin
 				if( components.Length == 4 )
 				{
 					float[] values = new float[4];
-					if( float.TryParse( components[0], out values[0] ) &&
-						float.TryParse( components[1], out values[1] ) &&
-						float.TryParse( components[2], out values[2] ) &&
-						float.TryParse( components[3], out values[3] ) )
+					if( float.TryParse( components[0], NumberStyles.Float, CultureInfo.InvariantCulture, out values[0] ) &&
+						float.TryParse( components[1], NumberStyles.Float, CultureInfo.InvariantCulture, out values[1] ) &&
+						float.TryParse( components[2], NumberStyles.Float, CultureInfo.InvariantCulture, out values[2] ) &&
+						float.TryParse( components[3], NumberStyles.Float, CultureInfo.InvariantCulture, out values[3] ) )
 					{
 						propertyInfo.SetValue( o, new Vector4( values[0], values[1], values[2], values[3] ), null );
 						return true;
@@ -365,7 +366,7 @@ namespace Priralin
 			else if( fieldType == typeof( float ) )
 			{
 				float v = 0;
-				if( float.TryParse( xmlAttribute.Value, out v ) )
+				if( float.TryParse( xmlAttribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v ) )
 				{
 					try
 					{

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using Priralin;
 
@@ -353,7 +354,7 @@ namespace Priralin
 			{
 				//Size percentage for side units
 				string comp = encodedDimension.Substring( 0, encodedDimension.IndexOf( "%s" ) );
-				if( float.TryParse( comp, out outSize ) )
+				if( float.TryParse( comp, NumberStyles.Float, CultureInfo.InvariantCulture, out outSize ) )
 				{
 					//The largest of the device screen dimensions
 					if( encodedDimension.Contains( "l" ) )
@@ -397,7 +398,7 @@ namespace Priralin
 				
 				//Percentage for this unit's widths
 				string comp = encodedDimension.Substring( 0, encodedDimension.IndexOf( "%" ) );
-				if( float.TryParse( comp, out outSize ) )
+				if( float.TryParse( comp, NumberStyles.Float, CultureInfo.InvariantCulture, out outSize ) )
 				{
 
 					
@@ -418,7 +419,7 @@ namespace Priralin
 					}
 				}
 			}
-			else if( float.TryParse( encodedDimension, out outSize ) )
+			else if( float.TryParse( encodedDimension, NumberStyles.Float, CultureInfo.InvariantCulture, out outSize ) )
 			{
 				//Just a straight number. Most units are in pixels
 				return true;
