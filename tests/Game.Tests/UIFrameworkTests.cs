@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using Priralin;
 using UnityEngine;
 using Xunit;
@@ -161,6 +162,33 @@ public class UIFrameworkTests : IDisposable
 		}
 		Assert.Equal( 0, content.position.x );
 		Assert.Equal( 0, content.position.y, 1 );
+	}
+
+	[Fact]
+	public void ButtonsHeldOneAtATimeAndAutoRepeatFollowTheirOptions()
+	{
+		UIControl_Button left = drawCall.Add( UISystem.CreateControl<UIControl_Button>( "leftButton" ) );
+		UIControl_Button right = drawCall.Add( UISystem.CreateControl<UIControl_Button>( "rightButton" ) );
+
+		// one button held at a time: once the first is let go, the other can be pressed
+		Frame( 50, 30, true );
+		Assert.True( left.IsPressed() );
+		Frame( 50, 30, false );
+		Frame( 250, 30, true );
+		Assert.True( right.IsPressed() );
+		Frame( 250, 30, false );
+
+		// a disabled auto-repeat button held for a second fires nothing (a click counts 0.25 s after another button's)
+		UIControl_Button repeat = drawCall.Add( UISystem.CreateControl<UIControl_Button>( "repeatButton" ) );
+		int clicks = 0;
+		repeat.AddHandler( new UIButtonClickHandler_Delegate( delegate() { clicks++; } ) );
+		repeat.enabled = false;
+		Thread.Sleep( 300 );
+		for( int i = 0; i < 60; i++ )
+		{
+			Frame( 50, 120, true );
+		}
+		Assert.Equal( 0, clicks );
 	}
 
 	[Fact]

@@ -215,6 +215,7 @@ namespace Priralin
             }
 
             wasDown = Input.touchCount > 0 || Input.GetMouseButton(0) || Input.GetMouseButton(1);
+            if (!wasDown) buttonDown = null; //nothing is held, so no button stays chosen
         }
 
         void Update_AutoRepeat()
@@ -243,7 +244,7 @@ namespace Priralin
             }
 
             //Auto repeat the press
-            if(IsMouseOrTouchOver() && IsMouseButtonPressed()){
+            if(enabled && IsMouseOrTouchOver() && IsMouseButtonPressed()){
                 autoRepeatTimer += Time.deltaTime;
                 if(autoRepeatTimer > 0.7f){
                     autoRepeatTimer = 0.65f;
