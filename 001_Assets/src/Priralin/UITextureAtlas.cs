@@ -176,8 +176,9 @@ namespace Priralin
 				{
 					textureAtlas = JsonMapper.ToObject<UITextureAtlas>(jsonData);
 				}
-				catch
+				catch (System.Exception e)
 				{
+					Debug.LogError("Unable to parse texture atlas: " + e.Message);
 				}
 			}
 
@@ -236,14 +237,15 @@ namespace Priralin
 				{
 					if (this.spriteLookup == null)
 					{
-						this.spriteLookup = new Dictionary<string, UISprite>();
+						Dictionary<string, UISprite> lookup = new Dictionary<string, UISprite>();
 						for (int i=0; i<this.sprites.Length; i++)
 						{
 							if (this.sprites[i] != null && this.sprites[i].id != null && this.sprites[i].id.Length > 0)
 							{
-								this.spriteLookup.Add(this.sprites[i].id, this.sprites[i]);
+								lookup[this.sprites[i].id] = this.sprites[i];
 							}
 						}
+						this.spriteLookup = lookup;
 					}
 				}
 				return FindSprite(spriteId);
@@ -306,7 +308,7 @@ namespace Priralin
 		{
 			if (textResourcePath != null)
 			{
-				if (Application.platform == RuntimePlatform.Android ||  Application.platform == RuntimePlatform.IPhonePlayer)
+				if (Application.platform != RuntimePlatform.WindowsEditor && Application.platform != RuntimePlatform.OSXEditor)
 				{
 					TextAsset textAsset = Resources.Load(textResourcePath) as TextAsset;
 					if (textAsset != null)
