@@ -259,6 +259,12 @@ public class ExtrasTests
 			game.WaitFor( l => l == "Analytics.Shutdown()" );
 			Assert.Equal( 1, game.Count( l => l.StartsWith( "Analytics.EndTimedEvent(Session," ) ) );
 		}
+		// a later start hands the stored user id to the backend
+		using( GameProcess server = GameProcess.Server() )
+		using( GameProcess game = Town( "AnalyticsUserId\ts\tuser_42" ) )
+		{
+			game.WaitFor( l => l == "Analytics.SetUserId(user_42)" );
+		}
 	}
 
 	// GUI controls of the last dump: "GUI.Button "text" x,y wxh"

@@ -100,6 +100,10 @@ public static partial class Analytics
 			Debug.Log (uniqueUserId);
 			Analytics.SetUserId (uniqueUserId);
 		}
+		else
+		{
+			Analytics.SetUserId (userId);
+		}
 		/// End user ID
 		
 		analytics.Init(key);
