@@ -1,4 +1,9 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 // The game's model through its own code: data written and read back, currency, units' states.
@@ -88,5 +93,41 @@ public class GameModelTests
 		world.KillAttackingUnits();
 		Assert.Equal( StateId.Dead, soldier.stateMachine.currentStateId );
 		Assert.Equal( 1, world.battleSummary.killedAttackingHousedUnits.Size() );
+	}
+
+	// the content server's list (data.json) names no files: the content is up to date
+	[Fact]
+	public void ContentLoaderCompletesWhenTheServerListsNoFiles()
+	{
+		TcpListener server = new TcpListener( IPAddress.Loopback, 0 );
+		server.Start();
+		Task.Run( () =>
+		{
+			using( TcpClient client = server.AcceptTcpClient() )
+			{
+				NetworkStream stream = client.GetStream();
+				stream.Read( new byte[ 4096 ], 0, 4096 );
+				byte[] answer = Encoding.ASCII.GetBytes( "HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\n[]" );
+				stream.Write( answer, 0, answer.Length );
+			}
+		} );
+		string dataPath = UnityEngine.Application.persistentDataPath;
+		UnityEngine.Application.persistentDataPath = GameProcess.NewDataDir();
+		try
+		{
+			ContentLoader loader = new ContentLoader( "http://127.0.0.1:" + ( (IPEndPoint)server.LocalEndpoint ).Port );
+			for( int i = 0; i < 500 && loader.GetState() != ContentLoader.State.Complete && loader.GetState() != ContentLoader.State.Failed; i++ )
+			{
+				loader.Update();
+				Thread.Sleep( 20 );
+			}
+			Assert.Equal( ContentLoader.State.Complete, loader.GetState() );
+			Assert.Equal( 1, loader.GetProgress() );
+		}
+		finally
+		{
+			UnityEngine.Application.persistentDataPath = dataPath;
+			server.Stop();
+		}
 	}
 }

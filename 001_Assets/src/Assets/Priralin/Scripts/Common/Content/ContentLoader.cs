@@ -154,7 +154,7 @@ public class ContentLoader
 
 	void Update_DownloadFiles()
 	{		
-		if (contentURL == null || contentURL.Length == 0 || files == null || files.Length == 0)
+		if (contentURL == null || contentURL.Length == 0 || files == null)
 		{
 			Middleware.LogError("Invalid serverURL");
 			SetFailed(ErrorType.Error_Generic, "Invalid server url.");
