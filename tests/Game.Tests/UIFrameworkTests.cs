@@ -81,6 +81,11 @@ public class UIFrameworkTests : IDisposable
 		Screen.SetSize( 1000, 500 );
 		ui.Update();
 		Assert.Equal( new Rect( 490, 350, 500, 125 ), panel.dimensions );
+
+		// a grid of one row of two cells puts its third child on a row below; a control whose info is not set yet repositions
+		UIControl_Grid grid = drawCall.Add( UISystem.CreateControl<UIControl_Grid>( "cells" ) );
+		Assert.Equal( new Vector2( 0, 20 ), grid.FindControl<UIControl>( "c" ).position );
+		new UIControl_Container().Reposition();
 	}
 
 	[Fact]

@@ -743,7 +743,7 @@ namespace Priralin
 			}
 			else
 			{
-				Debug.Log( "Control " + id + " has null info" );
+				Debug.Log( "Control " + GetType() + " has null info" );
 			}
 		}
 		

@@ -71,6 +71,10 @@ namespace Priralin
 			{
 				localColumns = (int)Mathf.Ceil((float)numItems / (float)localRows);
 			}
+			else if(localRows * localColumns < numItems)
+			{
+				localRows = (int)Mathf.Ceil((float)numItems / (float)localColumns);
+			}
 			
 			float[] rowHeights = new float[localRows];
 			float[] columnWidths = new float[localColumns];
