@@ -167,6 +167,18 @@ public class UIFrameworkTests : IDisposable
 		}
 		Assert.Equal( 0, content.position.x );
 		Assert.Equal( 0, content.position.y, 1 );
+
+		// content 50 px taller than the pane: it scrolls by those 50 px
+		pane.RemoveFromTree();
+		UIControl shortContent = drawCall.Add( UISystem.CreateControl<UIControl_ScrollPane>( "shortList" ) ).FindControl<UIControl>( "content" );
+		Frame( 200, 250, true );
+		Frame( 200, 220, true );
+		Frame( 150, 120, true );
+		for( int i = 0; i < 60; i++ )
+		{
+			Frame( 150, 120, false );
+		}
+		Assert.Equal( -50, shortContent.position.y, 1 );
 	}
 
 	[Fact]

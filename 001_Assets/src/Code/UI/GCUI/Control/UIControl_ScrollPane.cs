@@ -93,7 +93,7 @@ public class UIControl_ScrollPane : UIControl_Container {
 
         Rect childrenDimensions = getBounds.bounds;
 
-        return dimensions.Contains(new Vector2(childrenDimensions.width, childrenDimensions.height));
+        return childrenDimensions.width <= width && childrenDimensions.height <= height;
     }
 
     public static Vector2 ComputeTranslationWithTolerance(Vector2 delta, ref Vector2 cumulativeTranslation, ref bool exceededTolerance) {
