@@ -228,6 +228,19 @@ public class UIFrameworkTests : IDisposable
 	}
 
 	[Fact]
+	public void SpriteGeometryFindsAPointByIdOnlyWhileItHoldsIt()
+	{
+		UISpriteGeometryData geometry = new UISpriteGeometryData();
+		Assert.Null( geometry.GetPointById( "tip" ) );
+		UISprite3DPoint tip = new UISprite3DPoint();
+		tip.id = "tip";
+		geometry.Add( tip );
+		Assert.Same( tip, geometry.GetPointById( "tip" ) );
+		geometry.DeletePointByIndex( 0 );
+		Assert.Null( geometry.GetPointById( "tip" ) );
+	}
+
+	[Fact]
 	public void LabelTextIsMeasuredAndWrappedWithTheBitmapFontOfItsSize()
 	{
 		UIControl_Container panel = drawCall.Add( UISystem.CreateControl<UIControl_Container>( "panel" ) );

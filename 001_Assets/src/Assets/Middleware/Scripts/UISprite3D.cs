@@ -137,7 +137,7 @@ public class UISpriteGeometryData
 	public UISprite3DPoint GetPointById(string id)
 	{
 		// Find the point with the given #id
-		for (int i=0; i<this.points.Length; i++)
+		for (int i=0; i<this.pointCount; i++)
 		{
 			if (this.points[i].id == id)
 			{
