@@ -209,7 +209,7 @@ namespace Priralin
 			
 			if(mat != null && info.customTexture != null)
 			{
-				mat = new Material(mat);
+				mat = _uniqueMaterial = new Material(mat);
 				Texture2D ttemp = UnityEngine.Resources.Load("_GC/" + info.customTexture) as Texture2D;
 				if(ttemp == null)
 					ttemp = UnityEngine.Resources.Load(info.customTexture) as Texture2D;
@@ -222,7 +222,8 @@ namespace Priralin
 				Shader s = Shader.Find(info.forceShader);
 				if(s != null)
 				{
-					mat = new Material(mat);
+					if(mat != _uniqueMaterial)
+						mat = _uniqueMaterial = new Material(mat);
 					mat.shader = s;
 				}
 				else
@@ -260,6 +261,8 @@ namespace Priralin
 			Material cloned = new Material(sharedMaterial);
 			cloned.shader = s;
 
+			if(this._uniqueMaterial != null)
+				UnityEngine.GameObject.Destroy(this._uniqueMaterial);
 			this._uniqueMaterial = cloned;
 			this._gameObject.renderer.sharedMaterial = cloned;
 			return true;
@@ -300,6 +303,8 @@ namespace Priralin
 			base.OnRemove();
 			if(_uniqueMaterial != null)
 				UnityEngine.GameObject.Destroy(_uniqueMaterial);
+			if(_gameObject != null)
+				GameObject.Destroy(_gameObject.GetComponent<MeshFilter>().mesh);
 			GameObject.Destroy(_gameObject);
 		}
 		
