@@ -26,7 +26,7 @@ public class UIControl_Sprite : UIControl_Drawable {
             newUVs.xMax = this.uvs.x + (this.uvs.xMax - this.uvs.x) * innerUVs.z;
             newUVs.yMax = this.uvs.y + (this.uvs.yMax - this.uvs.y) * innerUVs.w;
 
-            Draw(render, CalcZOffset(), color, vertices, uvs, indices, colors, newUVs, info.flipUVsHorizontally, info.flipUVsVertically);
+            Draw(render, CalcZOffset(), color, vertices, uvs, indices, colors, newUVs, info.flipUVsHorizontally, info.flipUVsVertically, alphaGradient);
         }
     }
 

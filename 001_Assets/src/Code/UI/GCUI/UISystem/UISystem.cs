@@ -333,7 +333,7 @@ public static class UISystem {
             if (resourcesFolderIndex >= 0) {
                 const int extLen = 4; // .ext
 
-                string resourcePath = atlasPath.Substring(resourcesFolder.Length);
+                string resourcePath = atlasPath.Substring(resourcesFolderIndex + resourcesFolder.Length);
                 resourcePath = resourcePath.Substring(0, resourcePath.Length - extLen);
 
                 // reload the atlas
