@@ -101,7 +101,8 @@ namespace Priralin
             }
 
             string dateTimeString = PersistentData.GetString(CustomMessagePlayerPrefsKey());
-            DateTime dateTime = DateTime.Parse(dateTimeString);
+            DateTime dateTime;
+            DateTime.TryParse(dateTimeString, out dateTime);
             TimeSpan difference = DateTime.Now.Subtract(dateTime);
             if (difference.TotalMinutes > 0)
             {
