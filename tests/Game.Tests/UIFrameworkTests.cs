@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Priralin;
 using UnityEngine;
 using Xunit;
@@ -79,6 +81,11 @@ public class UIFrameworkTests : IDisposable
 		Screen.SetSize( 1000, 500 );
 		ui.Update();
 		Assert.Equal( new Rect( 490, 350, 500, 125 ), panel.dimensions );
+
+		// a grid of one row of two cells puts its third child on a row below; a control whose info is not set yet repositions
+		UIControl_Grid grid = drawCall.Add( UISystem.CreateControl<UIControl_Grid>( "cells" ) );
+		Assert.Equal( new Vector2( 0, 20 ), grid.FindControl<UIControl>( "c" ).position );
+		new UIControl_Container().Reposition();
 	}
 
 	[Fact]
@@ -160,6 +167,77 @@ public class UIFrameworkTests : IDisposable
 		}
 		Assert.Equal( 0, content.position.x );
 		Assert.Equal( 0, content.position.y, 1 );
+
+		// content 50 px taller than the pane: it scrolls by those 50 px
+		pane.RemoveFromTree();
+		UIControl shortContent = drawCall.Add( UISystem.CreateControl<UIControl_ScrollPane>( "shortList" ) ).FindControl<UIControl>( "content" );
+		Frame( 200, 250, true );
+		Frame( 200, 220, true );
+		Frame( 150, 120, true );
+		for( int i = 0; i < 60; i++ )
+		{
+			Frame( 150, 120, false );
+		}
+		Assert.Equal( -50, shortContent.position.y, 1 );
+	}
+
+	[Fact]
+	public void ButtonsHeldOneAtATimeAndAutoRepeatFollowTheirOptions()
+	{
+		UIControl_Button left = drawCall.Add( UISystem.CreateControl<UIControl_Button>( "leftButton" ) );
+		UIControl_Button right = drawCall.Add( UISystem.CreateControl<UIControl_Button>( "rightButton" ) );
+
+		// one button held at a time: once the first is let go, the other can be pressed
+		Frame( 50, 30, true );
+		Assert.True( left.IsPressed() );
+		Frame( 50, 30, false );
+		Frame( 250, 30, true );
+		Assert.True( right.IsPressed() );
+		Frame( 250, 30, false );
+
+		// a disabled auto-repeat button held for a second fires nothing (a click counts 0.25 s after another button's)
+		UIControl_Button repeat = drawCall.Add( UISystem.CreateControl<UIControl_Button>( "repeatButton" ) );
+		int clicks = 0;
+		repeat.AddHandler( new UIButtonClickHandler_Delegate( delegate() { clicks++; } ) );
+		repeat.enabled = false;
+		Thread.Sleep( 300 );
+		for( int i = 0; i < 60; i++ )
+		{
+			Frame( 50, 120, true );
+		}
+		Assert.Equal( 0, clicks );
+	}
+
+	[Fact]
+	public void ConfigWithAnXmlDeclarationReadsDecimalPointsInACommaCulture()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo( "de-DE" );
+		try
+		{
+			UIConfig config = UIConfigXMLReader.Load( "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ui><controls><sprite id=\"half\" zOffset=\"0.5\" innerUVs=\"0.25,0,0.75,1\"/></controls></ui>" );
+			Assert.Equal( 0.5f, config.controls[ 0 ].zOffset );
+			Assert.Equal( new Vector4( 0.25f, 0, 0.75f, 1 ), config.controls[ 0 ].innerUVs );
+			// and the sizes: 12.5% of the 800 px screen
+			Assert.Equal( 100, drawCall.Add( UISystem.CreateControl<UIControl_Container>( "strip" ) ).width );
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
+	public void SpriteGeometryFindsAPointByIdOnlyWhileItHoldsIt()
+	{
+		UISpriteGeometryData geometry = new UISpriteGeometryData();
+		Assert.Null( geometry.GetPointById( "tip" ) );
+		UISprite3DPoint tip = new UISprite3DPoint();
+		tip.id = "tip";
+		geometry.Add( tip );
+		Assert.Same( tip, geometry.GetPointById( "tip" ) );
+		geometry.DeletePointByIndex( 0 );
+		Assert.Null( geometry.GetPointById( "tip" ) );
 	}
 
 	[Fact]
