@@ -133,7 +133,7 @@ public class DEChatClient
 
     private void ReceiveMessages(DEObjectData messages)
     {
-        if (messages.GetBool("kicked"))
+        if (messages != null && messages.GetBool("kicked"))
         {
             UserMessages.Report(Priralin.UIText.Get("kicked_got", Game.lastKnownHomeTown.groupName));
             Game.lastKnownHomeTown.groupId = -1;
