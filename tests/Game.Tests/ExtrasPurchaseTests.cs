@@ -69,16 +69,17 @@ public class ExtrasPurchaseTests
 	[Fact]
 	public void StressTesterBootsNewDevicesThatReplayTheRecordingUntilTheirSessionEnds()
 	{
+		string[] settings = { "StressTester_sessionLength\ti\t1", "StressTester_maxActiveDevices\ti\t1", "StressTester_intervalToCreateNewDevice\tf\t0.5" };
 		string dir = GameProcess.NewDataDir();
-		File.WriteAllLines( Path.Combine( dir, "PlayerPrefs.txt" ), new[] {
-			"StressTester_sessionLength\ti\t1", "StressTester_maxActiveDevices\ti\t1", "StressTester_intervalToCreateNewDevice\tf\t0.5" } );
+		File.WriteAllLines( Path.Combine( dir, "PlayerPrefs.txt" ), settings );
 
-		// started before the server: its device reports that the server can't be reached, and the tester goes on
-		using( GameProcess early = GameProcess.StressTest( GameProcess.NewDataDir() ) )
+		// started before the server: its device reports that the server can't be reached, is dead, and the tester boots the next in its place
+		string earlyDir = GameProcess.NewDataDir();
+		File.WriteAllLines( Path.Combine( earlyDir, "PlayerPrefs.txt" ), settings );
+		using( GameProcess early = GameProcess.StressTest( earlyDir ) )
 		{
 			early.WaitFor( l => l.EndsWith( "Stress test client error: error: unable_to_reach_server" ) );
-			int summaries = early.Count( l => l.StartsWith( "Live=" ) );
-			early.WaitFor( l => early.Count( m => m.StartsWith( "Live=" ) ) > summaries + 1 );
+			early.WaitFor( l => l.StartsWith( "Live=" ) && !l.Contains( " currentIndex=20001 " ) );
 		}
 		using( GameProcess server = GameProcess.Server() )
 		using( GameProcess tester = GameProcess.StressTest( dir ) )

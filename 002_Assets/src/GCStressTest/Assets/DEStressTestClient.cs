@@ -259,7 +259,7 @@ public class DEStressTestClient
 
 		public bool IsDead()
 		{
-			return DateTime.Now.Subtract( lastCommandSentTime ).TotalSeconds > 60.0;
+			return errorState || DateTime.Now.Subtract( lastCommandSentTime ).TotalSeconds > 60.0;
 		}
 
 		public int SecondsSinceStarted()
