@@ -175,6 +175,7 @@ public class DEStressTestClient
 								if ( chatMessage.chatMessageType != DEChatMessage.ChatMessageType.Text )
 								{
 									DEDebug.LogError( "Unable to handle message of type: " + chatMessage.chatMessageType );
+									eventList.Next();
 									return;
 								}
 								chatMessage = DEChatMessage.Create( GetDeviceIdentifier(), chatMessage.messageText + " " + ( int )( random.NextDouble() * 1000.0 ), null, gameStateId, groupId, groupName, 100, Priralin.ServerTime.now, DEChatMessage.ChatMessageType.Text, PlayerSummary.GroupStatus._Min, DateTime.MinValue );
