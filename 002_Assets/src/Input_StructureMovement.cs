@@ -565,7 +565,7 @@ public static class Input_StructureMovement
 
   public static void CancelMoving()
   {
-    if (GetMovingStructures() != null)
+    if (GetMovingStructures().Count > 0)
     {
       for (int i = 0; i < _selectedStructures.Count; i++)
       {

@@ -168,6 +168,11 @@ public class TownLookMoveNameTests
 			game.Send( "wait 60" );
 			Assert.DoesNotContain( game.Screen(), l => l.StartsWith( "popUpWindow " ) );
 
+			// the market, opened and closed while it is merely selected, leaves it selected
+			game.Click( l => l.StartsWith( "lowerText " ) && l.EndsWith( "\"Market\"" ) );
+			game.Click( l => l.EndsWith( "[icon_close]" ) );
+			game.WaitForScreen( l => l.StartsWith( "structureName " ) && l.EndsWith( "\"High Command (Level 1)\"" ), 10 );
+
 			// drag it a sprite's width to the right, then tap where it stood: it stays there and the server is told
 			string hq = Sprite( game, "highCommand_L_1" );
 			float[] at = Centre( hq );
