@@ -89,6 +89,7 @@ public class UnitState_Attack_Distance : UnitState_Attack
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         {
             if (owner.targetObject == null || owner.targetObject.hitPoints <= 0)
@@ -146,6 +147,7 @@ public class UnitState_Attack_Melee : UnitState_Attack
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         if (owner.targetObject == null || owner.targetObject.hitPoints <= 0)
         {
@@ -992,6 +994,7 @@ public class UnitState_IdleMove : UnitState
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         if (wayPoints == null || wayPoints.Count == 0)
         {
@@ -1254,6 +1257,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         if (owner.animPlayer.GetCurrentFrameNumber() == 0)
         {
