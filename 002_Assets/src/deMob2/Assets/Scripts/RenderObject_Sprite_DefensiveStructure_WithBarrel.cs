@@ -19,7 +19,7 @@ public class BarreledDefensiveStructureVisuals {
         this.deObject = deObject;
         currentBestAngle = ComputeCurrentAngle();
     }
-    private static int[] _availableAngles = null;
+    private int[] _availableAngles = null;
     int[] availableAngles
     {
         get
