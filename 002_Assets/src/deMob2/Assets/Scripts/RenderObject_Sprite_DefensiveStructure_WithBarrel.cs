@@ -164,6 +164,10 @@ public class BarreledDefensiveStructureVisuals {
         if (drawCall != null)
         {
             Priralin.UISprite sprite = GetCurrentSprite();
+            if (sprite == null)
+            {
+                return;
+            }
             Priralin.UIControl_Sprite barrel = drawCall.FindControl<Priralin.UIControl_Sprite>("barrel", true);
             if (barrel == null)
             {
