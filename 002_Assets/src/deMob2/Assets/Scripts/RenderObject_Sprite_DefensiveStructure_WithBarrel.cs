@@ -148,7 +148,7 @@ public class BarreledDefensiveStructureVisuals {
         Priralin.UITextureAtlas atlas = ((DEObject_Structure)deObject).GetTextureAtlas();
         while (atlas != null && level > 0)
         {
-            Priralin.UISprite sprite = atlas.FindSprite(boreSpritePrefix + "_L" + level + "_" + ComputeCurrentAngle().ToString("D4"));
+            Priralin.UISprite sprite = atlas.FindSprite(boreSpritePrefix + "_L" + level + "_" + FindBestAvailableAngleFor(currentAngle).ToString("D4"));
             if (sprite != null)
             {
                 return sprite;
