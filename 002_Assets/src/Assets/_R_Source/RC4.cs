@@ -5,7 +5,6 @@ using System.Text;
 public class RC4
 {
 	const string secretChars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
-	static System.Random random = new System.Random ();
 
 	byte[] key;
 
@@ -18,7 +17,7 @@ public class RC4
 	{
 		StringBuilder secret = new StringBuilder (length);
 		for (int i = 0; i < length; i++) {
-			secret.Append (secretChars [random.Next (secretChars.Length)]);
+			secret.Append (secretChars [System.Security.Cryptography.RandomNumberGenerator.GetInt32 (secretChars.Length)]);
 		}
 		return secret.ToString ();
 	}
