@@ -132,7 +132,7 @@ public class UnitState_Pursue : UnitState
 		{
 			return;
 		}
-		flockingNextUpdate = owner.world.updateCount + 30 + (int)owner.world.random.nextUint % 60;
+		flockingNextUpdate = owner.world.updateCount + 30 + (int)(owner.world.random.nextUint % 60);
 
 		flockingMovementLeft = 0;
 

@@ -680,7 +680,7 @@ public class UnitState_DistanceAttackFormation : UnitState
             else
             {
                 // Get a random one otherwise
-                int sign = -formationLinePositions / 2 + (int)owner.world.random.nextUint % (formationLinePositions + 1);
+                int sign = -formationLinePositions / 2 + (int)(owner.world.random.nextUint % (formationLinePositions + 1));
                 float angleSize = angle / formationLinePositions * sign;
                 targetPosition = target + DE.Rotate(distVector, angleSize);
                 if (CanMoveInStraightLineTo(targetPosition))
