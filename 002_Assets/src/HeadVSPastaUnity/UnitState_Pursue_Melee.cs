@@ -117,6 +117,6 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
 		}
 
 		PostProcessPath(wayPoints, owner, removeBuildingWaypoints:true, 
-			removeUnnecessaryWaypoints:true, addFlockingPoint:true);
+			removeUnnecessaryWaypoints:true, addFlockingPoint:addFlockingPoint);
 	}
 }
