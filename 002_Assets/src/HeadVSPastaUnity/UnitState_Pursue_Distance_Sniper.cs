@@ -20,7 +20,7 @@ public class UnitState_Pursue_Distance_Sniper : UnitState_Pursue_Distance
 		base.Update();
 
 		cyclesToTryTarget--;
-		if (cyclesToTryTarget <= 0)
+		if (cyclesToTryTarget <= 0 && owner.stateMachine.currentStateId == StateId.Pursue)
 		{
 			cyclesToTryTarget = 60;
 			
