@@ -19,7 +19,7 @@ public class BarreledDefensiveStructureVisuals {
         this.deObject = deObject;
         currentBestAngle = ComputeCurrentAngle();
     }
-    private static int[] _availableAngles = null;
+    private int[] _availableAngles = null;
     int[] availableAngles
     {
         get
@@ -148,7 +148,7 @@ public class BarreledDefensiveStructureVisuals {
         Priralin.UITextureAtlas atlas = ((DEObject_Structure)deObject).GetTextureAtlas();
         while (atlas != null && level > 0)
         {
-            Priralin.UISprite sprite = atlas.FindSprite(boreSpritePrefix + "_L" + level + "_" + ComputeCurrentAngle().ToString("D4"));
+            Priralin.UISprite sprite = atlas.FindSprite(boreSpritePrefix + "_L" + level + "_" + FindBestAvailableAngleFor(currentAngle).ToString("D4"));
             if (sprite != null)
             {
                 return sprite;
@@ -164,6 +164,10 @@ public class BarreledDefensiveStructureVisuals {
         if (drawCall != null)
         {
             Priralin.UISprite sprite = GetCurrentSprite();
+            if (sprite == null)
+            {
+                return;
+            }
             Priralin.UIControl_Sprite barrel = drawCall.FindControl<Priralin.UIControl_Sprite>("barrel", true);
             if (barrel == null)
             {

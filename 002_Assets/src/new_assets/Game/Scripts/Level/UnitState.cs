@@ -89,6 +89,7 @@ public class UnitState_Attack_Distance : UnitState_Attack
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         {
             if (owner.targetObject == null || owner.targetObject.hitPoints <= 0)
@@ -146,6 +147,7 @@ public class UnitState_Attack_Melee : UnitState_Attack
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         if (owner.targetObject == null || owner.targetObject.hitPoints <= 0)
         {
@@ -678,7 +680,7 @@ public class UnitState_DistanceAttackFormation : UnitState
             else
             {
                 // Get a random one otherwise
-                int sign = -formationLinePositions / 2 + (int)owner.world.random.nextUint % (formationLinePositions + 1);
+                int sign = -formationLinePositions / 2 + (int)(owner.world.random.nextUint % (formationLinePositions + 1));
                 float angleSize = angle / formationLinePositions * sign;
                 targetPosition = target + DE.Rotate(distVector, angleSize);
                 if (CanMoveInStraightLineTo(targetPosition))
@@ -992,6 +994,7 @@ public class UnitState_IdleMove : UnitState
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         if (wayPoints == null || wayPoints.Count == 0)
         {
@@ -1254,6 +1257,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
         if (owner.hitPoints <= 0)
         {
             SetState(StateId.Dead);
+            return;
         }
         if (owner.animPlayer.GetCurrentFrameNumber() == 0)
         {
