@@ -77,6 +77,11 @@ public class GameModelTests
 		DEObject_Embassy.GroupDispatchUnitsMessages( messages, 0 );
 		Assert.False( messages.ContainsKey( "1" ) );
 		Assert.Equal( 2, messages.GetData( "0" ).GetData( "2" ).GetInt( "level" ) );
+		DEObjectData other = messages.GetData( "0" ).GetCopy();
+		other.SetInt( "troopRequestId", 2 );
+		messages.SetData( "1", other );
+		DEObject_Embassy.GroupDispatchUnitsMessages( messages, 0 );
+		Assert.True( messages.ContainsKey( "1" ) );
 	}
 
 	// the high command of the 6x6 footprint, as the GC build has it

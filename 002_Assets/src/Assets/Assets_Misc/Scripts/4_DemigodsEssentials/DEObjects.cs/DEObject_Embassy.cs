@@ -161,7 +161,7 @@ public class DEObject_Embassy : DEObject_Bunker
 		{
 			var m1 = messages.GetData(i.ToString());
 			var m2 = messages.GetData((i + 1).ToString());
-			if (m1.GetString("id") == "dispatch_units" && m2.GetString("id") == "dispatch_units")
+			if (m1.GetString("id") == "dispatch_units" && m2.GetString("id") == "dispatch_units" && m1.GetInt("troopRequestId") == m2.GetInt("troopRequestId"))
 			{
 				//yep, combine the two requests
 				var index = 1;
