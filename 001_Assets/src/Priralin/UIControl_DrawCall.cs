@@ -210,12 +210,12 @@ namespace Priralin
 			if(mat != null && info.customTexture != null)
 			{
 				mat = _uniqueMaterial = new Material(mat);
-				Texture2D ttemp = UnityEngine.Resources.Load("_GC/" + info.customTexture) as Texture2D;
-				if(ttemp == null)
-					ttemp = UnityEngine.Resources.Load(info.customTexture) as Texture2D;
-				if(ttemp == null)
+				Texture2D loadedTexture = UnityEngine.Resources.Load("_GC/" + info.customTexture) as Texture2D;
+				if(loadedTexture == null)
+					loadedTexture = UnityEngine.Resources.Load(info.customTexture) as Texture2D;
+				if(loadedTexture == null)
 					Debug.LogError("Error loading texture " + info.customTexture);
-				mat.mainTexture = ttemp;
+				mat.mainTexture = loadedTexture;
 			}
 			if(info.forceShader != null)
 			{
@@ -507,13 +507,13 @@ namespace Priralin
 			_triangles.Clear();
 			_colors.Clear();
 			
-			DrawCallVisitor rdcv = new DrawCallVisitor(texture, _vertices, _uvs, _triangles, _colors);
+			DrawCallVisitor visitor = new DrawCallVisitor(texture, _vertices, _uvs, _triangles, _colors);
 			
 			for(int i = 0; i < children.Count; i++)
 			{
 				var obj = children[i];
 				if(obj != null)
-					obj.Accept(rdcv); // this MAY change needsRebuild to true, but gets reset after building on next cycle (see Update())
+					obj.Accept(visitor); // this MAY change needsRebuild to true, but gets reset after building on next cycle (see Update())
 			}
 			
 			Mesh renderMesh = _gameObject.GetComponent<MeshFilter>().mesh;

@@ -842,8 +842,8 @@ namespace Priralin
 					Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 					for( int i = 0; assemblies != null && i < assemblies.Length; i++ )
 					{
-						string foo = typeName + "," + assemblies[i].GetName();
-						t = Type.GetType( foo );
+						string qualifiedName = typeName + "," + assemblies[i].GetName();
+						t = Type.GetType( qualifiedName );
 						if( t != null ) { break; }
 					}
 				
@@ -990,9 +990,9 @@ namespace Priralin
 		
 		protected UIControl GetTopmostParent()
 		{
-			UIControl retg = this;
-			while( retg.parent != null ) {	retg = retg.parent;	}
-			return retg;
+			UIControl topmost = this;
+			while( topmost.parent != null ) {	topmost = topmost.parent;	}
+			return topmost;
 		}
 		
 		protected void UpdateInteractionPriority()
