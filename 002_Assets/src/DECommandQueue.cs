@@ -43,15 +43,15 @@ public class DECommandQueue
                 message.SetString( item.Key, item.Value );
             }
 
-            DEObjectData titemData = new DEObjectData();
+            DEObjectData messagesData = new DEObjectData();
             for ( int i = 0; i < messages.Count; i++ )
             {
-                titemData.SetData( i.ToString(), messages[ i ] );
+                messagesData.SetData( i.ToString(), messages[ i ] );
             }
 
-            DEObject_Embassy.GroupDispatchUnitsMessages( titemData, 0 );
+            DEObject_Embassy.GroupDispatchUnitsMessages( messagesData, 0 );
 
-            message.SetData( "data", titemData );
+            message.SetData( "data", messagesData );
             Game.serverConnection.Enqueue( message );
             messages = new List<DEObjectData>();
         }

@@ -58,14 +58,14 @@ public class DEObject_Hutch : DEObject_UnitStorage
 		wnb_allBuilders = world.GetObjects<DEObject_Unit_NPC_Builder>(wnb_allBuilders, 4);
 			for (var i = 0; i < world.ObjectCount(); ++i)
 			{
-				var dems = world.GetObjectByIndex(i) as DEObject_Structure;
-				if (dems != null && dems.upgrading)
+				var structure = world.GetObjectByIndex(i) as DEObject_Structure;
+				if (structure != null && structure.upgrading)
 				{
 					var foundMatch = false;
 					for (var j = 0; j < wnb_allBuilders.Length && wnb_allBuilders[j] != null; ++j)
 					{
 						var builder = wnb_allBuilders[j];
-						if (builder.targetObject == dems)
+						if (builder.targetObject == structure)
 						{
 										foundMatch = true;
 										break;

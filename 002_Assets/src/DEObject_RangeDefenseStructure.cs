@@ -22,7 +22,7 @@ public abstract class DEObject_RangeDefenseStructure : DEObject_Structure
         return spreadsheet.damagePerSecond + CalcDamageBonus();
     }
 
-    #region DxObject_Structure overrides
+    #region DEObject_Structure overrides
 
         public override void PopulateInfoGrid(PopulateInfoGridDelegate addContentLine, bool forUpgrade)
         {

@@ -1462,11 +1462,11 @@ public class DEGameState {
 		if( includeForcesDeployer ) {
 			DEObject_Embassy embassy = RetrieveFirst<DEObject_Embassy>();
 			if( embassy != null && embassy.housedUnits.totalHousingSpaceUsed > 0 ) {
-				HousedUnit fdv = new HousedUnit();
-				fdv.houseId = embassy.id;
-				fdv.level = embassy.level;
-				fdv.objectTypeId = "forcesdeployer";
-				returnValue.Add( fdv );
+				HousedUnit forcesDeployer = new HousedUnit();
+				forcesDeployer.houseId = embassy.id;
+				forcesDeployer.level = embassy.level;
+				forcesDeployer.objectTypeId = "forcesdeployer";
+				returnValue.Add( forcesDeployer );
 			}
 		}
 

@@ -105,12 +105,12 @@ public class TrainingQueue : UnitDescriptorList<TrainingQueueItem> {
             return true;
         }
         TrainingQueueItem curTrainItem = GetAt( 0 );
-        SpreadsheetHelper_Int osf = new SpreadsheetHelper_Int();
-        osf.Configure( curTrainItem.objectTypeId, curTrainItem.level );
+        SpreadsheetHelper_Int spreadsheetFinder = new SpreadsheetHelper_Int();
+        spreadsheetFinder.Configure( curTrainItem.objectTypeId, curTrainItem.level );
 
         barracksList = world.GetObjects<DEObject_Barracks>( barracksList, 4 );
         for( int a = 0; barracksList != null && a < barracksList.Length; a++ ) {
-            if( barracksList[a] != null && barracksList[ a ].GetHousingSpaceLeft() >= osf.housingSpace ) {
+            if( barracksList[a] != null && barracksList[ a ].GetHousingSpaceLeft() >= spreadsheetFinder.housingSpace ) {
                 return true;
             }
         }
