@@ -36,7 +36,7 @@ public abstract class DEObject_ShootingDefensiveStructure : DEObject_RangeDefens
         AudioManager.Play(shootAudioId, this);
     }
 
-    private static DEGameState.FindClosestObjectCriteria<DEObject_Unit> fp = delegate(DEObject o)
+    private static DEGameState.FindClosestObjectCriteria<DEObject_Unit> isLivingEnemyUnit = delegate(DEObject o)
     {
         DEObject_Unit u = o as DEObject_Unit;
         return u != null && !u.friendly && u.hitPoints > 0;
@@ -65,7 +65,7 @@ public abstract class DEObject_ShootingDefensiveStructure : DEObject_RangeDefens
             // buff performance be reducing frequency of enemy finder, acquire on one in 8 frames
             if (++findTargetLoadBalancer >= 8)
             {
-                target = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Unit>(position2D, fp);
+                target = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Unit>(position2D, isLivingEnemyUnit);
                 findTargetLoadBalancer = 0;
             }
         }

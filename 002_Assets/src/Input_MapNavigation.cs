@@ -14,20 +14,20 @@ public static class Input_MapNavigation
 
   static bool wasDown;
 
-  static int _x = -1;
-  static int _y = -1;
+  static int initialScreenWidth = -1;
+  static int initialScreenHeight = -1;
 
   static Vector2 tolerance_Cumulative = Vector2.zero;
   static bool tolerance_ExceededTotal = false;
 
   static void UpdateChangedDimension()
   {
-    if (_x == -1)
+    if (initialScreenWidth == -1)
     {
-      _x = Screen.width;
-      _y = Screen.height;
+      initialScreenWidth = Screen.width;
+      initialScreenHeight = Screen.height;
     }
-    if (_x != Screen.width || _y != Screen.height)
+    if (initialScreenWidth != Screen.width || initialScreenHeight != Screen.height)
     {
       Map.zoom = Map.zoom;
     }

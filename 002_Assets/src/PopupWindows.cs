@@ -141,7 +141,7 @@ public static class PopupWindows
         return Game.uiDrawCall.Add(CreatePopUpWindowWithContents(titleText, widthPercentageSS, heightPercentageSS, contents, onCancelDelegate));
     }
 
-    private static UIControl_Container CreateInfoLayoutPopUp(DEObject obj, string title, int height, int width, UIControl leftContents, UIControl rightContents, UIControl bottomContents, string layoutContainerId)
+    private static UIControl_Container CreateInfoLayoutPopUp(DEObject obj, string title, int width, int height, UIControl leftContents, UIControl rightContents, UIControl bottomContents, string layoutContainerId)
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>(layoutContainerId);
 
@@ -156,7 +156,7 @@ public static class PopupWindows
             levelText.text = UIText.Get("level") + " " + obj.level;
         }
 
-        UIControl_Container retVal = CreatePopUpWindowWithContents(title, height, width, contents, null);
+        UIControl_Container retVal = CreatePopUpWindowWithContents(title, width, height, contents, null);
 
         UIControl_Sprite additionalStone = retVal.FindControl<UIControl_Sprite>("additional_stone", recursive: true);
         if (additionalStone != null)
@@ -261,12 +261,12 @@ public static class PopupWindows
         retVal.info.size = "100%,100%";
 
         UITextureAtlas atlas = retVal.atlas;
-        UISprite spriteId = atlas.FindSprite(obj.spreadsheet.niceNameTextId);
+        UISprite unitSprite = atlas.FindSprite(obj.spreadsheet.niceNameTextId);
 
         UIControl_Sprite sprite = retVal.FindControl<UIControl_Sprite>(recursive: true);
         sprite.MakeInfoUnique();
 
-        sprite.info.spriteId = spriteId.id;
+        sprite.info.spriteId = unitSprite.id;
 
         sprite.info.zOffsetId = string.Empty;
         sprite.info.offset = "0,0";
@@ -275,7 +275,7 @@ public static class PopupWindows
         sprite.info.height = "150%";
         sprite.info.preserveAspect = true;
 
-        sprite.info.offset = "" + spriteId.xOffset + "%," + spriteId.yOffset + "%";
+        sprite.info.offset = "" + unitSprite.xOffset + "%," + unitSprite.yOffset + "%";
 
         return retVal;
     }

@@ -26,12 +26,12 @@ public class RenderObject_Sprite : RenderObject
         }
 
         string tempDescriptor = spriteDescriptor;
-        int slashIndex = spriteDescriptor.IndexOf("@");
-        if (slashIndex >= 0)
+        int separatorIndex = spriteDescriptor.IndexOf("@");
+        if (separatorIndex >= 0)
         {
             hasCustomOffset = true;
-            tempDescriptor = spriteDescriptor.Substring(0, slashIndex).Trim();
-            string offsetString = (spriteDescriptor.Substring(slashIndex + 1));
+            tempDescriptor = spriteDescriptor.Substring(0, separatorIndex).Trim();
+            string offsetString = (spriteDescriptor.Substring(separatorIndex + 1));
             Vector2 temp = Vector2.zero;
             if (DEMath.TryParse(offsetString, out temp))
             {
@@ -43,12 +43,12 @@ public class RenderObject_Sprite : RenderObject
             }
         }
 
-        slashIndex = tempDescriptor.IndexOf("/");
+        separatorIndex = tempDescriptor.IndexOf("/");
 
-        if (slashIndex >= 0)
+        if (separatorIndex >= 0)
         {
-            atlasId = tempDescriptor.Substring(0, slashIndex).Trim();
-            spriteId = tempDescriptor.Substring(slashIndex + 1);
+            atlasId = tempDescriptor.Substring(0, separatorIndex).Trim();
+            spriteId = tempDescriptor.Substring(separatorIndex + 1);
         }
         else
         {

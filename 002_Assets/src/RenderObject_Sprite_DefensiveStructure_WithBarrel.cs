@@ -66,22 +66,22 @@ public class BarreledDefensiveStructureVisuals {
 
         int[] angles = availableAngles;
         float angleDifference = 360;
-        int angleIndex = 0;
+        int nearestAngle = 0;
         for (int i = 0; i < angles.Length; i++)
         {
             float diff = Mathf.Abs(angle - angles[i]);
             if (diff < angleDifference)
             {
                 angleDifference = diff;
-                angleIndex = angles[i];
+                nearestAngle = angles[i];
             }
         }
 
-        if (angleIndex == 360)
+        if (nearestAngle == 360)
         {
-            angleIndex = 0;
+            nearestAngle = 0;
         }
-        return angleIndex;
+        return nearestAngle;
     }
 
     int ComputeTargetAngle()
