@@ -108,7 +108,7 @@ public class DEObject_Removable : DEObject_Structure
 	
 	public override DEObjectData Save()
 	{
-		DEObjectData data = (DEObjectData)base.Save();
+		DEObjectData data = base.Save();
 		
 		data.SetInt("runesToGive", runesToGive);
 		
@@ -132,8 +132,8 @@ public class DEObject_Removable : DEObject_Structure
 		int y = -1;
 		for(int i=0; i<1000; ++i)
 		{
-			x = DE.random.Next()%50;
-			y = DE.random.Next()%50;
+			x = DE.random.Next()%Map.mapWidth;
+			y = DE.random.Next()%Map.mapWidth;
 			if (world.GetObjectAtPosition(new UnityEngine.Vector2(x,y)) == null)
 				break;
 			x = y = -1;
@@ -246,7 +246,7 @@ public class DEObject_Removable : DEObject_Structure
 	public static void RemovableReport(DEGameState world)
 	{
 		int totalRunes = 0;
-		DEObject_Removable[] removables = (DEObject_Removable[])world.GetObjects<DEObject_Removable>(null);
+		DEObject_Removable[] removables = world.GetObjects<DEObject_Removable>(null);
 		for (int i = 0; i < removables.Length && removables[i] != null; ++i)
 		{
 			totalRunes += removables[i].runesToGive;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public abstract class DEObject_Storage : DEObject_ResourceHolder
 {
-    protected DECurrencyStorage[] storages = new DECurrencyStorage[3];
+    protected DECurrencyStorage[] storages = new DECurrencyStorage[(int)DECurrencyType.Num];
 
 	public DEObject_Storage()
 	{
@@ -75,9 +75,9 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
 
     public override DEObjectData Save()
     {
-        DEObjectData data = (DEObjectData)base.Save();
+        DEObjectData data = base.Save();
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)DECurrencyType.Num; i++)
         {
             if (storages[i] != null)
                 data.SetData("storageData_" + i, storages[i].Save());
@@ -109,7 +109,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
                 storages[(int)DECurrencyType.LifeForce].Restore(subData);
             }
             
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < (int)DECurrencyType.Num; i++)
             {
                 if (storages[i] != null)
                     storages[i].Restore(data.GetData("storageData_" + i));
@@ -127,7 +127,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
         base.TakeHit(points, hitDirection, attacker);
 
         float currentStoragePercentage = hitPoints / CalcMaxHitPoints();
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)DECurrencyType.Num; i++)
         {
             if (storages[i] != null)
                 storages[i].TakeHit(currentStoragePercentage);
@@ -139,7 +139,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
     /// </summary>
     public void ObtainStartingAmounts()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)DECurrencyType.Num; i++)
         {
             if (storages[i] != null)
                 storages[i].ObtainStartingAmount();

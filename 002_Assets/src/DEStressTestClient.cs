@@ -84,8 +84,7 @@ public class DEStressTestClient
 					DEDebug.LogError( "Unable to load Config/StressTestData" );
 					return;
 				}
-			string text = ta.text;
-			eventList = DERequestEventList.FromData( DEObjectData.FromString( text ) );
+			eventList = DERequestEventList.FromData( DEObjectData.FromString( ta.text ) );
 		}
 
 		public void SendSetPlayerNameCommand()

@@ -147,7 +147,7 @@ public class DebugRender
 					tintColor = new Color(0.0f, 1.0f, 1.0f, 0.3f);
 				}
 
-				DebugRender.DrawTile(new Vector2(((float)(i % 50)) + 0.5f, ((float)(i / 50)) + 0.5f), tintColor);
+				DebugRender.DrawTile(new Vector2(((float)(i % Map.mapWidth)) + 0.5f, ((float)(i / Map.mapWidth)) + 0.5f), tintColor);
 			}
 		}
 	}

@@ -156,8 +156,7 @@ public class RenderObject_ProgressBar_Health : RenderObject_ProgressBar
             if (bar != null)
             {
                 UpdatePositionAndZOffset();
-                float progress = deObject.hitPoints / deObject.CalcMaxHitPoints();
-                SetProgress(progress, true);
+                SetProgress(deObject.hitPoints / deObject.CalcMaxHitPoints(), true);
             }
         }
         else if (bar != null)

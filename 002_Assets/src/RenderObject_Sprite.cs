@@ -190,8 +190,7 @@ public class RenderObject_Sprite : RenderObject
             {
                 Vector2 offset2D = GetOffset() + Map.MapToUI(deObject.position2D);
                 Vector2 posAtOffset = Map.UIToMap(offset2D);
-                float z = RenderObject_Sprite_Structure.ComputeZOffset(posAtOffset, 190.0f, 100.0f) - RenderObject_Sprite_Structure.ComputeZOffset(deObject.position2D, 190.0f, 100.0f);
-                drawCall.info.zOffset =  z;
+                drawCall.info.zOffset = RenderObject_Sprite_Structure.ComputeZOffset(posAtOffset, 190.0f, 100.0f) - RenderObject_Sprite_Structure.ComputeZOffset(deObject.position2D, 190.0f, 100.0f);
             }
             else
             {

@@ -79,7 +79,7 @@ public class AStarSolver
 	
 	Vector2 GetPos(int nodeIndex)
 	{
-		return new Vector2(nodeIndex % 50, nodeIndex / 50);
+		return new Vector2(nodeIndex % Map.mapWidth, nodeIndex / Map.mapWidth);
 	}
 	
 	float Heuristic(int a, int b)
@@ -116,7 +116,7 @@ public class AStarSolver
 		
 		float distance;
 		
-		if (dif == 1 || dif == 50)
+		if (dif == 1 || dif == Map.mapWidth)
 		{
 			distance = 1.0f;
 		}
@@ -144,28 +144,28 @@ public class AStarSolver
 	{
 		output.Clear();
 		
-		if (nodeIndex % 50 != 0)
+		if (nodeIndex % Map.mapWidth != 0)
 		{
 			AddNode(nodeIndex - 1, grid, output);
 			if (allowDiagonal)
 			{
-				AddNode(nodeIndex - 50 - 1, grid, output);
-				AddNode(nodeIndex + 50 - 1, grid, output);
+				AddNode(nodeIndex - Map.mapWidth - 1, grid, output);
+				AddNode(nodeIndex + Map.mapWidth - 1, grid, output);
 			}
 		}
 		
-		if (nodeIndex % 50 != 49)
+		if (nodeIndex % Map.mapWidth != Map.mapWidth - 1)
 		{
 			AddNode(nodeIndex + 1, grid, output);
 			if (allowDiagonal)
 			{
-				AddNode(nodeIndex - 50 + 1, grid, output);
-				AddNode(nodeIndex + 50 + 1, grid, output);
+				AddNode(nodeIndex - Map.mapWidth + 1, grid, output);
+				AddNode(nodeIndex + Map.mapWidth + 1, grid, output);
 			}
 		}
 		
-		AddNode(nodeIndex - 50, grid, output);
-		AddNode(nodeIndex + 50, grid, output);
+		AddNode(nodeIndex - Map.mapWidth, grid, output);
+		AddNode(nodeIndex + Map.mapWidth, grid, output);
 	}
 	
 	List<int> ReconstructPath(int currentNode)
