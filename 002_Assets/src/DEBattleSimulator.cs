@@ -175,8 +175,7 @@ public class DEBattleSimulator
 		// 1 second = 60 cycles
 		int seconds = (int) (1.0f / 60.0f * (float) cycles);
 		
-		TimeSpan s = new TimeSpan(0, 0, 0, seconds);
-		return s;
+		return new TimeSpan(0, 0, 0, seconds);
 	}
 
 	// takes the number of CYCLES ELAPSED and returns how long is left

@@ -259,18 +259,18 @@ public class DEBattleSummary
 	/// <param name="serverSummary">Server summary.</param>
 	public bool VerboseCompareAgainstServersSummary(DEBattleSummary serverSummary)
 	{
-		bool equal = false;
-		equal = !CompareInts("id", this.id, serverSummary.id) || equal;
-		equal = !CompareBools("revengeTaken", this.revengeTaken, serverSummary.revengeTaken) || equal;
-		equal = !CompareInts("currencyATaken", this.currencyATaken, serverSummary.currencyATaken) || equal;
-		equal = !CompareInts("currencyBTaken", this.currencyBTaken, serverSummary.currencyBTaken) || equal;
-		equal = !CompareInts("attackersPointChange", this.attackersPointChange, serverSummary.attackersPointChange) || equal;
-		equal = !CompareFloats("percentageDestroyed", this.percentageDestroyed, serverSummary.percentageDestroyed) || equal;
-		equal = !CompareInts("defenderId", this.defenderId, serverSummary.defenderId) || equal;
-		equal = !CompareInts("killedHousedUnits", this.killedDefendingHousedUnits.Size(), serverSummary.killedDefendingHousedUnits.Size()) || equal;
-		equal = !CompareInts("killedUnitPositions", this.killedUnitPositions.Count, serverSummary.killedUnitPositions.Count) || equal;
+		bool differs = false;
+		differs = !CompareInts("id", this.id, serverSummary.id) || differs;
+		differs = !CompareBools("revengeTaken", this.revengeTaken, serverSummary.revengeTaken) || differs;
+		differs = !CompareInts("currencyATaken", this.currencyATaken, serverSummary.currencyATaken) || differs;
+		differs = !CompareInts("currencyBTaken", this.currencyBTaken, serverSummary.currencyBTaken) || differs;
+		differs = !CompareInts("attackersPointChange", this.attackersPointChange, serverSummary.attackersPointChange) || differs;
+		differs = !CompareFloats("percentageDestroyed", this.percentageDestroyed, serverSummary.percentageDestroyed) || differs;
+		differs = !CompareInts("defenderId", this.defenderId, serverSummary.defenderId) || differs;
+		differs = !CompareInts("killedHousedUnits", this.killedDefendingHousedUnits.Size(), serverSummary.killedDefendingHousedUnits.Size()) || differs;
+		differs = !CompareInts("killedUnitPositions", this.killedUnitPositions.Count, serverSummary.killedUnitPositions.Count) || differs;
 		
-		return equal == false;
+		return differs == false;
 	}
 	
 	bool CompareBools(string description, bool a, bool b)

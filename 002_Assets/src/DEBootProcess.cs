@@ -176,26 +176,26 @@ public class DEBootProcess
 
     public float PercentageComplete()
     {
-        float backupComplete = 0;
+        float stepsComplete = 0;
         int id = GetGameStateId();
         string key = GetPlayerKey();
         if (id != -1)
         {
-            backupComplete++;
+            stepsComplete++;
         }
         if (key != null)
         {
-            backupComplete++;
+            stepsComplete++;
         }
         if (ServerTime.hasTime)
         {
-            backupComplete++;
+            stepsComplete++;
         }
         if (serverStatusPassed)
         {
-            backupComplete++;
+            stepsComplete++;
         }
-        return backupComplete / 4;
+        return stepsComplete / 4;
     }
 
     protected virtual string GetDeviceIdentifier()

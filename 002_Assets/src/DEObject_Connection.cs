@@ -94,7 +94,7 @@ public class DEObject_Connection : DEObject_Structure
 	private bool HasHighCommand(Vector2 position)
 	{
 		int tileIndex = Map.PositionToTileIndex(position);
-		if (tileIndex < 0 || tileIndex >= 2500)
+		if (tileIndex < 0 || tileIndex >= Map.mapWidth * Map.mapWidth)
 		{
 			return false;
 		}
@@ -122,10 +122,10 @@ public class DEObject_Connection : DEObject_Structure
 		{
 			return;
 		}
-		DEObject_Connection dem_connection = (world.navigationGrid[tileIndex] as DEObject_Connection);
-		if (dem_connection != null)
+		DEObject_Connection connection = (world.navigationGrid[tileIndex] as DEObject_Connection);
+		if (connection != null)
 		{
-			dem_connection.FindNetworkNodes(networkNodes);
+			connection.FindNetworkNodes(networkNodes);
 		}
 	}
 

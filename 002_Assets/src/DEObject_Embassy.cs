@@ -337,7 +337,7 @@ public class DEObject_Embassy : DEObject_Bunker
 
 		private DEObject_Unit LocateAndUnhouseUnit(DEObjectData unitDescriptorData)
 		{
-			HousedUnit houseToUnhouse = null;
+			HousedUnit unitToUnhouse = null;
 				var descriptor = UnitDescriptor.FromData(unitDescriptorData);
 				if (descriptor == null)
 				{
@@ -351,24 +351,24 @@ public class DEObject_Embassy : DEObject_Bunker
 					availableUnits[j].objectTypeId == descriptor.objectTypeId &&
 					availableUnits[j].level == descriptor.level)
 				{
-					houseToUnhouse = availableUnits[j];
+					unitToUnhouse = availableUnits[j];
 						break;
 					}
 				}
 
-			if (houseToUnhouse == null || houseToUnhouse.obj == null)
+			if (unitToUnhouse == null || unitToUnhouse.obj == null)
 				{
 			DEDebug.LogError("Unable to locate unit to dispatch!!");
 					return null;
 				}
 
-			if (!world.HasUnit(houseToUnhouse, true))
+			if (!world.HasUnit(unitToUnhouse, true))
 					{
 						DEDebug.LogError("Unable to re-house unit");
 				return null;
 			}
 
-			houseToUnhouse.obj.house = null;
-			return houseToUnhouse.obj;
+			unitToUnhouse.obj.house = null;
+			return unitToUnhouse.obj;
 		}		
 	}

@@ -56,7 +56,7 @@ public class DEObject_HighCommand : DEObject_Storage
         {
             for (int x = minX; x < maxX; ++x)
             {
-                int idx = y * 50 + x;
+                int idx = y * Map.mapWidth + x;
                 DEObject_Structure navigationGridElement = world.navigationGrid[idx];
                 if (navigationGridElement != null && navigationGridElement != this) // don't want our own element, this gets messed up when we have both "StructureBelowMe" and "ThisRect"
                 {
@@ -102,7 +102,7 @@ public class DEObject_HighCommand : DEObject_Storage
         int currentLevel = level;
         int currentMax = MaxNumberOfObjects(objectTypeId);
         int targetLevel = -1;
-        for (int l = (int)(currentLevel + 1); l <= spreadsheet.maxLevel; ++l)
+        for (int l = currentLevel + 1; l <= spreadsheet.maxLevel; ++l)
         {
             level = l;
             if (MaxNumberOfObjects(objectTypeId) > currentMax)

@@ -61,7 +61,7 @@ public class DEObject_Projectile_Grenade : DEObject_Projectile
         {
             DEExplosion.Create(world, position3D, damageCaused, 1.5f, "Effects/GrenadeExplode", "game_grenade_explode",
                 true,// friendlyFire
-                isFromAttackingFaction ? 5 : 2, // minLootPerkill
+                isFromAttackingFaction ? DEHitMask.Ground | DEHitMask.FactionAttacking : DEHitMask.FactionDefending, // hitMask
                 owner,// owner
                 true,// relationalDamageReduction
                 false);
@@ -70,8 +70,8 @@ public class DEObject_Projectile_Grenade : DEObject_Projectile
         }
         else
         {
-            Vector2 velocity = (Vector2)(initialPosition + ((targetPosition - initialPosition) * f));
-            SetPosition(velocity);
+            Vector2 newPosition = (Vector2)(initialPosition + ((targetPosition - initialPosition) * f));
+            SetPosition(newPosition);
         }
     }
 

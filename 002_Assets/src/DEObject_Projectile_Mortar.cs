@@ -60,7 +60,7 @@ public class DEObject_Projectile_Mortar : DEObject_Projectile
         {
             DEExplosion.Create(world, position2D, damageCaused, timeToTarget, "Effects/MortarExplode", "game_mortar_explode",
                 true,// friendlyFire
-                2, // minLootPerkill
+                DEHitMask.FactionDefending, // hitMask
                 owner,// owner
                 true, // relationalDamageReduction
                 true);
@@ -71,8 +71,8 @@ public class DEObject_Projectile_Mortar : DEObject_Projectile
         }
         else
         {
-            Vector2 velocity = initialPosition + ((targetPosition - initialPosition) * f);
-            SetPosition(velocity);            
+            Vector2 newPosition = initialPosition + ((targetPosition - initialPosition) * f);
+            SetPosition(newPosition);            
         }
     }
 

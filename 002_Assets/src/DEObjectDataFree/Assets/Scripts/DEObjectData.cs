@@ -294,7 +294,7 @@ public class DEObjectData : ISerializable
 		int hash = DEJenkinsHash.ComputeHash(key);
 		
 		if(longs != null && longs.ContainsKey(hash))
-			return (long)longs[hash];
+			return longs[hash];
 		else if(ints != null && ints.ContainsKey(hash))
 			return (long)ints[hash];
 		else
@@ -757,9 +757,7 @@ public class DEObjectData : ISerializable
 			
 			BinaryFormatter bFormatter = new BinaryFormatter();
 			bFormatter.Binder = new DeserializationBinder(typeof(T));
-			T obj = (T)bFormatter.Deserialize(stream);
-			
-			return obj;
+			return (T)bFormatter.Deserialize(stream);
 		}
 		else
 		{
@@ -888,9 +886,7 @@ public class DEObjectData : ISerializable
 		if(containedData != 0)  // Header in older format is '{' which is  not 0
 			reader.ResetCursor();
 		
-		DEObjectData obj = FromBytes(reader);
-				
-		return obj;
+		return FromBytes(reader);
 	}
 	
 	

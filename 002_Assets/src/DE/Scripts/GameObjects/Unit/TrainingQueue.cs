@@ -58,19 +58,19 @@ public class TrainingQueue : UnitDescriptorList<TrainingQueueItem> {
             }
             bool unitCreated = false;
             for( int a = 0; a < barracksList.Length && barracksList[ a ] != null; a++ ) {
-                DEObject_Barracks birds = barracksList[ a ];
-                if( birds.HasHousingSpace( finder.housingSpace ) ) {
+                DEObject_Barracks barracks = barracksList[ a ];
+                if( barracks.HasHousingSpace( finder.housingSpace ) ) {
                     DEObject_Unit newUnit = DEObjectFactory.Create<DEObject_Unit>( curItem.objectTypeId );
                     newUnit.SetPosition( trainingCampPosition );
                     newUnit.level = curItem.level;
 
-                    if( birds.HouseUnit( newUnit ) ) {
+                    if( barracks.HouseUnit( newUnit ) ) {
                         AudioManager.Play( "game_training_complete", trainingCampPosition );
 
                         delta = delta.Subtract( newUnit.spreadsheet.timeToTrain );
                         RemoveAt( 0 );
                         if( delta.TotalSeconds < 1 ) {
-                            DEObject_Workshop workshop = ( DEObject_Workshop )( world.RetrieveFirst<DEObject_Workshop>() );
+                            DEObject_Workshop workshop = world.RetrieveFirst<DEObject_Workshop>();
                             if( DE.isGC && workshop != null ) {
                                 workshop.CommissionUnit( newUnit );
                             }
