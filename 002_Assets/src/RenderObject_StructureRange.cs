@@ -46,8 +46,8 @@ public class RenderObject_StructureRange : RenderObject
 		{
 			Priralin.UISprite s = this.drawCall.FindControl<Priralin.UIControl_Sprite>(true).GetSprite();
 			float r = this.range;
-			float num = 4.5f; // iso tile size
-			Vector2 size = new Vector2((s.originalWidth * r) / num, (s.originalHeight * r) / num);
+			float isoTileSize = 4.5f;
+			Vector2 size = new Vector2((s.originalWidth * r) / isoTileSize, (s.originalHeight * r) / isoTileSize);
 			this.drawCall.info.size = size.x + "," + size.y;
 			this.drawCall.info.zOffset = 191f;
 

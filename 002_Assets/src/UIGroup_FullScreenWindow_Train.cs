@@ -39,8 +39,7 @@ public class UIGroup_FullScreenWindow_Train : UIGroup_FullScreenWindow
 			DEDebug.LogError.Invoke("Failed finding window");
 			return;
 		}
-		string[] array = order;
-		foreach (string objectTypeId in array)
+		foreach (string objectTypeId in order)
 		{
 			AddPageControl(CreateTrainUnitButton(objectTypeId), "main_grid");
 		}

@@ -386,10 +386,10 @@ public class UIGroup_ResourceMeters_NoRunes : UIGroup_ResourceMeters
         if ( container != null ) {
             var screen = Game.currentScreen as GameScreen_Town;
             if ( screen != null ) {
-                float percentageDestroyed = (1f - screen.world.CalcPercentageOfDestroyedStructures()) * 100f;
+                float percentageOperational = (1f - screen.world.CalcPercentageOfDestroyedStructures()) * 100f;
 
-                if ( lastPercentageFunctional != (int)percentageDestroyed ) {
-                    lastPercentageFunctional = (int)percentageDestroyed;
+                if ( lastPercentageFunctional != (int)percentageOperational ) {
+                    lastPercentageFunctional = (int)percentageOperational;
                     container.FindControl<UIControl_Label>("percentageOperational").text = UIText.Get("operational", lastPercentageFunctional.ToString());
                 }
             }

@@ -53,13 +53,13 @@ public class UnitState_Pursue_Distance : UnitState_Pursue
 		
 		if (CheckSwitchToWallAttack(owner, wayPoints))
 		{
-			List<Waypoint> waypoints_1;
-			DEObject_Wall wall_1;
-			if (FindGroupAttackWall(owner, out waypoints_1, out wall_1))
+			List<Waypoint> newWaypoints;
+			DEObject_Wall newWall;
+			if (FindGroupAttackWall(owner, out newWaypoints, out newWall))
 			{
 				//find a path that leads to the wall, so then we can shoot at the target behind it
-				this.wayPoints = waypoints_1;
-				owner.targetObject = wall_1;
+				this.wayPoints = newWaypoints;
+				owner.targetObject = newWall;
 			}
 		}
 		

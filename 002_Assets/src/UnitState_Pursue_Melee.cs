@@ -107,12 +107,12 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
 		
 		if (CheckSwitchToWallAttack(owner, wayPoints))
 		{
-			List<Waypoint> waypoints_1;
-			DEObject_Wall wall_1;
-			if (FindGroupAttackWall(owner, out waypoints_1, out wall_1))
+			List<Waypoint> newWaypoints;
+			DEObject_Wall newWall;
+			if (FindGroupAttackWall(owner, out newWaypoints, out newWall))
 			{
-				this.wayPoints = waypoints_1;
-				owner.targetObject = wall_1;
+				this.wayPoints = newWaypoints;
+				owner.targetObject = newWall;
 			}
 		}
 

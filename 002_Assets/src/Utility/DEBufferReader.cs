@@ -151,7 +151,7 @@ public class DEBufferReader {
 
     public float ReadFloat() {
 
-        float versionF;
+        float value;
 
         if (!BitConverter.IsLittleEndian) {
             for (int i = 0; i < this.tmp4Bytes.Length; i++) {
@@ -159,15 +159,15 @@ public class DEBufferReader {
             }
 
             Array.Reverse(tmp4Bytes);
-            versionF = BitConverter.ToSingle(tmp4Bytes, 0);
+            value = BitConverter.ToSingle(tmp4Bytes, 0);
 
         } else {
-            versionF = BitConverter.ToSingle(buffer, pos);
+            value = BitConverter.ToSingle(buffer, pos);
         }
 
         this.pos += 4;
 
-        return versionF;
+        return value;
     }
 
     public byte ReadByte() {

@@ -27,19 +27,19 @@ public class RenderObject_Structure_Trap : RenderObject_Structure
 	{
 		if (!(deObject as DEObject_Trap).visible)
 		{
-			RenderObject_Sprite_Structure firstChild = GetFirstChild<RenderObject_Sprite_Structure>();
-			if (firstChild != null)
+			RenderObject_Sprite_Structure structureSprite = GetFirstChild<RenderObject_Sprite_Structure>();
+			if (structureSprite != null)
 			{
-				UIControl_DrawCall drawCall = firstChild.GetDrawCall();
+				UIControl_DrawCall drawCall = structureSprite.GetDrawCall();
 				if (drawCall != null && drawCall.visible)
 				{
 					drawCall.visible = false;
 					wasNotVisible = true;
 				}
-				RenderObject_SpriteAnim firstChild2 = firstChild.GetFirstChild<RenderObject_SpriteAnim>();
-				if (firstChild2 != null)
+				RenderObject_SpriteAnim spriteAnim = structureSprite.GetFirstChild<RenderObject_SpriteAnim>();
+				if (spriteAnim != null)
 				{
-					drawCall = firstChild2.GetDrawCall();
+					drawCall = spriteAnim.GetDrawCall();
 					if (drawCall != null && drawCall.visible)
 					{
 						drawCall.visible = false;
@@ -49,21 +49,21 @@ public class RenderObject_Structure_Trap : RenderObject_Structure
 		}
 		else if (wasNotVisible)
 		{
-			RenderObject_Sprite_Structure firstChild3 = GetFirstChild<RenderObject_Sprite_Structure>();
-			if (firstChild3 != null)
+			RenderObject_Sprite_Structure structureSprite = GetFirstChild<RenderObject_Sprite_Structure>();
+			if (structureSprite != null)
 			{
-				UIControl_DrawCall drawCall2 = firstChild3.GetDrawCall();
-				if (drawCall2 != null)
+				UIControl_DrawCall drawCall = structureSprite.GetDrawCall();
+				if (drawCall != null)
 				{
-					drawCall2.visible = true;
+					drawCall.visible = true;
 				}
-				RenderObject_SpriteAnim firstChild4 = firstChild3.GetFirstChild<RenderObject_SpriteAnim>();
-				if (firstChild4 != null)
+				RenderObject_SpriteAnim spriteAnim = structureSprite.GetFirstChild<RenderObject_SpriteAnim>();
+				if (spriteAnim != null)
 				{
-					drawCall2 = firstChild4.GetDrawCall();
-					if (drawCall2 != null)
+					drawCall = spriteAnim.GetDrawCall();
+					if (drawCall != null)
 					{
-						drawCall2.visible = true;
+						drawCall.visible = true;
 					}
 				}
 			}

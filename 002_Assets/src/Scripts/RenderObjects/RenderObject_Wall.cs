@@ -37,16 +37,16 @@ public class RenderObject_Wall : RenderObject_Sprite_Structure
 
 	public string ComputeSpriteId()
 	{
-		bool flag = false;
-		bool flag2 = false;
-		DEObject_Wall dEObject_Wall = null;
-		dEObject_Wall = ((deObject.world != null) ? deObject.world.GetObjectAtPosition<DEObject_Wall>(deObject.position2D + northWestOffset) : null);
-		flag = (dEObject_Wall != null && dEObject_Wall.hitPoints > 0f);
-		dEObject_Wall = ((deObject.world != null) ? deObject.world.GetObjectAtPosition<DEObject_Wall>(deObject.position2D + northEastOffset) : null);
-		flag2 = (dEObject_Wall != null && dEObject_Wall.hitPoints > 0f);
-		string text = null;
-		text = ((!flag2 || !flag) ? ((!flag2) ? ((!flag) ? "wall_L_" : "wall_NW_L_") : "wall_NE_L_") : "wall_NWE_L_");
-		return text + deObject.level;
+		bool hasNorthWestWall = false;
+		bool hasNorthEastWall = false;
+		DEObject_Wall neighbour = null;
+		neighbour = ((deObject.world != null) ? deObject.world.GetObjectAtPosition<DEObject_Wall>(deObject.position2D + northWestOffset) : null);
+		hasNorthWestWall = (neighbour != null && neighbour.hitPoints > 0f);
+		neighbour = ((deObject.world != null) ? deObject.world.GetObjectAtPosition<DEObject_Wall>(deObject.position2D + northEastOffset) : null);
+		hasNorthEastWall = (neighbour != null && neighbour.hitPoints > 0f);
+		string spritePrefix = null;
+		spritePrefix = ((!hasNorthEastWall || !hasNorthWestWall) ? ((!hasNorthEastWall) ? ((!hasNorthWestWall) ? "wall_L_" : "wall_NW_L_") : "wall_NE_L_") : "wall_NWE_L_");
+		return spritePrefix + deObject.level;
 	}
 
 	public override UIControl_DrawCall CreateDrawCallControl()

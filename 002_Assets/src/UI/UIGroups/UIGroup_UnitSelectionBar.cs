@@ -123,8 +123,8 @@ public abstract class UIGroup_UnitSelectionBar : UIGroup
 	public static void ForceDisableButton(UIControl_Container container)
 	{
 		container.FindControl<UIControl_Button>(true).enabled = false;
-		var curShaders = container.FindControls<UIControl_DrawCall>(null, true);
-		for (int i=0; i<curShaders.Count; ++i)
-			curShaders[i].ForceShader("UITransparentBW (AlphaClip)");
+		var drawCalls = container.FindControls<UIControl_DrawCall>(null, true);
+		for (int i=0; i<drawCalls.Count; ++i)
+			drawCalls[i].ForceShader("UITransparentBW (AlphaClip)");
 	}
 }

@@ -66,10 +66,10 @@ public class UnitState_Attack_Distance : UnitState_Attack
 
     protected void DoFire()
     {
-        DEObject_Unit_RangeAttack melee = owner as DEObject_Unit_RangeAttack;
-        if (melee != null)
+        DEObject_Unit_RangeAttack rangedUnit = owner as DEObject_Unit_RangeAttack;
+        if (rangedUnit != null)
         {
-            melee.DoFire();
+            rangedUnit.DoFire();
         }
         else
         {
@@ -347,11 +347,11 @@ public class UnitState_Builder_Pursue : UnitState
                     }
 
                     // Check there is not another builder heading for the same target
-                    const int spreadsheetWidth = 4;
-                    DEObject_Unit_NPC_Builder[] spreadsheet = owner.world.GetObjects<DEObject_Unit_NPC_Builder>(null, spreadsheetWidth);
-                    for (int i = 0; spreadsheet != null && i < spreadsheet.Length && spreadsheet[i] != null; ++i)
+                    const int expectedBuilderCount = 4;
+                    DEObject_Unit_NPC_Builder[] builders = owner.world.GetObjects<DEObject_Unit_NPC_Builder>(null, expectedBuilderCount);
+                    for (int i = 0; builders != null && i < builders.Length && builders[i] != null; ++i)
                     {
-                        if (spreadsheet[i].targetObject == str)
+                        if (builders[i].targetObject == str)
                         {
                             return false;
                         }
