@@ -434,7 +434,7 @@ namespace Priralin
 			
 			Rect rect = dimensions;
 			float outSize = 0;
-			float heightDeduction = 0;
+			float deduction = 0;
 			
 			Rect parentDimensions = parent != null ? parent.dimensions : new Rect( 0, 0, -1, -1 );
 			
@@ -468,15 +468,15 @@ namespace Priralin
 				anyDimensionsSet = true;
 			}
 			
-			if( info.heightDeduction != null && ReadEncodedDimension( info.heightDeduction, parentDimensions, false, ref heightDeduction ) ) 
+			if( info.heightDeduction != null && ReadEncodedDimension( info.heightDeduction, parentDimensions, false, ref deduction ) ) 
 			{
-				rect.height -= heightDeduction;
+				rect.height -= deduction;
 				anyDimensionsSet = true;
 			}
 			
-			if( info.widthDeduction != null && ReadEncodedDimension( info.widthDeduction, parentDimensions, true, ref heightDeduction ) ) 
+			if( info.widthDeduction != null && ReadEncodedDimension( info.widthDeduction, parentDimensions, true, ref deduction ) ) 
 			{
-				rect.width -= heightDeduction;
+				rect.width -= deduction;
 				anyDimensionsSet = true;
 			}
 			
@@ -505,14 +505,14 @@ namespace Priralin
 				if(info.preserveAspect == true)
 				{
 					
-					float aspect = r.height;
+					float oldHeight = r.height;
 
 					r.height = Mathf.Max(outSize, r.height);
 
-					if(r.height > aspect)
+					if(r.height > oldHeight)
 					{
 						//determines a distance that needs to be increased from the declared height to meet the newly determined dimension
-						float distance = r.height/aspect;
+						float distance = r.height/oldHeight;
 
 						//preserves the aspect by manipulating the width
 						r.width = r.width * distance;
@@ -532,13 +532,13 @@ namespace Priralin
 				if(info.preserveAspect == true)
 				{
 					
-					float dist = r.width;
+					float oldWidth = r.width;
 					r.width = Mathf.Max(outSize, r.width);
 
-					if(r.width > dist)
+					if(r.width > oldWidth)
 					{
 						//determines the distance increased in the width dimension
-						float distance = r.width/dist;
+						float distance = r.width/oldWidth;
 
 						//uses the width to preserve the aspect
 						r.height = r.height * distance;
@@ -557,13 +557,13 @@ namespace Priralin
 				//if preserve aspect is true, then maintains its aspect ratio 
 				if(info.preserveAspect == true)
 				{
-					float asp = r.height;
+					float oldHeight = r.height;
 					r.height = Mathf.Min(outSize,r.height);
 
-					if(r.height < asp)
+					if(r.height < oldHeight)
 					{
 						//determines the distance decreased in the height dimension
-						float distance = r.height/asp;
+						float distance = r.height/oldHeight;
 					
 						//uses the height to preserve the aspect
 						r.width = r.width * distance;
@@ -581,14 +581,14 @@ namespace Priralin
 				//maintains aspect ratio if preserve aspect is true
 				if(info.preserveAspect == true)
 				{
-					float asp = r.width;
+					float oldWidth = r.width;
 					r.width = Mathf.Min(outSize, r.width);
 
-					if(r.width < asp)
+					if(r.width < oldWidth)
 					{
 						
 						//determines the distance decreased in the width dimension
-						float distance = r.width/asp;
+						float distance = r.width/oldWidth;
 						
 						//uses the width to preserve the aspect by changing the height
 						r.height = r.height * distance;

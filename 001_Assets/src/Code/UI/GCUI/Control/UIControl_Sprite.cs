@@ -68,24 +68,24 @@ public class UIControl_Sprite : UIControl_Drawable {
         indices.Add(startIndex + 2);
         indices.Add(startIndex + 3);
 
-        float topX = tcs.x;
-        float leftY = tcs.yMax;
-        float rightX = tcs.xMax;
-        float bottomY = tcs.y;
+        float leftU = tcs.x;
+        float topV = tcs.yMax;
+        float rightU = tcs.xMax;
+        float bottomV = tcs.y;
 
         if (flipUVsHorizontally) {
-            topX = tcs.xMax;
-            rightX = tcs.x;
+            leftU = tcs.xMax;
+            rightU = tcs.x;
         }
         if (flipUVsVertically) {
-            leftY = tcs.y;
-            bottomY = tcs.yMax;
+            topV = tcs.y;
+            bottomV = tcs.yMax;
         }
 
-        uvs.Add(new Vector2(topX, leftY));
-        uvs.Add(new Vector2(rightX, leftY));
-        uvs.Add(new Vector2(topX, bottomY));
-        uvs.Add(new Vector2(rightX, bottomY));
+        uvs.Add(new Vector2(leftU, topV));
+        uvs.Add(new Vector2(rightU, topV));
+        uvs.Add(new Vector2(leftU, bottomV));
+        uvs.Add(new Vector2(rightU, bottomV));
     }
 
     public UISprite GetSprite() {

@@ -26,16 +26,16 @@ public class UIFont {
     }
 
     public UIBitmapFont GetBestSize(float desiredSize) {
-        int id = fontSizes.Count - 1;
+        int bestIndex = fontSizes.Count - 1;
 
         for (int i = 0; i < fontSizes.Count; ++i) {
             if (fontSizes[i].info.rangeMin <= desiredSize && desiredSize < fontSizes[i].info.rangeMax) {
-                id = i;
+                bestIndex = i;
                 break;
             }
         }
 
-        return fontSizes[id];
+        return fontSizes[bestIndex];
     }
 
     public static UIFont FromInfo(UIFontInfo fontInfo) {

@@ -14,7 +14,7 @@ internal class Analytics_iOS : AnalyticsInterface
     public static extern void _FlurryEndTimedEvent(string eventName, string withParams);
 	
     [DllImport("__Internal")]
-    public static extern void _FlurrySetUserId(string eventName);
+    public static extern void _FlurrySetUserId(string userId);
 
 	
 	public void Init (string apiKey)
