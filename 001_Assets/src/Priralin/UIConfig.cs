@@ -43,8 +43,7 @@ namespace Priralin {
 		public static UIConfig Load(TextAsset asset) {
 			UIConfig config = null;
 			if (asset != null) {
-				string configXml = asset.text;
-				config = UIConfigXMLReader.Load(configXml);
+				config = UIConfigXMLReader.Load(asset.text);
 			}
 			return config;
 		}

@@ -103,12 +103,11 @@ namespace Priralin
 			private EnumMap_Float() { }
 			public static EnumMap_Float Create(int size)
 			{
-				var item = new EnumMap_Float()
+				return new EnumMap_Float()
 				{
 					values = new float[size],
 					assignedValues = new bool[size],
 				};
-				return item;
 			}
 			
 			public void Set(int key, float value)
@@ -140,12 +139,11 @@ namespace Priralin
 			private EnumMap_Vector4() { }
 			public static EnumMap_Vector4 Create(int size)
 			{
-				var item = new EnumMap_Vector4()
+				return new EnumMap_Vector4()
 				{
 					values = new Vector4[size],
 					assignedValues = new bool[size],
 				};
-				return item;
 			}
 			
 			public void Set(int key, Vector4 value)
@@ -177,12 +175,11 @@ namespace Priralin
 			private EnumMap_Bool() { }
 			public static EnumMap_Bool Create(int size)
 			{
-				var item = new EnumMap_Bool()
+				return new EnumMap_Bool()
 				{
 					values = new bool[size],
 					assignedValues = new bool[size],
 				};
-				return item;
 			}
 			
 			public void Set(int key, bool value)
@@ -214,12 +211,11 @@ namespace Priralin
 			private EnumMap_Int() { }
 			public static EnumMap_Int Create(int size)
 			{
-				var item = new EnumMap_Int()
+				return new EnumMap_Int()
 				{
 					values = new int[size],
 					assignedValues = new bool[size],
 				};
-				return item;
 			}
 			
 			public void Set(int key, int value)
@@ -560,10 +556,10 @@ namespace Priralin
 		// Contains all handlers, including the base control's handlers.
 		public string allHandlers {
 			get {
-				string s = (properties != null) ? properties[(int)Value.handlers] : null;
+				string s = (properties != null) ? properties[Value.handlers] : null;
 				for (UIControlInfo baseInfo = this.baseInfo; baseInfo != null; baseInfo = baseInfo.baseInfo)
 				{
-					string b = (baseInfo.properties != null) ? baseInfo.properties[(int)Value.handlers] : null;
+					string b = (baseInfo.properties != null) ? baseInfo.properties[Value.handlers] : null;
 					if (b != null && b.Length > 0) {
 						s = (s != null && s.Length > 0) ? (b + "," + s) : b;
 					}

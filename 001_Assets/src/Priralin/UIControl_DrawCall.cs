@@ -481,10 +481,10 @@ namespace Priralin
 				{
 					if(csr.height * csr.width > 0)
 					{
-						float x = 2 * (((float)csr.x / (float)Screen.width)) - 1;
-						float y = 2 * (((float)csr.y / (float)Screen.height)) - 1;
-						float xt = 2 * ((((float)csr.x + csr.width) / (float)Screen.width)) - 1;
-						float yt = 2 * ((((float)csr.y + csr.height) / (float)Screen.height)) - 1;
+						float x = 2 * ((csr.x / (float)Screen.width)) - 1;
+						float y = 2 * ((csr.y / (float)Screen.height)) - 1;
+						float xt = 2 * (((csr.x + csr.width) / (float)Screen.width)) - 1;
+						float yt = 2 * (((csr.y + csr.height) / (float)Screen.height)) - 1;
 						material.mainTextureScale = new Vector2(x,y);
 						material.mainTextureOffset = new Vector2(xt,yt);
 					}

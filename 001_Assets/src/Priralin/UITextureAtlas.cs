@@ -272,11 +272,10 @@ namespace Priralin
 		 */
 		public Texture2D LoadTexture()
 		{
-			string texturePath = textureResourcePath;
-			if (texturePath != null)
+			string resourcePath = textureResourcePath;
+			if (resourcePath != null)
 			{
-				Texture2D texture = Resources.Load(texturePath) as Texture2D;
-				return texture;
+				return Resources.Load(resourcePath) as Texture2D;
 			}
 			Debug.LogError("Unable to load Texture Atlas texture");
 			return null;

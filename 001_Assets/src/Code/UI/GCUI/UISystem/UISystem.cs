@@ -294,8 +294,7 @@ public static class UISystem {
 
     // Generic object. Example: CreateControl<UIControl_Container>("mycontainerid")
     public static T CreateControl<T>(string id) where T : UIControl {
-        UIControlInfo info = FindControlInfo(id);
-        return CreateControl<T>(info);
+        return CreateControl<T>(FindControlInfo(id));
     }
 
     public static T CreateControl<T>(UIControlInfo info) where T : UIControl {

@@ -132,8 +132,7 @@ public class Content
 		}
 
 		// We haven't downloaded it yet. Return one from the resources folder instead, if it exists
-		Texture2D t2d = Resources.Load(path) as Texture2D;
-		return t2d;
+		return Resources.Load(path) as Texture2D;
 	}
 
 	/// Attempts to load a string from the game's persistent data or resources directory.
@@ -148,8 +147,7 @@ public class Content
 		if (PersistentData.HasKey(path))
 		{
 			// see if it was remotely downloaded
-			string content = PersistentData.GetString(path);
-			return content;
+			return PersistentData.GetString(path);
 		}
 		
 		TextAsset textAsset = Resources.Load(path) as TextAsset;

@@ -49,9 +49,8 @@ namespace Priralin
 
         private string CustomMessagePlayerPrefsKey()
         {
-            string customMessagePlayerPrefsKey = "adverts_priralin_message_nexttime_" +
-                                                 config.GetString("priralin_message_id");
-            return customMessagePlayerPrefsKey;
+            return "adverts_priralin_message_nexttime_" +
+                   config.GetString("priralin_message_id");
         }
 
         private void AlertClicked(string button)

@@ -8,14 +8,12 @@ public class Analytics_Editor : AnalyticsInterface
 
 	public void LogEvent(string eventName, string withParams, bool timed)
 	{
-		string msg = "Analytics.LogEvent(" + eventName + "," + withParams + ", " + timed + ")";
-		Debug.Log(msg);
+		Debug.Log("Analytics.LogEvent(" + eventName + "," + withParams + ", " + timed + ")");
 	}
 	
 	public void EndTimedEvent(string eventName, string withParams)
 	{
-		string msg = "Analytics.EndTimedEvent(" + eventName + "," + withParams + ")";
-		Debug.Log(msg);
+		Debug.Log("Analytics.EndTimedEvent(" + eventName + "," + withParams + ")");
 	}
 
 	public void SetUserId(string userId)
