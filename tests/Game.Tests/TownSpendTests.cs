@@ -378,19 +378,20 @@ public class TownSpendTests
 		}
 	}
 
-	// drags the map until the control of the line is well inside the screen; returns its line then
+	// drags the map until the control of the line is well inside the screen, right of the chat window's open/close
+	// button (x 461-522 in the middle of the left) and left of the buttons down the right; returns its line then
 	static string BringIntoView( GameProcess game, string line )
 	{
 		string id = line.Substring( 0, line.IndexOf( ' ' ) );
 		for( int i = 0; i < 10; ++i )
 		{
 			float[] r = GameProcess.Control( line );
-			float dx = Math.Clamp( 512 - r[ 0 ], -400, 400 ), dy = Math.Clamp( 384 - r[ 1 ], -250, 250 );
-			if( Math.Abs( dx ) < 250 && Math.Abs( dy ) < 150 )
+			float dx = Math.Clamp( 700 - r[ 0 ], -300, 300 ), dy = Math.Clamp( 384 - r[ 1 ], -250, 250 );
+			if( Math.Abs( dx ) < 150 && Math.Abs( dy ) < 150 )
 			{
 				return line;
 			}
-			game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 20", 512 - dx / 2, 384 - dy / 2, 512 + dx / 2, 384 + dy / 2 ) );
+			game.Send( string.Format( System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 20", 700 - dx / 2, 384 - dy / 2, 700 + dx / 2, 384 + dy / 2 ) );
 			game.Send( "wait 20" );
 			float x = r[ 0 ] + dx, y = r[ 1 ] + dy;
 			line = game.Screen().Where( l => l.StartsWith( id + " " ) ).OrderBy( l => Math.Abs( GameProcess.Control( l )[ 0 ] - x ) + Math.Abs( GameProcess.Control( l )[ 1 ] - y ) ).First();
